@@ -1,0 +1,47 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class IS_DragonStatue : InteractiveStuff 
+{
+	public List<SkillParameter> randomSkill;
+	public GameObject traitEffect;
+
+	public override IEnumerator IE_Execute()
+	{
+		animator.SetTrigger("Open");
+		yield return null;
+		yield return new WaitForSeconds(animator.GetCurrentAnimatorClipInfo(0)[0].clip.length);
+		float rand = Random.Range(0f, 1f);
+		List<CharacterStats> charaList = GM.ReturnTraitAvailableList ();
+		if (rand < 0.25f && charaList.Count > 0) // Trait gain
+		{
+			int rand2 = Random.Range (0, charaList.Count);
+			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Skill"));
+			GM.PopEffect (traitEffect, charaList [rand2].ChaAni.hitPosition, charaList [rand2].ChaAni.transform.localScale, true);
+			yield return new WaitForSeconds (1f);
+			UM.ShowGainedTrait (charaList [rand2].AddRandomTrait (), charaList[rand2]);
+			yield return new WaitForSeconds (3f);
+			UM.traitGet.window.SetActive (false);
+		}
+
+		else if (rand < 0.75f) // Buff
+		{
+			int rand2 = Random.Range (0, randomSkill.Count);
+			CastSkill (randomSkill [rand2], "_Skill");
+			if (rand2 == 0)
+			{
+				GM.SetGameRecord ("Blessed", 1, false);
+			}
+		}
+		else // Factoid
+		{
+			int rand2 = Random.Range (0, GM.entryHero.Count);
+			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Skill"));
+			GM.PopEffect (traitEffect, GM.entryHero [rand2].stats.ChaAni.hitPosition, GM.entryHero [rand2].stats.ChaAni.transform.localScale, true);
+			yield return new WaitForSeconds (1f);
+			GM.entryHero [rand2].stats.condition.AdjustCondition (125, GM.entryHero [rand2].stats, true, true);
+		}
+		FinishEvent(true);
+	}
+}

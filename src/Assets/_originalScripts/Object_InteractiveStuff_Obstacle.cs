@@ -1,0 +1,60 @@
+using UnityEngine;
+using System.Collections;
+
+public class IS_Obstacle : InteractiveStuff {
+    public int direction;
+
+    public override void OnEnable()
+    {
+        button = UM.pressButton;
+        if (animator != null && DM != null && !DM.playerRoom.passage.blocked[direction])
+            animator.SetTrigger("Finished");
+        foreach (GameObject g in decorations)
+        {
+            if (g != null)
+                g.SetActive(false);
+        }
+        if (decorations.Count > 0 && decorations[GM.playingQuest.region.GetHashCode()] != null)
+            decorations[GM.playingQuest.region.GetHashCode()].SetActive(true);
+    }
+
+    public override void SetPressButtonFire()
+    {
+
+    }
+
+    public override void ShowLocked()
+    {
+        if (staminaCost != 0)
+            DM.AdjustStamina(-staminaCost);
+        Execute();
+    }
+
+    public override IEnumerator IE_Execute()
+    {
+        animator.SetTrigger("Open");
+        yield return null;
+        yield return new WaitForSeconds(animator.GetCurrentAnimatorClipInfo(0)[0].clip.length);
+        UM.ShowInteractionMessage(Localization.Get(localizingKey + "_Breaked"));
+        DM.playerRoom.passage.blocked[direction] = false;
+        DM.BG.moveArrow[direction].gameObject.SetActive(true);
+        int originNum = 0;
+        switch(direction)
+        {
+            case (int)DIR._N:
+                originNum = (int)DIR._S;
+                break;
+            case (int)DIR._S:
+                originNum = (int)DIR._N;
+                break;
+            case (int)DIR._W:
+                originNum = (int)DIR._E;
+                break;
+            case (int)DIR._E:
+                originNum = (int)DIR._W;
+                break;
+        }
+        DM.playerRoom.passage.room[direction].passage.blocked[originNum] = false;
+        UM.PreventInput(false);
+    }
+}

@@ -1,0 +1,105 @@
+using UnityEngine;
+using Rewired;
+
+public class CommandMenu : CommandButton
+{
+	public UILabel text;
+	public COMMAND command;
+	public UIGrid grid;
+	public UISlider ultGauge;
+	public TweenScale ultIconTween;
+	public override void OnHover(bool isOver)
+	{
+		base.OnHover(isOver);
+		bool flag = isOver;
+		if (flag)
+		{
+			BattleManager.Instance.BUI.lastMenu = this;
+			this.text.color = Color.black;
+		}
+		else
+		{
+			this.text.color = Color.white;
+		}
+	}
+	public override void OnEnable()
+	{
+		switch (this.command)
+		{
+		case COMMAND.ATTACK:
+			bool flag = this.BM.playableStats != null;
+			if (flag)
+			{
+				this.skill = this.BM.playableStats.skills[0];
+			}
+			break;
+		case COMMAND.DEFENSE:
+			bool flag2 = this.BM.playableStats != null;
+			if (flag2)
+			{
+				this.skill = this.commandWindow.defenses[0];
+				for (int i = 0; i < BM.playableStats.passives.Count; i++)
+				{
+					if (this.BM.playableStats.passives[i].upgradeSkill == this.commandWindow.defenses[1])
+					{
+						this.skill = this.commandWindow.defenses[1];
+						break;
+					}
+				}
+				this.icon.spriteName = this.skill.skillName;
+				this.skillName.text = Localization.Get(this.skill.skillName, true);
+			}
+			break;
+		case COMMAND.ULTIMATE:
+			bool flag3 = this.BM.playerList.Count > 0;
+			if (flag3)
+			{
+				if (BM.CheckHeroLevel(4))
+				{
+					this.gameObject.SetActive(true);
+				}
+				else
+				{
+					this.gameObject.SetActive(false);
+				}
+				this.grid.Reposition();
+			}
+			break;
+		}
+		this.owner = this.BM.playableStats;
+		bool flag4 = this.ultGauge != null;
+		if (flag4)
+		{
+			this.ultGauge.value = (float)GameManager.Instance.ultimate / 100f;
+			bool flag5 = this.ultGauge.value == 1f;
+			if (flag5)
+			{
+				this.icon.color = Color.white;
+				this.skillName.color = Color.white;
+				this.ultIconTween.enabled = true;
+			}
+			else
+			{
+				this.icon.color = Color.gray;
+				this.skillName.color = Color.gray;
+				this.ultIconTween.enabled = false;
+			}
+		}
+	}
+	public override void OnDisable()
+	{
+		base.OnDisable();
+		this.text.color = Color.white;
+	}
+	public void NGUI_OpenCommandWindow()
+	{
+		this.commandWindow.Initialize(this.command, null);
+		BattleManager.Instance.BUI.commandButtons.gameObject.SetActive(false);
+		SoundManager.Instance.PlaySound("ButtonClick");
+	}
+	public void NGUI_OpenInventory()
+	{
+		UIManager.Instance.inventory.openedTab = ITEMTYPE.CONSUMABLE;
+		UIManager.Instance.OpenMainMenu(UIManager.Instance.mainMenus[1], true);
+	}
+}

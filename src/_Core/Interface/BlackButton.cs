@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public class BlackButton : MonoBehaviour
+{
+	public UIWidget widget;
+	public UISprite icon;
+	public UILabel count;
+	public UISprite arrow;
+
+	public void SetEnable(bool forcedEnable, int i)
+	{
+		if (i == 0)
+		{
+			count.text = string.Empty;
+		}
+		else
+		{
+			count.text = i.ToString();
+		}
+		if (i > 0 || forcedEnable)
+		{
+			widget.alpha = 1;
+			count.color = Color.white;
+			icon.GrayScale(false);
+		}
+		else
+		{
+			widget.alpha = 0.5f;
+			count.color = Color.red;
+			icon.GrayScale(true);
+		}
+	}
+
+	private void OnHover(bool isOver)
+	{
+		arrow.enabled = isOver;
+	}
+
+	private void OnDisable()
+	{
+		arrow.enabled = false;
+	}
+}
