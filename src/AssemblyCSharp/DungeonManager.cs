@@ -630,7 +630,7 @@ public class DungeonManager : MonoBehaviour
         SwitchMovable(true);
     }
 
-    public List<DungeonRoom> SetRoomEvent(int eventNumber, DUNGEONEVENT eventType, int minDistance, bool seperate = false)
+    public List<DungeonRoom> SetRoomEvent(int eventNumber, DUNGEONEVENT eventType, int minDistance = 0, bool seperate = false)
     {
         List<DungeonRoom> roomList = new List<DungeonRoom>(rooms);
         List<DungeonRoom> result = new List<DungeonRoom>();
@@ -1752,7 +1752,7 @@ public class DungeonManager : MonoBehaviour
         GM.ChangeScene("Battle");
     }
 
-    public void CastRevealEffect(string key)
+    public void CastRevealEffect(string key = null)
     {
         UI.exploreSkillIcon.gameObject.SetActive(true);
                 
@@ -2171,7 +2171,7 @@ public class DungeonManager : MonoBehaviour
             return false;
         }
 
-        if (GM.playingQuest.type == QUESTTYPE.MainQuest && !GM.entryHero.Contains(GM.ownHeroList[0]))
+        if (GM.playingQuest.type == QUESTTYPE.MAIN && !GM.entryHero.Contains(GM.ownHeroList[0]))
         {
             return false;
         }

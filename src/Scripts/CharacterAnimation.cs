@@ -75,7 +75,7 @@ public class CharacterAnimation : MonoBehaviour
     {
         if (GameManager.Instance.gameFlow == GameFlow.Battle)
         {
-            if (BM.CmC.skill.skillName == "Attack" && BM.CmC.commandExecuter.statsDB.attackElement != ATTACKELEMENT.NONE)
+            if (BM.CmC.skill.skillName == "Attack" && BM.CmC.commandExecuter.statsDB.attackElement != ELEMENT.NONE)
             {
                 BM.CmC.effect = AC.attackElementEffects[BM.CmC.commandExecuter.statsDB.attackElement.GetHashCode()].gameObject;
 
@@ -481,7 +481,7 @@ public class CharacterAnimation : MonoBehaviour
 
         if (effectPoint == null)
         {
-            GameManager.DebugLog("Effect transform is null!", isWarning: true);
+            GameManager.DebugLog("Effect transform is null!", true);
             return;
         }
 

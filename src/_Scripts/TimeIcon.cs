@@ -16,7 +16,7 @@ public class TimeIcon : MonoBehaviour
         
         else
         {
-            if(GameManager.Instance.gameTime == GAMETIME.DAY)
+            if(GameManager.Instance.gameTime == GameTime.Day)
             {
                 icon.spriteName = "P_GameTime_Day";
             }
@@ -40,7 +40,7 @@ public class TimeIcon : MonoBehaviour
 
             else
             {
-                if(GameManager.Instance.gameTime == GAMETIME.DAY)
+                if(GameManager.Instance.gameTime == GameTime.Day)
                 {
                     UIManager.Instance.OpenPassiveInfo(GameManager.Instance.gameTimePassive[0],transform,this.gameObject);
                 }

@@ -268,7 +268,7 @@ public partial class BattleManager : MonoBehaviour
         {
             for (int i = cha.buffs.Count - 1; i >= 0; i--)
             {
-                if (cha.buffs[i].maker.race != RACE.NULL)
+                if (cha.buffs[i].maker.race != RACE.HUMAN)
                 {
                     var makerStats = cha.buffs[i].maker;
                     var instantBuff = Instantiate<BuffDebuff>(cha.buffs[i], cha.ChaBUI.transform);
@@ -368,7 +368,7 @@ public partial class BattleManager : MonoBehaviour
 
             for (int b = 0; b < chaList[i].buffs.Count; b++)
             {
-                if (chaList[i].buffs[b].durationReduceType == DURATIONTYPE.TURN)
+                if (chaList[i].buffs[b].durationReduceType == DURATIONTYPE.ENDOFTURN)
                 {
                     chaList[i].buffs[b].duration--;
                 }
@@ -560,7 +560,7 @@ public partial class BattleManager : MonoBehaviour
 
         for (int i = 0; i < chaList.Count; i++)
         {
-            if (chaList[i].actionPoint < chaList[i].maxActionPoint && chaList[i].actionPoint != 0 && chaList[i].race != RACE.NULL)
+            if (chaList[i].actionPoint < chaList[i].maxActionPoint && chaList[i].actionPoint != 0 && chaList[i].race != RACE.HUMAN)
             {
                 chaList[i].status.speed = Mathf.RoundToInt(chaList[i].status.speed * ((float)chaList[i].actionPoint / chaList[i].maxActionPoint));
             }
@@ -618,7 +618,7 @@ public partial class BattleManager : MonoBehaviour
             yield break;
         }
 
-        if (playableStats.race == RACE.NULL)
+        if (playableStats.race == RACE.HUMAN)
         {
             battlePhase = BATTLEPHASE.PLAYERTURN;
             playerPhase = PLAYERPHASE.NONE;
@@ -648,13 +648,13 @@ public partial class BattleManager : MonoBehaviour
         BUI.SetTurnOrderIcon();
         BUI.TurnOnUI();
 
-        if (playableStats.race == RACE.NULL)
+        if (playableStats.race == RACE.HUMAN)
         {
             BUI.CommandButtonsPopup();
         }
         //Can't Move
         bool isOvercome = false;
-        if (playableStats.race == RACE.NULL && !playableStats.CheckComa() && !playableStats.freezed
+        if (playableStats.race == RACE.HUMAN && !playableStats.CheckComa() && !playableStats.freezed
             && playableStats.cha_State != CHA_STATE.DEAD && playableStats.condition.percent == 0 && !playableStats.confused)
         {
             isOvercome = playableStats.condition.JudgeOvercome(playableStats);
@@ -731,7 +731,7 @@ public partial class BattleManager : MonoBehaviour
         }
     }
 
-    public void CheckBuffDebuff(bool firstTime)
+    public void CheckBuffDebuff(bool firstTime = false)
     {
         //set Attributes to original
         foreach (CharacterStats cha in chaList)
@@ -851,7 +851,7 @@ public partial class BattleManager : MonoBehaviour
                             {
                                 if (chaList[i].buffs[b].parameter == PARAMETER.HP)
                                 {
-                                    if (chaList[i].buffs[b].buffRange == TARGETRANGE.NONE || chaList[i].buffs[b].buffRange == TARGETRANGE.FRIENDLY)
+                                    if (chaList[i].buffs[b].buffRange == TARGETRANGE.MELEE || chaList[i].buffs[b].buffRange == TARGETRANGE.FRIENDLY)
                                     {
                                         buffTargetList[j].SetDeal(PARAMETER.HP, chaList[i].buffs[b].power + Mathf.RoundToInt(chaList[i].buffs[b].power * buffTargetList[j].adjust.healRecieved), chaList[i].buffs[b].maker);
                                     }
@@ -1229,7 +1229,7 @@ public partial class BattleManager : MonoBehaviour
 
     public bool DeadCount()
     {
-        if (turnList.Exists (x => x.race == RACE.SUMMON && x.summonMaker != null && x.summonMaker.race == RACE.NULL && x.status.speed > 0))//Wait until Summon is off
+        if (turnList.Exists (x => x.race == RACE.SUMMON && x.summonMaker != null && x.summonMaker.race == RACE.HUMAN && x.status.speed > 0))//Wait until Summon is off
         {
             return false;
         }
@@ -1377,7 +1377,7 @@ public partial class BattleManager : MonoBehaviour
         }
         if (skill.targetNumber == TARGETNUMBER.FRONTLINE && skill.targetRange != TARGETRANGE.FRIENDLY)//Range is enemy
         {
-            if (playableStats.race != RACE.NULL)
+            if (playableStats.race != RACE.HUMAN)
             {
                 for (int i = 0; i < playerList.Count; i++)
                 {
@@ -1401,7 +1401,7 @@ public partial class BattleManager : MonoBehaviour
         }
         if (skill.targetNumber == TARGETNUMBER.BACKLINE && skill.targetRange != TARGETRANGE.FRIENDLY)//Range is enemy
         {
-            if (playableStats.race != RACE.NULL)
+            if (playableStats.race != RACE.HUMAN)
             {
                 for (int i = 0; i < playerList.Count; i++)
                 {
@@ -1425,7 +1425,7 @@ public partial class BattleManager : MonoBehaviour
         }
         if (skill.targetNumber == TARGETNUMBER.NOSELF && skill.targetRange == TARGETRANGE.FRIENDLY)//Range is not Ally but Enemy because target is additional
         {
-            if (playableStats.race == RACE.NULL)
+            if (playableStats.race == RACE.HUMAN)
             {
                 if (CheckTargetNumber(playerList, skill.dispels.Contains(CATEGORY.COMA)) <= 1)
                 {
@@ -1485,7 +1485,7 @@ public partial class BattleManager : MonoBehaviour
                 }
             }
         }
-        if (skill.attackType == ATTACKTYPE.MERGE && playableStats.race != RACE.NULL)
+        if (skill.attackType == ATTACKTYPE.MERGE && playableStats.race != RACE.HUMAN)
         {
             for (int i = 0; i < enemyList.Count; i++)
             {
@@ -1586,7 +1586,7 @@ public partial class BattleManager : MonoBehaviour
             }
         }
 
-        if (skill.targetRace != RACE.NULL)
+        if (skill.targetRace != RACE.NONE)
         {
             for (int i = 0; i < enemyList.Count; i++)
             {
@@ -1605,7 +1605,7 @@ public partial class BattleManager : MonoBehaviour
             }
         }
 
-        if (skill.jobExist != JOB.NULL)
+        if (skill.jobExist != JOB.NONE)
         {
             for (int i = 0; i < playerList.Count; i++)
             {
@@ -1630,7 +1630,7 @@ public partial class BattleManager : MonoBehaviour
     public void ExecuteCommand(CharacterStats target)
     {
         targetedStats = target;
-        if (target.race == RACE.NULL)
+        if (target.race == RACE.HUMAN)
         {
             lastTarget_player = target;
         }
@@ -1638,7 +1638,7 @@ public partial class BattleManager : MonoBehaviour
         {
             lastTarget_enemy = target;
         }
-        if (playableStats.race == RACE.NULL)
+        if (playableStats.race == RACE.HUMAN)
         {
             playerPhase = PLAYERPHASE.EXECUTE;
         }
@@ -1651,7 +1651,7 @@ public partial class BattleManager : MonoBehaviour
     {
         targetedStatsList.Clear();
 
-        if (CmC.targetNumber == TARGETNUMBER.SELF || CmC.targetNumber == TARGETNUMBER.NOSELF || CmC.targetNumber == TARGETNUMBER.NONDESIGNATE)
+        if (CmC.targetNumber == TARGETNUMBER.SELF || CmC.targetNumber == TARGETNUMBER.NOSELF || CmC.targetNumber == TARGETNUMBER.ONE)
         {
             targetedStatsList.Add(targetedStats);
         }
@@ -1714,7 +1714,7 @@ public partial class BattleManager : MonoBehaviour
                 targetedStatsList.Remove(chaList[i]);
             }
 
-            if (CmC.targetRace != RACE.NULL && chaList[i].race != CmC.targetRace)
+            if (CmC.targetRace != RACE.NONE && chaList[i].race != CmC.targetRace)
             {
                 targetedStatsList.Remove(chaList[i]);
             }
@@ -1737,7 +1737,7 @@ public partial class BattleManager : MonoBehaviour
             targetedStatsList.Add(tar);
         }
 
-        if (CmC.attackType == ATTACKTYPE.NONE || CmC.attackType == ATTACKTYPE.DEBUFF || CmC.attackType == ATTACKTYPE.DAMAGEDEBUFF)
+        if (CmC.attackType == ATTACKTYPE.DAMAGE || CmC.attackType == ATTACKTYPE.DEBUFF || CmC.attackType == ATTACKTYPE.DAMAGEDEBUFF)
         {
             AddDecoyTarget();
             AddSecuredTarget();
@@ -1748,7 +1748,7 @@ public partial class BattleManager : MonoBehaviour
 
 
         targetedStatsList = targetedStatsList.Distinct().ToList();
-        if ((targetedStatsList.Contains(CmC.commandExecuter) && CmC.targetRange == TARGETRANGE.NONE) ||
+        if ((targetedStatsList.Contains(CmC.commandExecuter) && CmC.targetRange == TARGETRANGE.MELEE) ||
             (targetedStatsList.Contains(CmC.commandExecuter) && CmC.targetRange == TARGETRANGE.RANGED))
         {
             targetedStatsList.Remove(CmC.commandExecuter);
@@ -1760,7 +1760,7 @@ public partial class BattleManager : MonoBehaviour
         }
         else
         {
-            if (targetedStats.race != RACE.NULL)
+            if (targetedStats.race != RACE.HUMAN)
             {
                 targetedStatsList.Sort(delegate (CharacterStats o1, CharacterStats o2) { return o2.transform.position.x.CompareTo(o1.transform.position.x); });
             }
@@ -1900,13 +1900,13 @@ public partial class BattleManager : MonoBehaviour
                     aliveHeroes.Remove(aliveHeroes[num]);
                 }
             }
-            else if (CmC.targetNumber == TARGETNUMBER.NONDESIGNATE || CmC.targetNumber == TARGETNUMBER.NOSELF)
+            else if (CmC.targetNumber == TARGETNUMBER.ONE || CmC.targetNumber == TARGETNUMBER.NOSELF)
             {
                 for (int i = 0; i < list.Count; i++)
                 {
                     if (list[i].cha_Position == CHA_POSITION.BACKLINE)
                     {
-                        if (list[i].race == RACE.NULL)
+                        if (list[i].race == RACE.HUMAN)
                         {
                             if (frontPlayerList.Count < 3)
                             {
@@ -1923,7 +1923,7 @@ public partial class BattleManager : MonoBehaviour
                     }
                     else
                     {
-                        if (list[i].race == RACE.NULL)
+                        if (list[i].race == RACE.HUMAN)
                         {
                             if (backPlayerList.Count < 3)
                             {
@@ -1994,7 +1994,7 @@ public partial class BattleManager : MonoBehaviour
                             CmC.commandExecuter.ChaBUI.barPosition, TEXTCOLOR.YELLOW, 3);
                     }
 
-                    if (list[i].race != RACE.NULL)
+                    if (list[i].race != RACE.HUMAN)
                     {
                         enemyKilled++;
                     }
@@ -2300,9 +2300,9 @@ public partial class BattleManager : MonoBehaviour
 
     public void MakeRangerChase()
     {
-        if (playableStats.race == RACE.NULL)
+        if (playableStats.race == RACE.HUMAN)
         {
-            if (targetedStats.race != RACE.NULL && targetedStats.cha_State != CHA_STATE.DEAD)
+            if (targetedStats.race != RACE.HUMAN && targetedStats.cha_State != CHA_STATE.DEAD)
             {
                 for (int i = 0; i < playerList.Count; i++)
                 {
@@ -2329,7 +2329,7 @@ public partial class BattleManager : MonoBehaviour
             return;
         }
 
-        if (target.race == RACE.NULL)
+        if (target.race == RACE.HUMAN)
         {
             target.triggerComa = true;
         }
@@ -2394,7 +2394,7 @@ public partial class BattleManager : MonoBehaviour
                 debuff.durationReduceType = DURATIONTYPE.PERMANENT;
             }
 
-            if (target.race == RACE.NULL && target.job != JOB.FAMILIAR)
+            if (target.race == RACE.HUMAN && target.job != JOB.FAMILIAR)
             {
                 GM.SetGameRecord("GotComa", 1);
                 target.SetRecord("GotComa", 1);
@@ -2415,7 +2415,7 @@ public partial class BattleManager : MonoBehaviour
             target.cha_State = CHA_STATE.DEAD;
             target.ChaBUI.chaCollider.enabled = false;
             target.ChaBUI.HPbar.gameObject.SetActive(false);
-            if (target.race == RACE.NULL)
+            if (target.race == RACE.HUMAN)
             {
                 UM.PopupNumber(Localization.Get("Dead"), target.ChaBUI.barPosition, TEXTCOLOR.RED, 1);
                 foreach (CharacterStats cha in playerList)
@@ -2439,7 +2439,7 @@ public partial class BattleManager : MonoBehaviour
 
             GM.lightCon.MainLightBlink(1, Color.red);
 
-            if (target.race != RACE.NULL)
+            if (target.race != RACE.HUMAN)
             {
                 target.SetActionEvent(ACTOR.Self, false, HAPPEN.Kill, CATEGORY.NONE);
             }
@@ -2468,7 +2468,7 @@ public partial class BattleManager : MonoBehaviour
         }
 
         //Record monKill
-        if (target.race != RACE.NULL)
+        if (target.race != RACE.HUMAN)
         {
             GM.SetGameRecord("KilledMonster", 1);
             GM.SetGameRecord("Killed_" + target.characterName, 1);
@@ -2675,7 +2675,7 @@ public partial class BattleManager : MonoBehaviour
                     if (!chaList[i].CompareTag(playableStats.tag) && chaList[i].cha_State != CHA_STATE.DEAD
                         && !chaList[i].CheckComa())
                     {
-                        if (playableStats.race == RACE.SUMMON && chaList[i].race == RACE.NULL)//Only for Together mode
+                        if (playableStats.race == RACE.SUMMON && chaList[i].race == RACE.HUMAN)//Only for Together mode
                         {
                             continue;
                         }
@@ -2738,7 +2738,7 @@ public partial class BattleManager : MonoBehaviour
                     && !chaList[i].CheckComa()) || (playableStats.race == RACE.SUMMON && chaList[i].cha_State != CHA_STATE.DEAD
                     && !chaList[i].CheckComa()))
                 {
-                    if (playableStats.race == RACE.SUMMON && chaList[i].race != RACE.NULL)
+                    if (playableStats.race == RACE.SUMMON && chaList[i].race != RACE.HUMAN)
                     {
                         continue;
                     }
@@ -2793,7 +2793,7 @@ public partial class BattleManager : MonoBehaviour
             BUI.ActiveEnemySkillInfo(true, skill);
             Invoke("ExecuteAction", 1.2f);
         }
-        if(targetedStats.race == RACE.NULL)
+        if(targetedStats.race == RACE.HUMAN)
         {
             BUI.chaInspector.SetInspector(targetedStats);
         }
@@ -3125,19 +3125,19 @@ public partial class BattleManager : MonoBehaviour
 
         for (int i = 0; i < chaList.Count; i++)
         {
-            if (chaList[i].race == RACE.NULL && chaList[i].cha_Position == CHA_POSITION.FRONTLINE)
+            if (chaList[i].race == RACE.HUMAN && chaList[i].cha_Position == CHA_POSITION.FRONTLINE)
             {
                 frontPlayerList.Add(chaList[i]);
             }
-            else if (chaList[i].race == RACE.NULL && chaList[i].cha_Position == CHA_POSITION.BACKLINE)
+            else if (chaList[i].race == RACE.HUMAN && chaList[i].cha_Position == CHA_POSITION.BACKLINE)
             {
                 backPlayerList.Add(chaList[i]);
             }
-            else if (chaList[i].race != RACE.NULL && chaList[i].cha_Position == CHA_POSITION.FRONTLINE)
+            else if (chaList[i].race != RACE.HUMAN && chaList[i].cha_Position == CHA_POSITION.FRONTLINE)
             {
                 frontEnemyList.Add(chaList[i]);
             }
-            else if (chaList[i].race != RACE.NULL && chaList[i].cha_Position == CHA_POSITION.BACKLINE)
+            else if (chaList[i].race != RACE.HUMAN && chaList[i].cha_Position == CHA_POSITION.BACKLINE)
             {
                 backEnemyList.Add(chaList[i]);
             }

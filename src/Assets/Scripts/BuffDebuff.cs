@@ -457,7 +457,7 @@ public class BuffDebuff : MonoBehaviour
             string destroyConditionsText = string.Empty;
             for (int i = 0; i < destroyConditions.Count; i++)
             {
-                if (destroyConditions[i].happen == HAPPEN.Damaged)
+                if (destroyConditions[i].happen == HAPPEN.Damage)
                 {
                     if (destroyConditions[i].isGive == false)
                         destroyConditionsText += Localization.Get("BeDamaged") + ", ";

@@ -199,7 +199,7 @@ public class HeroIndicater : MonoBehaviour
                 return;
             }
 
-            if (commandExecuter.targetNumber == TARGETNUMBER.SELF || commandExecuter.targetNumber == TARGETNUMBER.DUNGEONSELF || commandExecuter.targetNumber == TARGETNUMBER.NOSELF)
+            if (commandExecuter.targetNumber == TARGETNUMBER.SELF || commandExecuter.targetNumber == TARGETNUMBER.ONE || commandExecuter.targetNumber == TARGETNUMBER.NOSELF)
             {
                 commandTargets.Add(hero.stats);
             }

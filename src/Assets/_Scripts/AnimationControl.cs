@@ -201,7 +201,7 @@ public class AnimationControl : MonoBehaviour
                 else
                     UIManager.Instance.PopupAttackSpeech(BM.playableStats, BM.playableStats.ChaBUI.barPosition, BM.CmC.commandExecuter.job + "_Speech_Skill_" + BM.CmC.skill.skillName);
             }
-            else if (BM.CmC.attackType == ATTACKTYPE.ATTACK || BM.CmC.attackType == ATTACKTYPE.DAMAGEDEBUFF || BM.CmC.attackType == ATTACKTYPE.DEBUFF)
+            else if (BM.CmC.attackType == ATTACKTYPE.DAMAGE || BM.CmC.attackType == ATTACKTYPE.DAMAGEDEBUFF || BM.CmC.attackType == ATTACKTYPE.DEBUFF)
                 UIManager.Instance.PopupAttackSpeech(BM.playableStats, BM.playableStats.ChaBUI.barPosition, string.Empty);
             else if (BM.CmC.attackType == ATTACKTYPE.HEAL || BM.CmC.attackType == ATTACKTYPE.HEALBUFF)
             {

@@ -41,17 +41,17 @@ public class IS_Obstacle : InteractiveStuff {
         int originNum = 0;
         switch(direction)
         {
-            case (int)DIR._N:
-                originNum = (int)DIR._S;
+            case (int)DUNGEONDIR.NORTH:
+                originNum = (int)DUNGEONDIR.SOUTH;
                 break;
-            case (int)DIR._S:
-                originNum = (int)DIR._N;
+            case (int)DUNGEONDIR.SOUTH:
+                originNum = (int)DUNGEONDIR.NORTH;
                 break;
-            case (int)DIR._W:
-                originNum = (int)DIR._E;
+            case (int)DUNGEONDIR.WEST:
+                originNum = (int)DUNGEONDIR.EAST;
                 break;
-            case (int)DIR._E:
-                originNum = (int)DIR._W;
+            case (int)DUNGEONDIR.EAST:
+                originNum = (int)DUNGEONDIR.WEST;
                 break;
         }
         DM.playerRoom.passage.room[direction].passage.blocked[originNum] = false;

@@ -72,7 +72,7 @@ public class IS_Portal : InteractiveStuff
             button.gameObject.SetActive(false);
             DM.playerRoom.SetEventBool(true);
             
-            DM.MovePlayer((int)DIR._S, start, goal, DM.playerRoom.passage.connectedRoom);
+            DM.MovePlayer((int)DUNGEONDIR.SOUTH, start, goal, DM.playerRoom.passage.connectedRoom);
             yield return new WaitForSeconds(0.5f);
             PlayMoveSound();
             if (staminaCost != 0)
@@ -141,10 +141,10 @@ public class IS_Portal : InteractiveStuff
                     enableRooms.Add(DM.rooms[i]);
             }
             enableRooms.Remove(room);
-            enableRooms.Remove(room.passage.room[(int)DIR._N]);
-            enableRooms.Remove(room.passage.room[(int)DIR._S]);
-            enableRooms.Remove(room.passage.room[(int)DIR._E]);
-            enableRooms.Remove(room.passage.room[(int)DIR._W]);
+            enableRooms.Remove(room.passage.room[(int)DUNGEONDIR.NORTH]);
+            enableRooms.Remove(room.passage.room[(int)DUNGEONDIR.SOUTH]);
+            enableRooms.Remove(room.passage.room[(int)DUNGEONDIR.EAST]);
+            enableRooms.Remove(room.passage.room[(int)DUNGEONDIR.WEST]);
             if (enableRooms.Count > 0)
             {
                 DungeonRoom otherRoom = enableRooms[Random.Range(0, enableRooms.Count)];

@@ -473,7 +473,7 @@ public class CharacterStats : MonoBehaviour
 			if (deals[i].cha != null && deals[i].amount != 0)
 			{
 				CharacterStats dealer = deals[i].cha;
-				bool isPlayerSide = dealer.race == RACE.HERO || (dealer.race == RACE.SUMMON && dealer.summonMaker.race == RACE.HERO) || dealer.job == JOB.FAMILIAR;
+				bool isPlayerSide = dealer.race == RACE.HUMAN || (dealer.race == RACE.SUMMON && dealer.summonMaker.race == RACE.HUMAN) || dealer.job == JOB.FAMILIAR;
 
 				switch (deals[i].param)
 				{
@@ -520,7 +520,7 @@ public class CharacterStats : MonoBehaviour
 							{
 								dealer.SetRecord("MaxDamage", deals[i].amount, true);
 							}
-							if (race != RACE.HERO && isPlayerSide)
+							if (race != RACE.HUMAN && isPlayerSide)
 							{
 								GM.SetGameRecord("DealtDamage", dealt, false);
 								if (GM.GetGameRecord("MaxDamage") < deals[i].amount)
@@ -566,8 +566,8 @@ public class CharacterStats : MonoBehaviour
 
 			if (weakPointKey != string.Empty)
 			{
-				UIManager.Instance.PopupNumber(Localization.Get("WeakPoint", true) + "!(" + Localization.Get(weakPointKey, true) + ")", barTrans, TEXTCOLOR.VIOLET, 3, weakPointKey, true);
-				if (weakMaker != null && weakMaker.race == RACE.HERO)
+				UIManager.Instance.PopupNumber(Localization.Get("WeakPoint", true) + "!(" + Localization.Get(weakPointKey, true) + ")", barTrans, TEXTCOLOR.PURPLE, 3, weakPointKey, true);
+				if (weakMaker != null && weakMaker.race == RACE.HUMAN)
 				{
 					GM.SetGameRecord("WeakPointHitted", 1, false);
 				}
@@ -596,7 +596,7 @@ public class CharacterStats : MonoBehaviour
 					}
 				}
 
-				if (race == RACE.HERO)
+				if (race == RACE.HUMAN)
 				{
 					GM.SetGameRecord("GotDamage", Mathf.Abs(totalHP), false);
 				}
@@ -650,7 +650,7 @@ public class CharacterStats : MonoBehaviour
 
 		if (wasCritical)
 		{
-			if (race == RACE.HERO)
+			if (race == RACE.HUMAN)
 			{
 				GM.SetGameRecord("GotCritical", 1, false);
 			}
@@ -1196,7 +1196,7 @@ public class CharacterStats : MonoBehaviour
 				executer.SetActionEvent(ACTOR.Self, true, HAPPEN.Critical, CATEGORY.NONE);
 				SetActionEvent(ACTOR.Self, false, HAPPEN.Critical, CATEGORY.NONE);
 
-				if (executer.race == RACE.HERO || (executer.race == RACE.SUMMON && executer.summonMaker.race == RACE.HERO) || executer.job == JOB.FAMILIAR)
+				if (executer.race == RACE.HUMAN || (executer.race == RACE.SUMMON && executer.summonMaker.race == RACE.HUMAN) || executer.job == JOB.FAMILIAR)
 				{
 					GM.SetGameRecord("DealtCritical", 1, false);
 					executer.SetRecord("DealtCritical", 1, false);
@@ -1213,7 +1213,7 @@ public class CharacterStats : MonoBehaviour
 					}
 				}
 
-				if (finalDamage > 0 && race == RACE.HERO)
+				if (finalDamage > 0 && race == RACE.HUMAN)
 				{
 					UIManager.Instance.PopupHitSpeech(this, ChaBUI.barPosition, true);
 				}
@@ -1557,7 +1557,7 @@ public class CharacterStats : MonoBehaviour
 	public float ApplyPassiveWhenCalHit(List<PassiveData> list)
 	{
 		float bonus = 0f;
-		if (race != RACE.HERO)
+		if (race != RACE.HUMAN)
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
@@ -1657,7 +1657,7 @@ public class CharacterStats : MonoBehaviour
 
 		// 후열 보정
 		float positionPenalty = 0f;
-		if (cha_Position == CHA_POSITION.BACKLINE && size != SIZE.LARGE && race != RACE.HERO)
+		if (cha_Position == CHA_POSITION.BACKLINE && size != SIZE.LARGE && race != RACE.HUMAN)
 		{
 			if (CmC.targetRange == TARGETRANGE.MELEE)
 			{
@@ -1891,7 +1891,7 @@ public class CharacterStats : MonoBehaviour
 							}
 							if (buffs[i].category == CATEGORY.POISON && buffs[i].duration > 0)
 							{
-								if (race == RACE.HERO)
+								if (race == RACE.HUMAN)
 								{
 									UIManager.Instance.PopupNumber(Localization.Get("Duration_" + buffs[i].category.ToString(), true) + " " + buffs[i].duration + " " + Localization.Get("Turn", true), targets[j].ChaBUI.barPosition.transform, TEXTCOLOR.RED, 3, string.Empty, false);
 								}
@@ -2009,7 +2009,7 @@ public class CharacterStats : MonoBehaviour
 				result.Add(cha);
 				break;
 			case TARGETRANGE.RANGED:
-				if (cha.race == RACE.HERO)
+				if (cha.race == RACE.HUMAN)
 				{
 					for (int i = 0; i < enemies.Count; i++)
 					{
@@ -2031,7 +2031,7 @@ public class CharacterStats : MonoBehaviour
 				}
 				break;
 			case TARGETRANGE.FRIENDLY:
-				if (cha.race == RACE.HERO)
+				if (cha.race == RACE.HUMAN)
 				{
 					for (int i = 0; i < players.Count; i++)
 					{
@@ -2615,7 +2615,7 @@ public class CharacterStats : MonoBehaviour
 			resist.Add(data.levelUp.resist, false);
 		}
 
-		if (race != RACE.HERO)
+		if (race != RACE.HUMAN)
 		{
 			switch (GM.difficulty)
 			{
@@ -2670,13 +2670,13 @@ public class CharacterStats : MonoBehaviour
 				break;
 			case "DealtDamage":
 			case "Healed":
-				if (GM.gameFlow == GameFlow.Battle && race == RACE.HERO)
+				if (GM.gameFlow == GameFlow.Battle && race == RACE.HUMAN)
 				{
 					RecordManager.Instance.AddStats(job.ToString() + "_" + key, value);
 				}
 				break;
 			case "KilledMonster":
-				if (race == RACE.HERO)
+				if (race == RACE.HUMAN)
 				{
 					RecordManager.Instance.AddStats(job.ToString() + "_" + key, value);
 				}

@@ -199,7 +199,7 @@ public class GameManager : MonoBehaviour
 		hasInvokerDLC = RecordManager.Instance.CheckDLCInstalled();
 	}
 
-	public void ChangeScene(string sceneName, bool isLoading, bool isAutoSaveWhileLoad, bool isFadeIn)
+	public void ChangeScene(string sceneName, bool isLoading = false, bool isAutoSaveWhileLoad = true, bool isFadeIn = true)
 	{
 		StartCoroutine(IE_ChangeScene(sceneName, isLoading, isAutoSaveWhileLoad, isFadeIn));
 	}
@@ -565,7 +565,7 @@ public class GameManager : MonoBehaviour
 	{
 		stats.ApplyCharacterDB(data);
 
-		if(stats.race == RACE.ally)
+		if(stats.race == RACE.HUMAN)
 		{
 			IM.CalculateEquippedStat(stats);
 		}
@@ -585,7 +585,7 @@ public class GameManager : MonoBehaviour
 				}
 				else
 				{
-					if (stats.passives[i].passiveRange == TARGETRANGE.SELF)
+					if (stats.passives[i].passiveRange == TARGETRANGE.MELEE)
 					{
 						stats.passives[i].ApplyAttributes(stats);
 					}
@@ -613,14 +613,14 @@ public class GameManager : MonoBehaviour
 			switch (questEvent.passive.passiveRange)
 			{
 				case TARGETRANGE.RANGED:
-					if (stats.race != RACE.ally && stats.race != RACE.SUMMON)
+					if (stats.race != RACE.HUMAN && stats.race != RACE.SUMMON)
 					{
 						questEvent.passive.ApplyAttributes(stats);
 					}
 					break;
 
 				case TARGETRANGE.FRIENDLY:
-					if (stats.race == RACE.ally)
+					if (stats.race == RACE.HUMAN)
 					{
 						questEvent.passive.ApplyAttributes(stats);
 					}
@@ -2016,7 +2016,7 @@ public class GameManager : MonoBehaviour
 		return 0;
 	}
 
-	public void AdjustSwitch(string key, bool isDone)
+	public void AdjustSwitch(string key, bool isDone = true)
 	{
 		Switches sw = ReturnSwitch(key);
 
@@ -2082,7 +2082,7 @@ public class GameManager : MonoBehaviour
 		return null;
 	}
 
-	public bool CheckSwitchConditions(string key, bool isDone)
+	public bool CheckSwitchConditions(string key, bool isDone = true)
 	{
 		Switches sw = ReturnSwitch(key);
 
@@ -2318,7 +2318,7 @@ public class GameManager : MonoBehaviour
 		{
 			if (CmC.projectile == null)
 			{
-				if (cha.race == RACE.ally)
+				if (cha.race == RACE.HUMAN)
 				{
 					projectileObj = Singleton<ObjectPool>.Instance.PopFromPool(cha.ChaAni.projectile[cha.job.GetHashCode()]);
 				}

@@ -524,7 +524,7 @@ public class InteractiveStuff : MonoBehaviour
 
         if (isNocturnal)
         {
-            if (GM.gameTime == TIMEZONE.DAY)
+            if (GM.gameTime == GameTime.Day)
             {
                 return false;
             }

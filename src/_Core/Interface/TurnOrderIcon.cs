@@ -16,7 +16,7 @@ public class TurnOrderIcon : MonoBehaviour
         {
 			this.icon.spriteName = "Portrait_" + this.cha.characterName;
 		}
-		if (this.cha.race == RaceTag.UMBRA)
+		if (this.cha.race == RACE.HUMAN)
         {
 			this.border.color = Color.white;
 			this.icon.flip = UIBasicSprite.Flip.Nothing;

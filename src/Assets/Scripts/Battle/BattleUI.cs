@@ -137,7 +137,7 @@ public class BattleUI : MonoBehaviour {
             cha.ChaBUI.HPbar.turnIcon[i] = Instantiate(turnIcon, cha.ChaBUI.HPbar.turnGrid.transform) as GameObject;
         }
 
-        if (cha.race != RACE.PLAYABLE)
+        if (cha.race != RACE.HUMAN)
         {
             if (cha.ChaBUI.HPbar.mpBar != null) { cha.ChaBUI.HPbar.mpBar.gameObject.SetActive(false); }
             cha.ChaBUI.HPbar.selectLight.bottomAnchor.absolute = -14;
@@ -148,7 +148,7 @@ public class BattleUI : MonoBehaviour {
         StartCoroutine(AdjustDamageBar(cha));
         StartCoroutine(AdjustHealBar(cha));
 
-        if (cha.race != RACE.PLAYABLE || cha.job == JOB.FAMILIAR)
+        if (cha.race != RACE.HUMAN || cha.job == JOB.FAMILIAR)
         {
             cha.ChaBUI.HPbar.conditionIcon.gameObject.SetActive(false);
         }
@@ -181,7 +181,7 @@ public class BattleUI : MonoBehaviour {
         clickedStats = cha;
 
         CharacterInspector chaInspector;
-        if (cha.race == RACE.PLAYABLE)
+        if (cha.race == RACE.HUMAN)
         {
             chaInspector = this.chaInspector;
         }
@@ -386,7 +386,7 @@ public class BattleUI : MonoBehaviour {
 
     public void ShowPlayableEffect()
     {
-        if (clickedStats.race == RACE.PLAYABLE)
+        if (clickedStats.race == RACE.HUMAN)
         {
             selectEffectA.SetActive(true);
             selectEffectB.SetActive(false);
@@ -443,7 +443,7 @@ public class BattleUI : MonoBehaviour {
     //ターゲットレンジが指定された際のカバー絵を呼び出す。
     public void CoverGradientBlack()
     {
-        if (BM.CmC.targetRange == TARGETRANGE.ENEMY || BM.CmC.targetRange == TARGETRANGE.RANGED)
+        if (BM.CmC.targetRange == TARGETRANGE.MELEE || BM.CmC.targetRange == TARGETRANGE.RANGED)
         {
             coverGradientBlackR.gameObject.SetActive(true);
         }
@@ -639,7 +639,7 @@ public class BattleUI : MonoBehaviour {
                     chaOrder o = new chaOrder();
                     o.cha = BM.turnList[i];
                     o.speed = o.cha.status.speed;
-                    if (BM.turnList[i].race != RACE.PLAYABLE)
+                    if (BM.turnList[i].race != RACE.HUMAN)
                     {
                         if (o.cha.actionPoint - j < o.cha.maxActionPoint)
                         {
@@ -731,7 +731,7 @@ public class BattleUI : MonoBehaviour {
 
             for (int i = 0; i < charaList.Count; i++)
             {
-                if (charaList[i].race == RACE.PLAYABLE)
+                if (charaList[i].race == RACE.HUMAN)
                 {
                     UIManager.Instance.SetNavigation(charaList[i].ChaBUI.HPbar.conditionIcon.gameObject, false);
                     return;
@@ -857,7 +857,7 @@ public class BattleUI : MonoBehaviour {
 
         if (BM.CmC != null)
         {
-            if (BM.CmC.targetRange == TARGETRANGE.ENEMY || BM.CmC.targetRange == TARGETRANGE.RANGED)
+            if (BM.CmC.targetRange == TARGETRANGE.MELEE || BM.CmC.targetRange == TARGETRANGE.RANGED)
             {
                 coverGradientBlackL.gameObject.SetActive(false);
 

@@ -92,7 +92,7 @@ public class QuestData : ScriptableObject
             }
         }
     }
-    public Color ReturnLabelColor(bool isDone)
+    public Color ReturnLabelColor(bool isDone = false)
     {
         if (isDone == true)
             return Color.gray;
@@ -118,7 +118,7 @@ public class QuestData : ScriptableObject
             return Color.red;
         }
     }
-    public string GetQuestIconName(bool isIcon)
+    public string GetQuestIconName(bool isIcon = true)
     {
         if (isIcon) //icon
         {

@@ -206,7 +206,7 @@ public class TownManager : Singleton<TownManager>
 
             RegisterTavernHeroes(upgrade.tavern_hero[GM.level.tavern]);
 
-            if (GM.playingQuest.type == QUESTTYPE.MSQ)
+            if (GM.playingQuest.type == QUESTTYPE.MAIN)
             {
                 for (int i = 0; i < GM.switches.Count; i++)
                 {

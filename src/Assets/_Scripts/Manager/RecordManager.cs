@@ -224,7 +224,7 @@ public class RecordManager : MonoBehaviour {
         }
     }
 
-    public void AddStats(string key, int i) {
+    public void AddStats(string key, int i = 1) {
         Stats k = stats.Find(x => x.key == key);
         if (k != null) {
             k.value += i;

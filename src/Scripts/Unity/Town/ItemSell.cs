@@ -29,7 +29,7 @@ public class ItemSell : MonoBehaviour {
             UIManager.Instance.SetNavigation(lastHoveredObj, false);
         }
     }
-    public void OpenItemSellWindow(OwnItem item, bool isSell)
+    public void OpenItemSellWindow(OwnItem item, bool isSell = false)
     {
         lastHoveredObj = UICamera.hoveredObject;
 
@@ -202,7 +202,7 @@ public class ItemSell : MonoBehaviour {
             if (craftSlot.data.materials.Find(x => x.item.name.Contains("Token_")).item == null)
             {
                 RecordManager.Instance.AddStats("SUM_Crafted", 1);
-                if (craftSlot.data.itemRarity >= ITEMRARETY.UNIQUE)
+                if (craftSlot.data.itemRarity >= RARITY.LEGENDARY)
                 {
                     RecordManager.Instance.UnlockAchievement(RecordManager.AchievementID.TOWN_CraftLegendaryItem);
                 }

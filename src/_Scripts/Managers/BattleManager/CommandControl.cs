@@ -128,7 +128,7 @@ public class CommandControl
 
         if (GameManager.Instance.gameFlow == GameFlow.Battle)
         {
-            if (commandExecuter.race == RACE.PLAYER)
+            if (commandExecuter.race == RACE.HUMAN)
             {
                 float adj = 0;
                 foreach (CharacterStats cha in BattleManager.Instance.playerList)
@@ -212,15 +212,15 @@ public class CommandControl
         if(targetRace != RACE.NONE && cha.race != targetRace) { return false; }
         if(cha.CheckComa() && !dispels.Contains(CATEGORY.COMA)) { return false; }
 
-        if(playableCha.race == RACE.PLAYER && !playableCha.confused)
+        if(playableCha.race == RACE.HUMAN && !playableCha.confused)
         {
-            if(targetRange == TARGETRANGE.NONE || targetRange == TARGETRANGE.RANGED)
+            if(targetRange == TARGETRANGE.MELEE || targetRange == TARGETRANGE.RANGED)
             {
-                if(cha.race == RACE.PLAYER)
+                if(cha.race == RACE.HUMAN)
                 { return false; }
             }
         }
-        if(playableCha.race == RACE.PLAYER || playableCha.race == RACE.SUMMON)
+        if(playableCha.race == RACE.HUMAN || playableCha.race == RACE.SUMMON)
         {
             if (targetRange == TARGETRANGE.FRIENDLY)
             {
@@ -231,7 +231,7 @@ public class CommandControl
                 }
                 else
                 {
-                    if (cha.race != RACE.PLAYER)
+                    if (cha.race != RACE.HUMAN)
                     {
                         return false;
                     }

@@ -384,7 +384,7 @@ public class SkillParameter : MonoBehaviour
             return false;
         }
         //MP
-        if (GetCostMP(cha) != 0 && GetCostMP(cha) > cha.MP && cha.race == RACE.PLAYER)
+        if (GetCostMP(cha) != 0 && GetCostMP(cha) > cha.MP && cha.race == RACE.HUMAN)
         {
             if (button != null)
             {
@@ -421,7 +421,7 @@ public class SkillParameter : MonoBehaviour
         }
 
         //その他条件
-        if (isShieldSkill && cha.race == RACE.PLAYER)
+        if (isShieldSkill && cha.race == RACE.HUMAN)
         {
             if (cha.equippedItem[1].data == null || cha.equippedItem[1].data.offhandType != OFFHANDTYPE.SHIELD)
             {

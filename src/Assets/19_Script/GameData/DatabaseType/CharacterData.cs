@@ -90,7 +90,7 @@ public class CharacterData : ScriptableObject
     [Header("<ETC>")]
     public bool isBoss;    
     public List<REGION> regions;
-    public AttackElement attackElement;
+    public ELEMENT attackElement;
 
     //--------------------------
     [System.Serializable]

@@ -36,7 +36,7 @@ public class ItemData : ScriptableObject
     public Drop drop;
 
     [Header("<ETC>")]
-    public AttackElement attackElement;
+    public ELEMENT attackElement;
 
     //--------------------
     [System.Serializable]
@@ -137,9 +137,9 @@ public class ItemData : ScriptableObject
 
         for (int i = 0; i < ItemManager.Instance.itemDB.Count; i++)
         {
-            if (this.itemType == ITEMTYPE.MATERIAL || this.itemType == ITEMTYPE.NULL)
+            if (this.itemType == ITEMTYPE.MATERIAL || this.itemType == ITEMTYPE.NONE)
             {
-                if (ItemManager.Instance.itemDB[i].itemType == ITEMTYPE.MATERIAL || ItemManager.Instance.itemDB[i].itemType == ITEMTYPE.NULL)
+                if (ItemManager.Instance.itemDB[i].itemType == ITEMTYPE.MATERIAL || ItemManager.Instance.itemDB[i].itemType == ITEMTYPE.NONE)
                 {
                     tempItemDB.Add(ItemManager.Instance.itemDB[i]);
                     tempDropChance.Add(ItemManager.Instance.itemDB[i].drop.chance);

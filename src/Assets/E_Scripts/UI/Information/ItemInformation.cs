@@ -114,7 +114,7 @@ public class ItemInformation : MonoBehaviour
         {
             subType.text = Localization.Get(itemData.clothesType.ToString());
         }
-        if (itemData.accessoryType != ACCESSORYTYPE.Non)
+        if (itemData.accessoryType != ACCESSORYTYPE.NONE)
         {
             subType.text = Localization.Get(itemData.accessoryType.ToString());
         }
@@ -132,7 +132,7 @@ public class ItemInformation : MonoBehaviour
             note.text = Localization.Get("Token_Note");
         }
 
-        if (itemData.exclusiveJob != HEROJOB.Non)
+        if (itemData.exclusiveJob != JOB.NONE)
         {
             job.text = "[FF2200]" + Localization.Get(itemData.exclusiveJob.ToString()) + " " + Localization.Get("JobOnly");
         }
@@ -291,7 +291,7 @@ public class ItemInformation : MonoBehaviour
         {
             subType.text = Localization.Get(itemData.clothesType.ToString());
         }
-        if (itemData.accessoryType != ACCESSORYTYPE.Non)
+        if (itemData.accessoryType != ACCESSORYTYPE.NONE)
         {
             subType.text = Localization.Get(itemData.accessoryType.ToString());
         }
@@ -302,7 +302,7 @@ public class ItemInformation : MonoBehaviour
 
         note.text = string.Empty;
 
-        if (itemData.exclusiveJob != HEROJOB.Non)
+        if (itemData.exclusiveJob != JOB.NONE)
         {
             job.text = "[FF2200]" + Localization.Get(itemData.exclusiveJob.ToString()) + " " + Localization.Get("JobOnly");
         }

@@ -55,7 +55,7 @@ public class CharacterBattleUI : MonoBehaviour
 		}
 		if (BM.playerPhase == PLAYERPHASE.TARGET && BM.CmC.CheckClickable(stats, BM.playableStats))
 		{
-			if (BM.CmC.targetRange == TARGETRANGE.SINGLE || BM.CmC.targetRange == TARGETRANGE.RANGED)
+			if (BM.CmC.targetRange == TARGETRANGE.MELEE || BM.CmC.targetRange == TARGETRANGE.RANGED)
 			{
 				if (stats.race != RACE.HUMAN)
 				{

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 public class PassiveData : ScriptableObject
 {
     public PASSIVETYPE passiveType;
-    public TRAIT traitType;
+    public TRAITTYPE traitType;
 
     [HeaderAttribute("<Attribute>")]
     public float adjHPper;

@@ -62,7 +62,7 @@ public class TraitSlot : MonoBehaviour
 
 			if(UIManager.Instance.selectedHero.stats.level >= 5)
 			{
-				if(UIManager.Instance.selectedHero.stats.passives.Find(x => x.traitType != TRAIT.NONE) == null)
+				if(UIManager.Instance.selectedHero.stats.passives.Find(x => x.traitType != TRAITTYPE.NONE) == null)
 				{
 					RecordManager.Instance.UnlockAchievement(RecordManager.AchievementID.HERO_CleanSlate);
 				}

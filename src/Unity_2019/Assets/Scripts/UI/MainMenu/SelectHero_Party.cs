@@ -111,7 +111,7 @@ public class SelectHero_Party : SelectHero
         SwitchSelectionMode(false, null);
     }
 
-    public void SwitchSelectionMode(bool isSelection, SelectHeroSlot_Party heroSlot)
+    public void SwitchSelectionMode(bool isSelection, SelectHeroSlot_Party heroSlot = null)
     {
         arrow.enabled = isSelection;
 

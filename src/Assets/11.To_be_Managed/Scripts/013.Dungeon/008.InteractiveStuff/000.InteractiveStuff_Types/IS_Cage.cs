@@ -70,7 +70,7 @@ public class IS_Cage : InteractiveStuff
 			}
 			UM.merchantSpeech += PopupByeSpeech;
 		}
-		else if (cha.race == Race.HERO)
+		else if (cha.race == RACE.HUMAN)
 		{
 			UM.PopupReactionSpeech (cha, cha.ChaBUI.barPosition.transform, "Rescued", true);
 			yield return new WaitForSeconds (1.5f);

@@ -15,7 +15,7 @@ public class ItemSlotIcon : ItemIcon
         if (isOver)
         {
             itemInfo.SetItemInfo(slot.item.data, slot.item.quantity, this);
-            if (slot.CheckIsEquipSlot() == false && inventory.JudgeOptional() && UM.selectFunction.linkedSlot != null && UM.selectFunction.linkedSlot.item.data != null && UM.inventory.openedTab != INVENTORYTAB.Item)
+            if (slot.CheckIsEquipSlot() == false && inventory.JudgeOptional() && UM.selectFunction.linkedSlot != null && UM.selectFunction.linkedSlot.item.data != null && UM.inventory.openedTab != ITEMTYPE.CONSUMABLE)
             {
                 inventory.ShowChangingItem(UM.selectFunction.linkedSlot.item.data);
             }
@@ -100,7 +100,7 @@ public class ItemSlotIcon : ItemIcon
         {
             if (this.forbid.enabled == false)
             {
-                if (UM.inventory.openedTab == INVENTORYTAB.Item)
+                if (UM.inventory.openedTab == ITEMTYPE.CONSUMABLE)
                 {
                     if(GameManager.Instance.gameFlow == GameFlow.Battle)
                     {

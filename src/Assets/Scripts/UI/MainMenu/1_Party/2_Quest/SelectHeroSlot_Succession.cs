@@ -9,7 +9,7 @@ public class SelectHeroSlot_Succession : SelectHeroSlot
 	public SelectHero_Succession selectHero;
 	public Transform bubbleTrans;
 
-	public override void Initialize(HeroControl heroCon, ItemSlot slot)
+	public override void Initialize(HeroControl heroCon, ItemSlot slot = null)
 	{
 		base.Initialize(heroCon, slot);
 

@@ -1,0 +1,56 @@
+// The host's part of the engine: starts the player on a data folder, builds scenes, runs frames, passes clicks.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class GameHost
+{
+	public const float FrameTime = 1f / 30f;
+
+	public static bool Quit => Engine.QuitRequested;
+	public static string Scene => SceneManager.GetActiveScene().name;
+
+	public static void Start(string dataFolder)
+	{
+		Engine.Reset();
+		Application.persistentDataPath = dataFolder;
+		Directory.CreateDirectory(dataFolder);
+		Engine.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		Engine.SceneBuilder = Scenes.Build;
+		Engine.LoadFirstScene("Title");
+		Engine.Step(FrameTime);
+	}
+
+	public static void Wait(float seconds) => Engine.Run(seconds, FrameTime);
+
+	/// <summary>The active object of that name, or of that path ("Parent/Child").</summary>
+	public static GameObject Find(string name) =>
+		Engine.Objects.FirstOrDefault(g => g.activeInHierarchy && (g.name == name || PathOf(g).EndsWith("/" + name)));
+
+	static string PathOf(GameObject g) => g.transform.parent == null ? "/" + g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
+
+	/// <summary>A mouse click on that object, as NGUI's camera sends it; then one frame.</summary>
+	public static bool Click(string name)
+	{
+		GameObject target = Find(name);
+		if (target == null) return false;
+		Input.PressKey(KeyCode.Mouse0);
+		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		Engine.Step(FrameTime);
+		Input.ReleaseKey(KeyCode.Mouse0);
+		return true;
+	}
+
+	/// <summary>The active scene, and the text of every active label with its object's name.</summary>
+	public static string Show()
+	{
+		var text = new StringBuilder("scene: " + Scene + "\n");
+		foreach (GameObject g in Engine.Objects.Where(g => g.activeInHierarchy))
+			foreach (UILabel label in g.GetComponents<UILabel>())
+				if (label.enabled && !string.IsNullOrEmpty(label.text)) text.Append("  " + g.name + ": " + label.text.Replace("\n", " / ") + "\n");
+		return text.ToString();
+	}
+}

@@ -1,0 +1,42 @@
+// The host program: does what Unity does for the game. It sets the data folder, builds the first scene,
+// runs the frames, and reads typed commands: click NAME, wait SECONDS, show, quit.
+using System;
+using System.IO;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".fragmented-pixel-dungeon");
+		for (int i = 0; i + 1 < args.Length; i++)
+			if (args[i] == "--data") data = args[i + 1];
+
+		GameHost.Start(data);
+		string line;
+		while (!GameHost.Quit && (line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(' ', 2);
+			string arg = words.Length > 1 ? words[1].Trim() : "";
+			switch (words[0])
+			{
+				case "click":
+					if (!GameHost.Click(arg)) Console.WriteLine("no active object named " + arg);
+					break;
+				case "wait":
+					GameHost.Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+					break;
+				case "show":
+					Console.Write(GameHost.Show());
+					break;
+				case "quit":
+					return 0;
+				case "":
+					break;
+				default:
+					Console.WriteLine("commands: click NAME, wait SECONDS, show, quit");
+					break;
+			}
+		}
+		return 0;
+	}
+}

@@ -1,0 +1,180 @@
+// Enums of the battle system (skills, buffs, targets, turns).
+
+public enum ATTACKTYPE { DAMAGE, HEAL, BUFF, DEBUFF, DAMAGEDEBUFF, HEALBUFF, MERGE }
+
+public enum ELEMENT
+{
+	NONE,
+	PHYSICAL,
+	FIRE,
+	ICE,
+	LIGHTNING,
+	LIGHT,
+	DARK,
+	RADIATION,
+	HEAL
+}
+
+public enum TARGETRANGE { MELEE, RANGED, FRIENDLY, ALL }
+
+public enum TARGETNUMBER
+{
+	ONE,
+	SELF,
+	NOSELF,
+	ONELINE,
+	FRONTLINE,
+	BACKLINE,
+	PIERCE,
+	ALL,
+	RANDOM,
+	RANDOMONE
+}
+
+public enum SKILLPOSITION { FRONTONLY = 1, BACKONLY }
+
+public enum SUMMONTYPE { MONSTER = 1, FAMILIAR, CHANGE, REVIVE, JUDGMENT, POLLUTE }
+
+public enum PARAMETER { HP, MP, ARMOR, SPEED, GOLD, DAMAGE }
+
+public enum COMMAND { ATTACK, SKILL, DEFENSE, ULTIMATE }
+
+public enum COST
+{
+	HP,
+	MP,
+	ARMOR,
+	COOLDOWN,
+	ULTIMATE,
+	FRONT,
+	BACK,
+	TARGET,
+	BANNED
+}
+
+public enum BATTLEPHASE
+{
+	BATTLEENTER,
+	TURNSTART,
+	PLAYERTURN,
+	ENEMYTURN,
+	TURNEND,
+	BATTLEEND
+}
+
+public enum PLAYERPHASE { NONE, WAIT, TARGET, EXECUTE }
+
+public enum CHA_POSITION { FRONTLINE, BACKLINE }
+
+public enum CHA_STATE { NONE, PLAYYET, PLAYABLE, PLAYDONE, DEAD }
+
+public enum CATEGORY
+{
+	NONE,
+	BUFF,
+	STUN,
+	BLEED,
+	POISON,
+	BURN,
+	FROSTBITE,
+	ELECTROCUTE,
+	BLIND,
+	UNCLEAN,
+	DEBUFF,
+	MESMERIZE,
+	COMA
+}
+
+public enum BUFFTYPE
+{
+	NONE,
+	DECOY,
+	SECURED,
+	HOT,
+	INCREASE,
+	ENCHANT,
+	SHIELD,
+	LASTSTAND,
+	TOTALIZE,
+	STANCE,
+	SERENITY,
+	CHASER,
+	CHANNELING,
+	DEATHRATTLE
+}
+
+public enum DEBUFFTYPE
+{
+	NONE,
+	FREEZE,
+	DETONATOR,
+	DOT,
+	DECREASE,
+	MISFORTUNE,
+	CONFUSE,
+	EXPOSED,
+	STIGMA
+}
+
+public enum DURATIONTYPE { ENDOFTURN, STARTOFACTION, AFTERACTION, PERMANENT, BATTLE }
+
+public enum OVERLAPTYPE { NONE, UNIQUE, INDIVIDUAL, STACK, BUFFTYPE, NOOVERLAP }
+
+public enum BuffLinkType { NONE, MOTHER, CHILD, FREIND }
+
+public enum ACTOR { Self, Friend, Enemy }
+
+public enum HAPPEN
+{
+	Damage,
+	Heal,
+	Critical,
+	Dodge,
+	Kill,
+	Revive,
+	Buff,
+	Harmful,
+	Freezed,
+	Decoy,
+	UseItem,
+	FirstTurn
+}
+
+public enum PASSIVETYPE
+{
+	BATTLESTART,
+	VICTORY,
+	DAYTIME,
+	EQUIPMENT,
+	CONCENTRATE,
+	REGEN,
+	RESURRECTION,
+	AVENGER,
+	HUNTER,
+	SNIPER,
+	SIZEMATTER,
+	EXECUTION,
+	OPPORTUNISM,
+	FELLINTO,
+	APPENDAGE,
+	ITEMHANDLE,
+	MANZOKUSANG,
+	BUFFEFFICIENCY,
+	CHANNELINGENHANCE,
+	COUNTERENHANCE,
+	INTERCEPT,
+	INVOKE,
+	SENSE
+}
+
+public enum FREQUENCY { NONE, PERTURN, PERBATTLE, PERTYPE }
+
+public enum SIZE { LARGE = 1 }
+
+// Amounts for Condition.AdjustCondition (an int): EAGER is set absolutely, the others adjust
+public static class CONDITION
+{
+	public const int BLUES = -15;
+	public const int DEMORALIZED = -10;
+	public const int EAGER = 125;
+}
