@@ -19,7 +19,7 @@ public static class GameHost
 		Application.persistentDataPath = dataFolder;
 		Directory.CreateDirectory(dataFolder);
 		Engine.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
-		Engine.SceneBuilder = Scenes.Build;
+		Engine.SceneBuilder = Scenes.Load;
 		Engine.LoadFirstScene("Title");
 		Engine.Step(FrameTime);
 	}

@@ -5,10 +5,13 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-	public static void Build(string name)
+	public static void Load(string name)
 	{
 		switch (name)
 		{
+			case "Title":
+				BuildTitle();
+				break;
 			default:
 				Debug.Log("no builder for scene " + name);
 				break;

@@ -1,0 +1,53 @@
+// The objects that the Title scene holds and that live on across scenes (DontDestroyOnLoad): the managers and the
+// game's interface, built once, as Unity loads them with the first scene.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static void BuildPersistent()
+	{
+		if (GameManager.Instance != null) return;
+
+		var itemManager = Build.Make<ItemManager>("ItemManager", null, false);
+		var ui = Build.Make<UIManager>("UIManager", null, false);
+		var gm = Build.Make<GameManager>("GameManager", null, false);
+		var record = Build.Make<RecordManager>("RecordManager", null, false);
+		var sound = Build.Make<SoundManager>("SoundManager", null, false);
+
+		BuildInterface(ui);
+		BuildSound(sound);
+		Content.Fill(gm, itemManager);
+
+		foreach (Component c in new Component[] { itemManager, ui, gm, record, sound }) c.gameObject.SetActive(true);
+	}
+
+	static void BuildInterface(UIManager ui)
+	{
+		Transform root = ui.gameUI.transform;
+		ui.blackOutTween.gameObject.AddComponent<UISprite>().alpha = 1f;
+		ui.inputBlock.SetActive(false);
+		ui.dialog.talkLabel.gameObject.AddComponent<TypewriterEffect>();
+		ui.confirm = Build.Make<Confirm>("Confirm", root, false);
+		ui.help = Build.Make<Help>("Help", root, false);
+		Build.Button(ui.help.gameObject, ui, "CloseWindowByButton", ui.help.gameObject);
+		ui.speechBubblePrefab = Build.Prefab<SpeechBubble>("SpeechBubble").gameObject;
+		GameObject number = Build.Prefab("PopupNumber");
+		number.AddComponent<UILabel>();
+		Build.Obj("Icon", number.transform).AddComponent<UISprite>();
+		ui.popupText.number = number;
+		BuildMainMenus(ui);
+	}
+
+	static void BuildSound(SoundManager sound)
+	{
+		for (int i = 0; i < 5; i++) sound.sounds.Add(Build.Obj("Sound" + i, sound.transform).AddComponent<AudioSource>());
+		sound.music = Build.Obj("Music", sound.transform).AddComponent<AudioSource>();
+		sound.voices.Add(Build.Obj("Voice", sound.transform).AddComponent<AudioSource>());
+		foreach (string key in new[] { "Title", "Town", "Dungeon_FOREST", "Battle", "Arena" })
+			sound.musicClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });
+		foreach (string key in new[] { "BattleLost", "ButtonClick" })
+			sound.soundClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });
+		sound.defaultVolumes.AddRange(new[] { 1f, 1f, 1f });
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using Xunit;
+
+public class TitleTests
+{
+	[Fact]
+	public void TitleShowsThreeEmptyProfilesAndQuitsAfterItsConfirm()
+	{
+		TestGame.StartTitle();
+		string screen = GameHost.Show();
+		Assert.Contains("scene: Title", screen);
+		Assert.Equal(3, screen.Split("New Game").Length - 1);
+		Assert.Equal(0f, UIManager.Instance.blackOutTween.GetComponent<UISprite>().alpha);
+
+		TestGame.Click("QuitButton");
+		Assert.Contains("warning: Quit the game?", GameHost.Show());
+		Assert.False(GameHost.Quit);
+		TestGame.Click("accept");
+		Assert.True(GameHost.Quit);
+		Assert.Equal(1, PlayerPrefs.GetInt("QuitGameSuccessfully"));
+	}
+}
