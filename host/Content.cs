@@ -13,5 +13,17 @@ public static partial class Content
 		OpeningQuest = Build.Data<QuestData>("Quest_Main_Opening");
 		TilaShield = Build.Data<ItemData>("TilaShield");
 		gm.invenSlot.AddRange(new[] { 14, 14, 14, 42 });
+		FillHeroes(gm, im);
+		FillDungeon(gm, im);
+		FillTown(gm, im);
+		FillBattle(gm, im);
+		FillMenus(gm, im);
 	}
+
+	// each area's content, in its own file
+	static partial void FillHeroes(GameManager gm, ItemManager im);
+	static partial void FillDungeon(GameManager gm, ItemManager im);
+	static partial void FillTown(GameManager gm, ItemManager im);
+	static partial void FillBattle(GameManager gm, ItemManager im);
+	static partial void FillMenus(GameManager gm, ItemManager im);
 }

@@ -37,6 +37,9 @@ public static partial class Scenes
 		Build.Obj("Icon", number.transform).AddComponent<UISprite>();
 		ui.popupText.number = number;
 		BuildMainMenus(ui);
+		BuildInterfaceTown(ui);
+		BuildInterfaceDungeon(ui);
+		BuildInterfaceBattle(ui);
 	}
 
 	static void BuildSound(SoundManager sound)
