@@ -1,14 +1,29 @@
-// Stand-in for UnityEngine.Animator: no clips; a trigger (at the animator's next update, as in Unity) or Play
-// enters the state of that name, each state lasting one second of game time; parameters are kept as set.
+// Stand-in for UnityEngine.Animator: a trigger (at the animator's next update, as in Unity) or Play enters the
+// state of that name; parameters are kept as set. A state lasts one second of game time unless the controller
+// has a clip of that name: then the clip's animation events are sent to the object at their times, and a clip
+// that does not loop returns to the controller's default state at its end.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class RuntimeAnimatorController : Object { }
+	public class RuntimeAnimatorController : Object
+	{
+		public string defaultState = "";
+		public List<AnimationClip> animationClips = new List<AnimationClip>();
+	}
 
 	public class AnimationClip : Object
 	{
 		public float length = 1f;
+		public bool isLooping;
+		public List<AnimationEvent> events = new List<AnimationEvent>();
+	}
+
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public string stringParameter;
 	}
 
 	public struct AnimatorClipInfo
@@ -24,7 +39,7 @@ namespace UnityEngine
 		public bool IsName(string name) => stateName == name;
 	}
 
-	public class Animator : Behaviour
+	public class Animator : MonoBehaviour
 	{
 		public RuntimeAnimatorController runtimeAnimatorController;
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
@@ -47,6 +62,21 @@ namespace UnityEngine
 			state = name;
 			stateOffset = normalizedTime;
 			stateStart = start;
+			fired = -1f;
+		}
+
+		float fired = -1f;
+		void Update()
+		{
+			Advance();
+			AnimationClip clip = runtimeAnimatorController == null ? null : runtimeAnimatorController.animationClips.Find(c => c.name == state);
+			if (clip == null) return;
+			string current = state;
+			float now = Elapsed();
+			foreach (AnimationEvent e in clip.events)
+				if (e.time > fired && e.time <= now && state == current) gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+			fired = now;
+			if (state == current && !clip.isLooping && now >= clip.length) Enter(runtimeAnimatorController.defaultState, 0f, Time.time);
 		}
 
 		void Advance()
