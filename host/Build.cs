@@ -60,6 +60,13 @@ public static class Build
 	/// object named after the field (windows start hidden, tweens stopped); recurses into [Serializable] holders.</summary>
 	public static void Wire(object holder, Transform parent, int depth = 0)
 	{
+		// a holder's window is the parent of its other parts, so they show and hide with it
+		FieldInfo window = holder is Component ? null : holder.GetType().GetField("window");
+		if (window != null && window.FieldType == typeof(GameObject) && !(window.GetValue(holder) is GameObject w && w))
+		{
+			window.SetValue(holder, Obj("window", parent, false));
+			parent = ((GameObject)window.GetValue(holder)).transform;
+		}
 		for (Type t = holder.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{

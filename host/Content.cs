@@ -12,6 +12,7 @@ public static partial class Content
 	{
 		OpeningQuest = Build.Data<QuestData>("Quest_Main_Opening");
 		TilaShield = Build.Data<ItemData>("TilaShield");
+		im.itemDB.Add(TilaShield);
 		gm.invenSlot.AddRange(new[] { 14, 14, 14, 42 });
 		FillHeroes(gm, im);
 		FillDungeon(gm, im);

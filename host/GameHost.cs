@@ -13,9 +13,11 @@ public static class GameHost
 	public static bool Quit => Engine.QuitRequested;
 	public static string Scene => SceneManager.GetActiveScene().name;
 
-	public static void Start(string dataFolder)
+	/// <summary>Starts the player; a seed makes its random rolls repeat (the tests give one).</summary>
+	public static void Start(string dataFolder, int? seed = null)
 	{
 		Engine.Reset();
+		UnityEngine.Random.InitState(seed ?? Environment.TickCount);
 		Application.persistentDataPath = dataFolder;
 		Directory.CreateDirectory(dataFolder);
 		Engine.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -32,15 +34,33 @@ public static class GameHost
 
 	static string PathOf(GameObject g) => g.transform.parent == null ? "/" + g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
-	/// <summary>A mouse click on that object, as NGUI's camera sends it; then one frame.</summary>
+	/// <summary>A mouse click on that object, as NGUI's camera sends it (and OnMouseOver, OnMouseDown to a 2D collider in the world); then one frame.</summary>
 	public static bool Click(string name)
 	{
 		GameObject target = Find(name);
 		if (target == null) return false;
 		Input.PressKey(KeyCode.Mouse0);
 		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		if (target.GetComponent<Collider2D>() is Collider2D body && body.enabled)
+		{
+			target.SendMessage("OnMouseOver", SendMessageOptions.DontRequireReceiver);
+			target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+		}
 		Engine.Step(FrameTime);
 		Input.ReleaseKey(KeyCode.Mouse0);
+		return true;
+	}
+
+	/// <summary>The mouse button held down on that object for some seconds (NGUI's OnPress), then released.</summary>
+	public static bool Press(string name, float seconds)
+	{
+		GameObject target = Find(name);
+		if (target == null) return false;
+		Input.PressKey(KeyCode.Mouse0);
+		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		Wait(seconds);
+		Input.ReleaseKey(KeyCode.Mouse0);
+		if (target.activeInHierarchy) target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
 

@@ -37,6 +37,7 @@ public static partial class Scenes
 		Build.Obj("Icon", number.transform).AddComponent<UISprite>();
 		ui.popupText.number = number;
 		BuildMainMenus(ui);
+		BuildCredits(ui);
 		BuildInterfaceTown(ui);
 		BuildInterfaceDungeon(ui);
 		BuildInterfaceBattle(ui);
@@ -47,9 +48,10 @@ public static partial class Scenes
 		for (int i = 0; i < 5; i++) sound.sounds.Add(Build.Obj("Sound" + i, sound.transform).AddComponent<AudioSource>());
 		sound.music = Build.Obj("Music", sound.transform).AddComponent<AudioSource>();
 		sound.voices.Add(Build.Obj("Voice", sound.transform).AddComponent<AudioSource>());
+		sound.voiceData = Build.Data<VoiceData>("VoiceData");
 		foreach (string key in new[] { "Title", "Town", "Dungeon_FOREST", "Battle", "Arena" })
 			sound.musicClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });
-		foreach (string key in new[] { "BattleLost", "ButtonClick" })
+		foreach (string key in new[] { "BattleLost", "ButtonClick", "ItemPickUp", "ItemPutDown", "ItemReturn", "SellItem" })
 			sound.soundClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });
 		sound.defaultVolumes.AddRange(new[] { 1f, 1f, 1f });
 	}

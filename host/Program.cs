@@ -1,5 +1,5 @@
 // The host program: does what Unity does for the game. It sets the data folder, builds the first scene,
-// runs the frames, and reads typed commands: click NAME, wait SECONDS, show, quit.
+// runs the frames, and reads typed commands: click NAME, press NAME SECONDS, wait SECONDS, show, quit.
 using System;
 using System.IO;
 
@@ -22,6 +22,11 @@ public static class Program
 				case "click":
 					if (!GameHost.Click(arg)) Console.WriteLine("no active object named " + arg);
 					break;
+				case "press":
+					int space = arg.LastIndexOf(' ');
+					if (space < 0 || !GameHost.Press(arg.Substring(0, space), float.Parse(arg.Substring(space + 1), System.Globalization.CultureInfo.InvariantCulture)))
+						Console.WriteLine("press NAME SECONDS: no active object named " + arg);
+					break;
 				case "wait":
 					GameHost.Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 					break;
@@ -33,7 +38,7 @@ public static class Program
 				case "":
 					break;
 				default:
-					Console.WriteLine("commands: click NAME, wait SECONDS, show, quit");
+					Console.WriteLine("commands: click NAME, press NAME SECONDS, wait SECONDS, show, quit");
 					break;
 			}
 		}

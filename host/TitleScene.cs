@@ -40,6 +40,7 @@ public static partial class Scenes
 			tm.checkPointSlots.Add(slot);
 		}
 		tm.label_noCheckPoint.transform.SetParent(window, false);
+		tm.label_noCheckPoint.gameObject.AddComponent<UILocalize>().key = "NoCheckPoint";
 		Build.Button(Build.Obj("CloseButton", window), tm, "NGUI_CloseCheckPointWindow");
 
 		Transform credit = tm.creditTween.transform;

@@ -17,7 +17,7 @@ public static class TestGame
 	/// <summary>Starts the host on a data folder (a new one if none) and waits through the title's fade-in.</summary>
 	public static void StartTitle(string data = null)
 	{
-		GameHost.Start(data ?? NewDataFolder());
+		GameHost.Start(data ?? NewDataFolder(), 1);
 		GameHost.Wait(5f);
 	}
 

@@ -143,7 +143,7 @@ static class ES2Store
 	static bool IsSaved(Type t)
 	{
 		if (t.IsArray)
-			return IsSaved(t.GetElementType());
+			return !t.GetElementType().IsArray && IsSaved(t.GetElementType());
 		if (IsList(t) || IsDictionary(t))
 			return t.GetGenericArguments().All(IsSaved);
 		if (IsPlain(t))

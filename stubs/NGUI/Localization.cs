@@ -29,6 +29,9 @@ public static class Localization
 		}
 	}
 
+	// A new player reads the selected language from PlayerPrefs again.
+	internal static void Reload () { mLanguage = null; }
+
 	// The text of the key in the selected language (the first language where that cell is empty); the key where it has none.
 	// A missing key is only reported in the editor, so warnIfMissing changes nothing here.
 	public static string Get (string key, bool warnIfMissing = true)

@@ -112,8 +112,8 @@ public class TweenAlpha : UITweener
 
 	public float value
 	{
-		get { return Rect().alpha; }
-		set { Rect().alpha = value; }
+		get { UIRect rect = Rect(); return rect != null ? rect.alpha : 1f; }
+		set { UIRect rect = Rect(); if (rect != null) rect.alpha = value; }
 	}
 
 	UIRect Rect ()

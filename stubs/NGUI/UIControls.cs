@@ -149,6 +149,9 @@ public class UISlider : MonoBehaviour
 		EventDelegate.Execute(onChange);
 	}
 
+	// A click sets the value at the pointer; the host clicks an object in its middle.
+	void OnClick () { value = 0.5f; }
+
 	public void Set (float val, bool notify = true)
 	{
 		val = Mathf.Clamp01(val);
@@ -167,6 +170,7 @@ public class UIPopupList : MonoBehaviour
 	public static UIPopupList current;
 
 	public List<string> items = new List<string>();
+	public bool isLocalized;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] string mSelectedItem;
@@ -190,6 +194,33 @@ public class UIPopupList : MonoBehaviour
 	public void Clear () { items.Clear(); }
 
 	public void AddItem (string text) { items.Add(text); }
+
+	GameObject mChild;
+
+	// A click opens the drop-down list, a label for each item named after it (a second click closes it).
+	void OnClick ()
+	{
+		if (mChild != null) { Close(); return; }
+		mChild = new GameObject("Drop-down List");
+		mChild.transform.SetParent(transform, false);
+		foreach (string item in items)
+		{
+			GameObject g = new GameObject(item);
+			g.transform.SetParent(mChild.transform, false);
+			g.AddComponent<UILabel>().text = isLocalized ? Localization.Get(item) : item;
+			g.AddComponent<Item>().list = this;
+		}
+	}
+
+	void Close () { Destroy(mChild); mChild = null; }
+
+	// An item of the open list: a click selects it and closes the list.
+	class Item : MonoBehaviour
+	{
+		public UIPopupList list;
+
+		void OnClick () { list.value = name; list.Close(); }
+	}
 }
 
 public class UIScrollView : MonoBehaviour
@@ -206,10 +237,10 @@ public class UIScrollView : MonoBehaviour
 		mStartOffset = mPanel.clipOffset;
 	}
 
-	// Scrolls back to the start: the panel to where it began, its clipping with it.
+	// Scrolls back to the start: the panel to where it began, its clipping with it (not yet awake: it is there).
 	public void ResetPosition ()
 	{
-		if (!isActiveAndEnabled) return;
+		if (!isActiveAndEnabled || mPanel == null) return;
 		transform.localPosition = mStartPosition;
 		mPanel.clipOffset = mStartOffset;
 	}

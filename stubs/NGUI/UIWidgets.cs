@@ -66,6 +66,12 @@ public class UILabel : UIWidget
 	public int fontSize = 16;
 
 	public string text { get { return mText; } set { mText = value ?? ""; } }
+
+	// Shows the item that the popup list being changed has selected (an onChange delegate of the list).
+	public void SetCurrentSelection ()
+	{
+		if (UIPopupList.current != null) text = UIPopupList.current.isLocalized ? Localization.Get(UIPopupList.current.value) : UIPopupList.current.value;
+	}
 }
 
 public class UIPanel : UIRect

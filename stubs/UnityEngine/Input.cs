@@ -23,7 +23,7 @@ namespace UnityEngine
 		public static void PressKey(KeyCode key)
 		{
 			held.Add(key);
-			pressFrame = Time.frameCount;
+			pressFrame = Time.frameCount + 1; // pressed between frames: down during the next one
 		}
 		public static void ReleaseKey(KeyCode key) => held.Remove(key);
 	}

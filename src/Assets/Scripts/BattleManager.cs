@@ -736,7 +736,7 @@ public partial class BattleManager : MonoBehaviour
         //set Attributes to original
         foreach (CharacterStats cha in chaList)
         {
-            GM.AdjustStats(cha.statsDB, cha);
+            GM.AdjustStats(cha.statsDB, cha, true);
             cha.killCharacters.Clear();
         }
 

@@ -486,6 +486,15 @@ public class UIManager : MonoBehaviour
 		}
 	}
 
+	// A job-change item (its coroutine): Aria's job selection, loaded by name, spends UM.cashItem when it is confirmed
+	IEnumerator IE_SelectAriaJob()
+	{
+		gameMenuPanel.gameObject.SetActive(false);
+		ariaJobSelectWindow = Instantiate(Resources.Load<GameObject>("SelectAriaJob"), gameUI.transform);
+		ariaJobSelectWindow.GetComponent<SelectAriaJob>().item = cashItem;
+		yield break;
+	}
+
 	public void SetExploreSkill(CharacterStats stats)
 	{
 		heroInfo.exploreSkillIcon.spriteName = stats.exploreSkill.ToString();

@@ -29,6 +29,7 @@ namespace UnityEngine
 		static readonly List<(Object obj, float time)> doomed = new List<(Object, float)>();
 		static AsyncOperation pendingLoad;
 		static string pendingScene;
+		static int pendingFrame; // a scene loads in the background: it is never ready in the frame that asks for it
 
 		class Invocation { public MonoBehaviour owner; public string method; public float time, repeat; }
 
@@ -40,6 +41,7 @@ namespace UnityEngine
 			pendingLoad = null; pendingScene = null; QuitRequested = false; ActiveScene = "";
 			Time.Reset();
 			PlayerPrefs.Reload();
+			Localization.Reload();
 		}
 
 		/// <summary>Loads a scene at once, as the player does for the first scene.</summary>
@@ -68,7 +70,7 @@ namespace UnityEngine
 			ResumeCoroutines(true);
 			foreach (var d in doomed.ToArray())
 				if (d.time <= Time.time) { doomed.Remove(d); DestroyNow(d.obj); }
-			if (pendingScene != null && pendingLoad.allowSceneActivation) FinishLoad();
+			if (pendingScene != null && pendingLoad.allowSceneActivation && Time.frameCount > pendingFrame) FinishLoad();
 		}
 
 		/// <summary>Runs frames of dt seconds for that much game time.</summary>
@@ -194,9 +196,10 @@ namespace UnityEngine
 			if (obj is GameObject g)
 			{
 				bool active = g.activeInHierarchy && !IsAsset(g);
-				foreach (GameObject x in AllOf(g).Reverse().ToList())
+				List<GameObject> all = AllOf(g).Reverse().ToList();
+				if (active) foreach (GameObject x in all) if (x.activeInHierarchy) Sleep(x);
+				foreach (GameObject x in all)
 				{
-					if (active && x.activeInHierarchy) Sleep(x);
 					foreach (Component c in x.components.ToArray()) Kill(c);
 					x.destroyed = true;
 					objects.Remove(x);
@@ -253,6 +256,7 @@ namespace UnityEngine
 		internal static AsyncOperation LoadScene(string name)
 		{
 			pendingScene = name;
+			pendingFrame = Time.frameCount;
 			return pendingLoad = new AsyncOperation();
 		}
 		static void FinishLoad()

@@ -1,0 +1,90 @@
+// The dungeon's content: the opening quest and a forest quest with their maps, the opening's forest backdrop and
+// dialogue (read from Resources/Dialogue.csv as DialogData.ReadCSV does), and the day/night passives.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Content
+{
+	public static QuestData ForestQuest;
+	public const int FrontProps = 1, CenterProps = 4, StageProps = 1, TileProps = 1, BackProps = 5; // a room's prop slots (DungeonScene's backgrounds)
+
+	static partial void FillDungeon(GameManager gm, ItemManager im)
+	{
+		// entrance, a room, the exit to the east; a battle to the north of the middle room
+		OpeningQuest.type = QUESTTYPE.MAIN;
+		OpeningQuest.goal = QUESTGOAL.ESCAPE;
+		OpeningQuest.level = 1;
+		OpeningQuest.region = REGION.FOREST;
+		OpeningQuest.mapSize = 4;
+		OpeningQuest.canGiveUp = false;
+		OpeningQuest.mapData = Map("Map_Opening",
+			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT), (1, 1, DUNGEONEVENT.BATTLE) },
+			new[] { (0, 1, false), (1, 2, false), (1, 3, false) });
+
+		// entrance (its north blocked), three rooms east to the exit, a battle south of the first
+		ForestQuest = Build.Data<QuestData>("Quest_Sub_ForestPath", q =>
+		{
+			q.type = QUESTTYPE.SUB;
+			q.goal = QUESTGOAL.ESCAPE;
+			q.level = 1;
+			q.region = REGION.FOREST;
+			q.mapSize = 6;
+			q.mapData = Map("Map_ForestPath",
+				new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.NONE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
+				new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) });
+		});
+		gm.questDB.AddRange(new[] { OpeningQuest, ForestQuest });
+
+		GameObject forest = Build.Prefab("OpeningForest");
+		Build.Obj("Background", forest.transform).AddComponent<SpriteRenderer>();
+		gm.eventPrefabs.Add(forest);
+		Dialog(gm, "Dialog_Dungeon_Opening");
+
+		gm.gameTimePassive.Add(Build.Data<PassiveData>("GameTime_Day", p => { p.passiveType = PASSIVETYPE.DAYTIME; p.gameTime = GameTime.Day; }));
+		gm.gameTimePassive.Add(Build.Data<PassiveData>("GameTime_Night", p => { p.passiveType = PASSIVETYPE.DAYTIME; p.gameTime = GameTime.Night; p.status.accuracy = -0.1f; p.status.evasion = 0.05f; }));
+		gm.gameTimePassive.Add(Build.Data<PassiveData>("GameTime_Arena", p => p.passiveType = PASSIVETYPE.HUNTER));
+		FillObjects(gm, im);
+	}
+
+	/// <summary>A fixed map: rooms (grid x, y, event; the first is the entrance), links (room a, room b, blocked).</summary>
+	static MapData Map(string name, (int x, int y, DUNGEONEVENT dungeonEvent)[] rooms, (int a, int b, bool blocked)[] links)
+	{
+		MapData map = Build.Data<MapData>(name);
+		foreach (var r in rooms)
+			map.rooms.Add(new MapData.RoomData
+			{
+				pos = new Vector3(r.x * 100, r.y * 100, 0f), dungeonEvent = r.dungeonEvent, connectedRoom = new[] { -1, -1, -1, -1 }, IS_key = "",
+				frontPropIDs = new List<int>(new int[FrontProps]), centerPropIDs = new List<int>(new int[CenterProps]), stagePropIDs = new List<int>(new int[StageProps]),
+				tilePropIDs = new List<int>(new int[TileProps]), backPropIDs = new List<int>(new int[BackProps]), dialogs = new List<DialogData>()
+			});
+		foreach (var link in links)
+		{
+			MapData.RoomData a = map.rooms[link.a], b = map.rooms[link.b];
+			int dir = b.pos.y > a.pos.y ? 0 : b.pos.y < a.pos.y ? 1 : b.pos.x < a.pos.x ? 2 : 3; // north, south, west, east
+			int back = dir ^ 1;
+			a.connectedRoom[dir] = link.b;
+			b.connectedRoom[back] = link.a;
+			a.blocked[dir] = b.blocked[back] = link.blocked;
+			b.distance = a.distance + 1;
+			if (dir == 0) a.northWayPropID = 1;
+			if (dir == 1) b.northWayPropID = 1;
+		}
+		return map;
+	}
+
+	/// <summary>A dialogue whose talk is the rows KEY_0, KEY_1, ... of Resources/Dialogue.csv.</summary>
+	static DialogData Dialog(GameManager gm, string key)
+	{
+		DialogData dialog = Build.Data<DialogData>(key);
+		string[][] grid = CsvParser2.Parse(((TextAsset)Resources.Load("Dialogue")).text);
+		for (int row = 0, index = 0; row < grid.Length; row++)
+			if (grid[row][0] == key + "_" + index)
+			{
+				var talk = new Talk();
+				dialog.SetTalk(talk, row, grid, index++);
+				dialog.talk.Add(talk);
+			}
+		gm.dialogDB.Add(dialog);
+		return dialog;
+	}
+}

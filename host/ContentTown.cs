@@ -1,0 +1,114 @@
+// The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
+// level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest, a
+// repeatable one in the canyon) with the switches that make them known and open the town menus, and the dialogue
+// of a dungeon entered without Tila.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class Content
+{
+	public static readonly string[] TownMenus = { "TownHall", "Tavern", "Smithy", "AlchemyLab", "Church", "Market" };
+	public static List<ShopData> UpgradeCosts;
+	public static List<BuffDebuff> Blessings;
+	public static QuestData MainQuest, RepeatQuest;
+
+	static partial void FillTown(GameManager gm, ItemManager im)
+	{
+		foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" }) im.goldItem.Add(TownItem(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1));
+		im.rarityChances.AddRange(new[] { 1f, 0.5f, 0.25f, 0.1f, 0.05f, 0.01f });
+
+		ItemData ironOre = TownItem("IronOre", ITEMTYPE.MATERIAL, RARITY.NORMAL, 20, 99);
+		ItemData herb = TownItem("Herb", ITEMTYPE.MATERIAL, RARITY.NORMAL, 10, 99);
+		ItemData dagger = TownItem("Dagger", ITEMTYPE.WEAPON, RARITY.NORMAL, 100, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 2; });
+		ItemData buckler = TownItem("Buckler", ITEMTYPE.OFFHAND, RARITY.NORMAL, 80, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 2; });
+		ItemData tunic = TownItem("Tunic", ITEMTYPE.CLOTHES, RARITY.NORMAL, 150, 1, i => i.equipment.HP = 10);
+		ItemData potion = TownItem("Potion", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 30, 5);
+		ItemData steelDagger = TownItem("SteelDagger", ITEMTYPE.WEAPON, RARITY.FINE, 300, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 4; }, TownNeed(ironOre, 3));
+		ItemData towerShield = TownItem("TowerShield", ITEMTYPE.OFFHAND, RARITY.FINE, 260, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 4; }, TownNeed(ironOre, 2), TownNeed(buckler, 1));
+		ItemData hiPotion = TownItem("HiPotion", ITEMTYPE.CONSUMABLE, RARITY.FINE, 80, 5, null, TownNeed(herb, 2), TownNeed(potion, 1));
+		ItemData bandage = TownItem("Bandage", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 20, 5, null, TownNeed(herb, 1));
+		im.itemDB.AddRange(new[] { ironOre, herb, dagger, buckler, tunic, potion, steelDagger, towerShield, hiPotion, bandage });
+
+		// list n: what a shop (or craft) of level n adds
+		im.equipShopDB = TownShop("EquipShop", new[] { TownStock(dagger, 0), TownStock(ironOre, 5) }, new[] { TownStock(buckler, 0) }, new[] { TownStock(tunic, 2) });
+		im.itemShopDB = TownShop("ItemShop", new[] { TownStock(potion, 0), TownStock(herb, 10) }, new ShopItem[0]);
+		im.equipCraftDB = TownShop("EquipCraft", new ShopItem[0], new[] { TownStock(steelDagger, 0) }, new[] { TownStock(towerShield, 0) });
+		im.itemCraftDB = TownShop("ItemCraft", new ShopItem[0], new[] { TownStock(hiPotion, 0) });
+		im.marketCraftDB = TownShop("MarketCraft", new ShopItem[0], new[] { TownStock(bandage, 0) });
+
+		// TownHall, Tavern, Smithy, AlchemyLab, Church, Market: list n is the cost from level n, gold first
+		UpgradeCosts = new List<ShopData>();
+		foreach (string menu in TownMenus)
+			UpgradeCosts.Add(TownShop("Upgrade_" + menu, new ShopItem[0], new[] { TownStock(im.goldItem[0], 500), TownStock(ironOre, 2) }, new[] { TownStock(im.goldItem[0], 1000), TownStock(ironOre, 4) }));
+
+		Blessings = new List<BuffDebuff> { TownBlessing("Bless_Strength", b => b.status.damage = 2),
+			TownBlessing("Bless_Protection", b => b.addtionalArmor = 2), TownBlessing("Bless_Swiftness", b => b.status.speed = 2) };
+		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Sturdy", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.adjHPper = 0.1f; }));
+		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Keen", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.status.critical = 0.05f; }));
+
+		// entrance, a room, the exit; the canyon's: a battle beside the entrance (the dungeon's Map)
+		MainQuest = TownQuest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
+			Map("Map_DeepForest", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT) }, new[] { (0, 1, false), (1, 2, false) }));
+		MainQuest.goalKey = "Quest_Main_DeepForest_Goal";
+		RepeatQuest = TownQuest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
+			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE) }, new[] { (0, 1, false) }));
+		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
+		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
+
+		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
+		// quest is done the town menus open
+		gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = RepeatQuest.name, isDone = true });
+		var opened = new GameManager.EventSwitchCheck { needSwitches = new List<Switches> { new Switches { key = "Quest_Main_Opening", isDone = true } }, adjustSwitches = new List<Switches>() };
+		foreach (string menu in TownMenus) opened.adjustSwitches.Add(new Switches { key = "TownMenuActivate_" + menu, isDone = true });
+		gm.eventSwitches.Add(opened);
+	}
+
+	static ItemData TownItem(string name, ITEMTYPE type, RARITY rarity, int cost, int stack = 1, System.Action<ItemData> fill = null, params ItemData.Materials[] materials) =>
+		Build.Data<ItemData>(name, i =>
+		{
+			i.itemName = name;
+			i.itemIconName = "Icon_" + name;
+			i.itemType = type;
+			i.itemRarity = rarity;
+			i.itemCost = cost;
+			i.itemMaxStack = stack;
+			i.materials.AddRange(materials);
+			fill?.Invoke(i);
+		});
+
+	static ItemData.Materials TownNeed(ItemData item, int amount) => new ItemData.Materials { item = item, amount = amount };
+
+	static ShopItem TownStock(ItemData item, int stock) => new ShopItem { item = item, maxStock = stock, stock = stock };
+
+	static ShopData TownShop(string name, params ShopItem[][] levels) => Build.Data<ShopData>(name, s =>
+	{
+		foreach (ShopItem[] level in levels) s.list.Add(new ShopData.NestedList { list = new List<ShopItem>(level) });
+	});
+
+	static BuffDebuff TownBlessing(string name, System.Action<BuffDebuff> fill)
+	{
+		GameObject g = Build.Prefab(name);
+		g.AddComponent<BoxCollider>();
+		BuffDebuff buff = g.AddComponent<BuffDebuff>();
+		buff.icon = g.AddComponent<UISprite>();
+		buff.icon.spriteName = name;
+		buff.buffName = name;
+		buff.category = CATEGORY.BUFF;
+		buff.buffType = BUFFTYPE.INCREASE;
+		buff.duration = 3;
+		buff.durationReduceType = DURATIONTYPE.BATTLE;
+		buff.overlapType = OVERLAPTYPE.UNIQUE;
+		fill(buff);
+		return buff;
+	}
+
+	static QuestData TownQuest(string name, QUESTTYPE type, QUESTGOAL goal, REGION region, int level, MapData map) => Build.Data<QuestData>(name, q =>
+	{
+		q.type = type;
+		q.goal = goal;
+		q.region = region;
+		q.level = level;
+		q.mapSize = map.rooms.Count;
+		q.mapData = map;
+	});
+}

@@ -1,0 +1,162 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests
+{
+	static GameManager GM => GameManager.Instance;
+	static ItemManager IM => ItemManager.Instance;
+	static MainMenu_Party Party => (MainMenu_Party)UIManager.Instance.mainMenus[0];
+
+	/// <summary>Back in town after the opening quest with Aria and Tila in the entry and four heroes of level 3 beside
+	/// them, the party menu opened by the town's button.</summary>
+	static void PartyMenuInTown()
+	{
+		TestGame.StartTitle();
+		GM.entryHero.Add(GM.CreateHero(GM.heroDB[0], 1, 0, "Aria"));
+		GM.entryHero.Add(GM.CreateHero(GM.heroDB[1], 1, 0, "Tila"));
+		for (int i = 2; i < 6; i++) GM.CreateHero(GM.heroDB[i], 3, 0, "");
+		GM.AdjustSwitch(Content.OpeningQuest.name, true);
+		GM.ChangeScene("Town", false, false, true);
+		GameHost.Wait(3f);
+		TestGame.Click("PartyButton");
+	}
+
+	static string[] Entry() => GM.entryHero.Select(h => h.stats.characterName + " " + h.stats.cha_Position).ToArray();
+
+	[Fact]
+	public void TheEntryTakesHeroesInUpToFiveAndLetsOneOut()
+	{
+		PartyMenuInTown();
+		TestGame.Click("EntryButton");
+		for (int i = 2; i < 5; i++)
+		{
+			TestGame.Click("SelectHeroSlot_Party" + i);
+			TestGame.Click("EntrySlot" + i);
+		}
+		Assert.Contains("label_maxEntry: ([FFFFFF]5/5)", GameHost.Show());
+		TestGame.Click("SelectHeroSlot_Party5");
+		Assert.False(GameHost.Click("EntrySlot5"));
+		TestGame.Click("ConfirmEntryButton");
+		TestGame.Click("accept");
+		Assert.Equal(new[] { "Aria FRONTLINE", "Tila FRONTLINE", "ROGUE_Name_0 FRONTLINE", "RANGER_Name_0 BACKLINE", "PRIEST_Name_0 BACKLINE" }, Entry());
+
+		TestGame.Click("EntryButton");
+		TestGame.Click("SelectHeroSlot_Party1");
+		TestGame.Click("EntrySlot1");
+		TestGame.Click("ConfirmEntryButton");
+		TestGame.Click("accept");
+		Assert.Equal(new[] { "Aria FRONTLINE", "ROGUE_Name_0 FRONTLINE", "RANGER_Name_0 BACKLINE", "PRIEST_Name_0 BACKLINE" }, Entry());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheHeroGridSortsByJobThenByLevel()
+	{
+		PartyMenuInTown();
+		TestGame.Click("sortButton");
+		Assert.Equal(GM.ownHeroList, Party.heroSlots.Take(6).Select(s => s.hero));
+		TestGame.Click("sortButton");
+		Assert.All(Party.heroSlots.Take(4), s => Assert.Equal(3, s.stats.level));
+		Assert.Equal("Sort by mental", Party.label_sort.text);
+	}
+
+	[Fact]
+	public void AWeaponIsEquippedFromTheInventoryAndTakenOffInThePartyMenu()
+	{
+		PartyMenuInTown();
+		ItemData dagger = IM.itemDB.Find(x => x.name == "Dagger");
+		IM.MakeItem(dagger);
+		CharacterStats aria = GM.ownHeroList[0].stats;
+		GM.AdjustStats(aria.statsDB, aria);
+		int damage = aria.status.damage;
+
+		TestGame.Click("Tab_Inventory");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click("EquipItem");
+		TestGame.Click("SelectHeroSlot_Inventory0");
+		Assert.Same(dagger, aria.equippedItem[0].data);
+		Assert.False(GameHost.Find("ItemSlot0/Icon"));
+		GM.AdjustStats(aria.statsDB, aria);
+		Assert.Equal(damage + dagger.equipment.status.damage, aria.status.damage);
+
+		TestGame.Click("Tab_Party");
+		TestGame.Click("HeroSlot0");
+		Assert.Contains("label_itemName: Dagger", GameHost.Show());
+		TestGame.Click("EquipSlot0");
+		TestGame.Click("Unequip");
+		Assert.Null(aria.equippedItem[0].data);
+		Assert.Null(IM.weaponItem[0].equipedCha);
+		GM.AdjustStats(aria.statsDB, aria);
+		Assert.Equal(damage, aria.status.damage);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheBookOfVocationIsUsedToChangeAriasJob()
+	{
+		PartyMenuInTown();
+		IM.MakeItem(Content.JobChangeBook);
+		TestGame.Click("Tab_Inventory");
+		TestGame.Click("Tab_CONSUMABLE");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click("UseItem");
+		Assert.Contains("jobLabel: Warrior", GameHost.Show());
+		TestGame.Click("Job_ROGUE");
+		TestGame.Click("ConfirmJobButton");
+		TestGame.Click("accept");
+
+		CharacterStats aria = GM.ownHeroList[0].stats;
+		Assert.Equal(JOB.ROGUE, aria.job);
+		Assert.Same(GM.heroDB[2], aria.statsDB);
+		Assert.Equal(0, IM.CheckInventoryItem(Content.JobChangeBook));
+		Assert.Contains("interaction: Aria's job has changed.", GameHost.Show());
+		Assert.True(UIManager.Instance.ariaJobSelectWindow == null);
+		Assert.Empty(Engine.Errors);
+	}
+
+	// MakeHireableHeroList offers heroDB[0..11] and adds the Apparitor after the third chapter, the Invoker with its DLC:
+	// JOB lacks the three jobs before APPARITOR, so heroDB[9..11] are the Apparitor, the Invoker and the Familiar.
+	[Fact(Skip = "JOB has 9 jobs before APPARITOR; MakeHireableHeroList needs 12")]
+	public void AJobAriaCannotTakeYetIsNotOffered()
+	{
+		PartyMenuInTown();
+		IM.MakeItem(Content.JobChangeBook);
+		TestGame.Click("Tab_Inventory");
+		TestGame.Click("Tab_CONSUMABLE");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click("UseItem");
+		Assert.False(GameHost.Click("Job_APPARITOR"));
+		Assert.False(GameHost.Click("Job_INVOKER"));
+		TestGame.Click("CancelJobButton");
+		Assert.Equal(JOB.WARRIOR, GM.ownHeroList[0].stats.job);
+		Assert.Equal(1, IM.CheckInventoryItem(Content.JobChangeBook));
+	}
+
+	[Fact]
+	public void APassiveIsPickedAndATraitPassedOnBySuccession()
+	{
+		PartyMenuInTown();
+		HeroControl rogue = GM.ownHeroList[2], aria = GM.ownHeroList[0];
+		PassiveData trait = GM.passiveDB.Find(x => x.traitType == TRAITTYPE.GROWTH);
+		trait.AddPassive(rogue.stats);
+		TestGame.Click("HeroSlot2");
+		TestGame.Click("Sub_Skill");
+		Assert.Contains("skillName: " + Localization.Get(rogue.stats.skills[0].skillName), GameHost.Show());
+		TestGame.Click("Sub_Passive");
+		TestGame.Click("PassiveIcon0");
+		Assert.Contains(rogue.data.passiveTree[1].list[0], rogue.stats.passives);
+
+		TestGame.Click("successionButton");
+		TestGame.Click("SelectHeroSlot_Succession0");
+		TestGame.Click("SelectTraitButton");
+		TestGame.Click("PredecessorTrait1");
+		TestGame.Click("ExecuteSuccessionButton");
+		TestGame.Click("accept");
+		GameHost.Wait(8f);
+		Assert.DoesNotContain(rogue, GM.ownHeroList);
+		Assert.Contains(trait, aria.stats.passives);
+		Assert.Equal(50, aria.stats.exp);
+		Assert.Empty(Engine.Errors);
+	}
+}

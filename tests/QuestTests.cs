@@ -1,0 +1,82 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class QuestTests
+{
+	static GameManager GM => GameManager.Instance;
+
+	static string Error => UIManager.Instance.popupText.error.gameObject.activeSelf ? UIManager.Instance.popupText.error.text : "";
+
+	/// <summary>In town with the main quest accepted (as a quest giver does), the world map open.</summary>
+	static void OpenWorldMap()
+	{
+		TownTests.ArriveInTown(1000);
+		GM.StartQuest(Content.MainQuest.name);
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+	}
+
+	[Fact]
+	public void AnExpeditionSetsOutWithThePartyPickedIntoTheChosenQuestsDungeon()
+	{
+		OpenWorldMap();
+		string map = GameHost.Show();
+		Assert.Contains("nameLabel: Forest Escape", map);
+		Assert.Contains("nameLabel: Canyon Hunt", map);
+		TestGame.Click("FOREST/QuestSpot(Clone)");
+		Assert.Contains("description: Goal : Find the way through the deep forest", GameHost.Show());
+		TestGame.Click("ExpeditionButton");
+
+		TestGame.Click("ExpeditionPartyButton");
+		TestGame.Click("EntryButton");
+		TestGame.Click("SelectHeroSlot_Party1");
+		TestGame.Click("EntrySlot1");
+		TestGame.Click("ConfirmEntryButton");
+		TestGame.Click("accept");
+		TestGame.Click("CloseMenuButton");
+		TestGame.Click("StartExpeditionButton");
+		TestGame.Click("accept");
+		GameHost.Wait(2f);
+		TestGame.Click("loading/window");
+		GameHost.Wait(2f);
+
+		Assert.Equal("Dungeon", GameHost.Scene);
+		Assert.Equal(Content.MainQuest, GM.playingQuest);
+		Assert.Equal(new[] { "Aria" }, GM.entryHero.Select(h => h.stats.characterName));
+		int insured = GM.entryHero.Count(h => h.stats.exploreSkill == EXPLORESKILL.Insurance);
+		Assert.Equal(GM.staminaMax + 20 * insured, DungeonManager.Instance.staminaLeft);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheOpeningOpensTheTownMenusAndBringsTheCanyonQuestOnTheMap()
+	{
+		TownTests.ArriveInTown(1000);
+		Assert.NotNull(GameHost.Find("TownMenu/Tavern"));
+		Assert.Equal(Content.RepeatQuest, Assert.Single(GM.quests).data);
+
+		GM.AdjustSwitch(Content.RepeatQuest.name, false);
+		GM.quests.Clear();
+		TownManager.Instance.RegisterRepeatableQuest();
+		Assert.Empty(GM.quests);
+	}
+
+	[Fact]
+	public void SettingOutWithoutAriaIsRefused()
+	{
+		OpenWorldMap();
+		TestGame.Click("FOREST/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		GM.entryHero.Clear();
+		TestGame.Click("StartExpeditionButton");
+		Assert.Equal("Aria must go on this quest.", Error);
+
+		GM.entryHero.Add(GM.ownHeroList[1]);
+		GameHost.Wait(2f);
+		TestGame.Click("StartExpeditionButton");
+		Assert.Equal("Someone refuses this quest.", Error);
+		GameHost.Wait(1f);
+		Assert.Equal("Town", GameHost.Scene);
+	}
+}

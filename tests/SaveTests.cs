@@ -1,0 +1,122 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests
+{
+	static GameManager GM => GameManager.Instance;
+
+	/// <summary>A new game on profile 1, in town: Aria at level 3, Tila with her shield, 1234 gold and a main quest
+	/// accepted. Returns the data folder.</summary>
+	static string NewGameInTown()
+	{
+		string data = TestGame.NewDataFolder();
+		TestGame.StartTitle(data);
+		GM.profileIndex = 0;
+		GM.entryHero.Add(GM.CreateHero(GM.heroDB[0], 3, 0, "Aria"));
+		GM.entryHero.Add(GM.CreateHero(GM.heroDB[1], 1, 0, "Tila"));
+		ItemManager.Instance.MakeItem(Content.TilaShield);
+		ItemManager.Instance.offhandItem[0].Equip(GM.ownHeroList[1].stats, 1);
+		GM.ownGold = 1234;
+		GM.StartQuest(MainQuest.name);
+		ChangeScene(() => GM.ChangeScene("Town", true, true, true));
+		return data;
+	}
+
+	static QuestData MainQuest => GM.questDB.Find(x => x.type == QUESTTYPE.MAIN);
+
+	/// <summary>Runs a scene change with its loading window to its end: the player presses a key when asked.</summary>
+	static void ChangeScene(System.Action change)
+	{
+		change();
+		GameHost.Wait(2f);
+		TestGame.Click("loading/window");
+		GameHost.Wait(2f);
+	}
+
+	static string ProfileLabel => TitleManager.Instance.profiles[0].profileName.text;
+
+	[Fact]
+	public void SaveAndQuitThenContinueFromTheTitleRestoresTheGame()
+	{
+		string data = NewGameInTown();
+		ChangeScene(() =>
+		{
+			TestGame.Click("PartyButton");
+			TestGame.Click("Tab_Options");
+			TestGame.Click("GoTitleButton");
+			TestGame.Click("accept");
+		});
+		Assert.Equal("Title", GameHost.Scene);
+
+		TestGame.StartTitle(data);
+		Assert.StartsWith("Profile 1\n", ProfileLabel);
+		Assert.DoesNotContain("New Game", ProfileLabel);
+		TestGame.Click("Profile0");
+		ChangeScene(() => TestGame.Click("ContinueButton"));
+
+		Assert.Equal("Town", GameHost.Scene);
+		Assert.Equal(1234, GM.ownGold);
+		Assert.Equal(new[] { "Aria", "Tila" }, GM.entryHero.ConvertAll(h => h.stats.characterName));
+		Assert.Equal(3, GM.ownHeroList[0].stats.level);
+		Assert.Equal(Content.TilaShield, GM.ownHeroList[1].stats.equippedItem[1].data);
+		Assert.Equal(MainQuest, Assert.Single(GM.quests).data);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void FinishingTheOpeningQuestSavesACheckPointThatTheTitleListsAndLoads()
+	{
+		string data = TestGame.NewDataFolder();
+		TestGame.StartTitle(data);
+		TestGame.Click("Profile0");
+		TestGame.Click("Difficulty_Normal");
+		GameHost.Wait(30f);
+		TestGame.Click("loading/window");
+		GameHost.Wait(10f);
+		for (int i = 0; i < 2; i++) // to the exit, east of the entrance
+		{
+			TestGame.Click("MoveArrow_East");
+			Assert.True(GameHost.Press("PressButton", 0.5f));
+			GameHost.Wait(3f);
+		}
+		GameHost.Wait(4f);
+		ChangeScene(() => TestGame.Click("button_questEnd"));
+		Assert.Equal("Town", GameHost.Scene);
+		int gold = GM.ownGold;
+		GM.AdjustOwnGold(-100); // spent after the check point, and saved in the profile
+		GM.SaveGame();
+		GameHost.Wait(0.5f);
+
+		TestGame.StartTitle(data);
+		TestGame.Click("Profile0");
+		TestGame.Click("CheckPointButton");
+		Assert.Contains("questComplete: <", GameHost.Show());
+		TestGame.Click("CheckPoint0");
+		ChangeScene(() => TestGame.Click("accept"));
+
+		Assert.Equal("Town", GameHost.Scene);
+		Assert.Equal(gold, GM.ownGold);
+		Assert.True(GM.CheckSwitchConditions("Event_CheckPointLoaded"));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void DeletingAProfileAfterItsConfirmEmptiesTheSlot()
+	{
+		string data = NewGameInTown();
+		TestGame.StartTitle(data);
+		TestGame.Click("Profile0");
+		TestGame.Click("DeleteButton");
+		Assert.Contains("Delete this profile?", GameHost.Show());
+		TestGame.Click("cancel");
+		Assert.True(File.Exists(Path.Combine(data, "Profile0")));
+
+		TestGame.Click("DeleteButton");
+		TestGame.Click("accept");
+		Assert.False(File.Exists(Path.Combine(data, "Profile0")));
+		Assert.Equal("Profile 1\nNew Game", ProfileLabel);
+		TestGame.Click("Profile0");
+		Assert.True(TitleManager.Instance.difficultyTween.gameObject.activeSelf);
+	}
+}
