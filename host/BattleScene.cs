@@ -73,7 +73,7 @@ public static partial class Scenes
 		bui.BM = bm;
 		bui.chaInspector = Inspector("ChaInspector", t);
 		bui.enemyInspector = Inspector("EnemyInspector", t);
-		bui.HPBar = HPBarPrefab("HPBar").gameObject;
+		bui.HPBar = HPBar(Build.Prefab<HP_Bar>("HPBar")).gameObject;
 		bui.bossHPbar = HPBar(Build.Make<HP_Bar>("BossHPBar", t, false));
 		bui.turnIcon = Build.Prefab("TurnIcon");
 		bui.selectBracket = Build.Prefab("SelectBracket");
@@ -122,8 +122,6 @@ public static partial class Scenes
 		Build.Make<GamePadIcon>("GamePadIcon", inspector.transform);
 		return inspector;
 	}
-
-	static HP_Bar HPBarPrefab(string name) => HPBar(Build.Prefab<HP_Bar>(name));
 
 	static HP_Bar HPBar(HP_Bar bar)
 	{

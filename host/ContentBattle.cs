@@ -89,14 +89,6 @@ public static partial class Content
 		RetryItem = Item("RetryToken", ITEMTYPE.CONSUMABLE, RARITY.RARE, 100, 0f);
 		ArenaMedal = Item("ArenaMedal", ITEMTYPE.MATERIAL, RARITY.RARE, 200, 0f);
 		im.itemDB.AddRange(new[] { RetryItem, ArenaMedal, Item("SlimeJelly", ITEMTYPE.MATERIAL, RARITY.NORMAL, 10, 1f), Item("OgreTusk", ITEMTYPE.MATERIAL, RARITY.FINE, 40, 0.5f) });
-		if (im.goldItem.Count == 0)
-			foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" })
-			{
-				ItemData gold = Item(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1, 0f);
-				gold.itemName = "GoldCoin";
-				im.goldItem.Add(gold);
-			}
-		if (im.rarityChances.Count == 0) im.rarityChances.AddRange(new[] { 1f, 0.5f, 0.25f, 0.1f, 0.05f, 0.01f });
 	}
 
 	/// <summary>A battle character's prefab: stats, animation (with the battle's animation events), its battle UI

@@ -14,7 +14,7 @@ public static partial class Content
 
 	static partial void FillTown(GameManager gm, ItemManager im)
 	{
-		foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" }) im.goldItem.Add(TownItem(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1));
+		foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" }) im.goldItem.Add(TownItem(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1, 1, i => i.itemName = "GoldCoin"));
 		im.rarityChances.AddRange(new[] { 1f, 0.5f, 0.25f, 0.1f, 0.05f, 0.01f });
 
 		ItemData ironOre = TownItem("IronOre", ITEMTYPE.MATERIAL, RARITY.NORMAL, 20, 99);

@@ -213,6 +213,7 @@ public static partial class Scenes
 		foreach (REGION region in System.Enum.GetValues(typeof(REGION)))
 			if (region != REGION.ARENA) map.regionGrids.Add(Build.Obj(region.ToString(), map.window.transform).AddComponent<UIGrid>());
 		MenuBuild.Btn(map.window.transform, "CloseMapButton", tm, "CloseWorldMap");
+		Build.Button(map.arena, GameManager.Instance, "ChangeScene", "Arena", true, true, true);
 
 		Transform expedition = map.expeditionWindow.transform;
 		expedition.SetParent(map.window.transform.parent, false);

@@ -12,9 +12,13 @@ public class ArenaTests
 		TestGame.StartTitle();
 		GM.difficulty = GameDifficulty.Normal;
 		foreach (int i in new[] { 0, 4 }) GM.entryHero.Add(GM.CreateHero(GM.heroDB[i], level, i, ""));
+		GM.AdjustSwitch("Event_ArenaOpen");
 		GM.ChangeScene("Town", false, false);
 		GameHost.Wait(3f);
-		GM.ChangeScene("Arena", true);
+		GM.StartQuest(Content.MainQuest.name);
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+		TestGame.Click("arena");
 		LoadingKey();
 	}
 

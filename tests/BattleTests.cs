@@ -97,7 +97,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void ALostFightIsRetriedFromItsStart()
+	public void ALostFightIsRetriedOrLeftForTown()
 	{
 		TestBattle.Start("Entry_Ogre", 12);
 		Assert.NotNull(BM.enemyList[0].CheckBuff("Rage"));

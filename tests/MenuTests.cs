@@ -115,24 +115,6 @@ public class MenuTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// MakeHireableHeroList offers heroDB[0..11] and adds the Apparitor after the third chapter, the Invoker with its DLC:
-	// JOB lacks the three jobs before APPARITOR, so heroDB[9..11] are the Apparitor, the Invoker and the Familiar.
-	[Fact(Skip = "JOB has 9 jobs before APPARITOR; MakeHireableHeroList needs 12")]
-	public void AJobAriaCannotTakeYetIsNotOffered()
-	{
-		PartyMenuInTown();
-		IM.MakeItem(Content.JobChangeBook);
-		TestGame.Click("Tab_Inventory");
-		TestGame.Click("Tab_CONSUMABLE");
-		TestGame.Click("ItemSlot0/Icon");
-		TestGame.Click("UseItem");
-		Assert.False(GameHost.Click("Job_APPARITOR"));
-		Assert.False(GameHost.Click("Job_INVOKER"));
-		TestGame.Click("CancelJobButton");
-		Assert.Equal(JOB.WARRIOR, GM.ownHeroList[0].stats.job);
-		Assert.Equal(1, IM.CheckInventoryItem(Content.JobChangeBook));
-	}
-
 	[Fact]
 	public void APassiveIsPickedAndATraitPassedOnBySuccession()
 	{

@@ -196,7 +196,7 @@ public class ObjectTests
 	public void BonfireRestoresStaminaAndSaves()
 	{
 		NewGameInDungeon();
-		GM.SetGameRecord("CompletedQuest", 1);
+		GM.SetGameRecord("CompletedQuest", 1); // stamina counts from the first completed quest on
 		DM.staminaLeft = 10;
 		string save = System.IO.Path.Combine(Application.persistentDataPath, "Profile" + GM.profileIndex);
 		System.IO.File.Delete(save);
