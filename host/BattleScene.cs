@@ -61,6 +61,9 @@ public static partial class Scenes
 		ac.bossDeadEffects = Enumerable.Range(0, 3).Select(i => Build.Prefab("BossDead" + i)).ToArray();
 		Build.Wire(ac, t);
 		foreach (GameObject g in new[] { ac.actionBG, ac.actionLine, ac.ultLine, ac.startLight, ac.startParticle }) g.SetActive(false);
+		BattleStartLight startLight = ac.startLight.AddComponent<BattleStartLight>();
+		startLight.GOflare = Build.Obj("Flare", ac.startLight.transform);
+		startLight.flare = startLight.GOflare.AddComponent<LensFlare>();
 		var lists = new[] { ac.enemyActionPosition2, ac.enemyActionPosition3, ac.enemyActionPosition4, ac.enemyActionPosition5, ac.enemyActionPosition6,
 			ac.playerActionPosition2, ac.playerActionPosition3, ac.playerActionPosition4, ac.playerActionPosition5, ac.playerActionPosition6 };
 		for (int n = 0; n < lists.Length; n++)

@@ -21,7 +21,7 @@ public static partial class Content
 			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT), (1, 1, DUNGEONEVENT.BATTLE) },
 			new[] { (0, 1, false), (1, 2, false), (1, 3, false) });
 
-		// entrance (its north blocked), three rooms east to the exit, a battle south of the first
+		// entrance (its north blocked), three rooms east to the exit (a treasure box in the second), a battle south of the first
 		ForestQuest = Build.Data<QuestData>("Quest_Sub_ForestPath", q =>
 		{
 			q.type = QUESTTYPE.SUB;
@@ -30,8 +30,9 @@ public static partial class Content
 			q.region = REGION.FOREST;
 			q.mapSize = 6;
 			q.mapData = Map("Map_ForestPath",
-				new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.NONE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
+				new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
 				new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) });
+			q.mapData.rooms[2].IS_key = "TreasureBox";
 		});
 		gm.questDB.AddRange(new[] { OpeningQuest, ForestQuest });
 

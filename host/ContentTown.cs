@@ -14,7 +14,7 @@ public static partial class Content
 
 	static partial void FillTown(GameManager gm, ItemManager im)
 	{
-		foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" }) im.goldItem.Add(TownItem(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1, 1, i => i.itemName = "GoldCoin"));
+		foreach (string pile in new[] { "GoldCoin_S", "GoldCoin_M", "GoldCoin_L" }) im.goldItem.Add(TownItem(pile, ITEMTYPE.NONE, RARITY.NORMAL, 1, 9999, i => i.itemName = "GoldCoin"));
 		im.rarityChances.AddRange(new[] { 1f, 0.5f, 0.25f, 0.1f, 0.05f, 0.01f });
 
 		ItemData ironOre = TownItem("IronOre", ITEMTYPE.MATERIAL, RARITY.NORMAL, 20, 99);
@@ -46,12 +46,13 @@ public static partial class Content
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Sturdy", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.adjHPper = 0.1f; }));
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Keen", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.status.critical = 0.05f; }));
 
-		// entrance, a room, the exit; the canyon's: a battle beside the entrance (the dungeon's Map)
+		// entrance, a room, the exit; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
 		MainQuest = TownQuest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
 			Map("Map_DeepForest", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT) }, new[] { (0, 1, false), (1, 2, false) }));
 		MainQuest.goalKey = "Quest_Main_DeepForest_Goal";
 		RepeatQuest = TownQuest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
-			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE) }, new[] { (0, 1, false) }));
+			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE), (-1, 0, DUNGEONEVENT.TREASURE) }, new[] { (0, 1, false), (0, 2, false) }));
+		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
 

@@ -28,10 +28,15 @@ public static partial class Scenes
 		ui.blackOutTween.gameObject.AddComponent<UISprite>().alpha = 1f;
 		ui.inputBlock.SetActive(false);
 		ui.dialog.talkLabel.gameObject.AddComponent<TypewriterEffect>();
+		ui.commandBG.SetActive(false);
+		foreach (Component part in new Component[] { ui.popupText.commandIcon, ui.popupText.commandName, ui.popupText.commandDescription })
+			part.transform.SetParent(ui.commandBG.transform, false);
 		ui.confirm = Build.Make<Confirm>("Confirm", root, false);
 		ui.help = Build.Make<Help>("Help", root, false);
 		Build.Button(ui.help.gameObject, ui, "CloseWindowByButton", ui.help.gameObject);
-		ui.speechBubblePrefab = Build.Prefab<SpeechBubble>("SpeechBubble").gameObject;
+		SpeechBubble bubble = Build.Prefab<SpeechBubble>("SpeechBubble");
+		bubble.tweenAlpha.onFinished.Add(new EventDelegate(bubble, "ReturnToPool"));
+		ui.speechBubblePrefab = bubble.gameObject;
 		GameObject number = Build.Prefab("PopupNumber");
 		number.AddComponent<UILabel>();
 		Build.Obj("Icon", number.transform).AddComponent<UISprite>();

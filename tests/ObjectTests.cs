@@ -411,10 +411,12 @@ public class ObjectTests
 			InteractiveStuff stuff = PutInRoom(key);
 			UM.popupText.interaction.text = "";
 			int bubbles = UM.speechBubble.Count;
-			Use(stuff, 20f);
+			Use(stuff, 1f);
+			bool spoke = UM.speechBubble.Count > bubbles;
+			GameHost.Wait(19f);
 			GameObject[] windows = { UM.lootItem.window, UM.merchantShop.window, DM.UI.choiceMenu.gameObject, DM.UI.selectHero.gameObject,
 				DM.UI.questClear.window, (stuff as IS_Forge)?.itemOffer.gameObject };
-			bool shown = GameHost.Scene == "Battle" || DM.playerRoom.eventFinished || UM.popupText.interaction.text != "" || UM.speechBubble.Count > bubbles
+			bool shown = GameHost.Scene == "Battle" || DM.playerRoom.eventFinished || UM.popupText.interaction.text != "" || spoke
 				|| windows.Any(w => w != null && w.activeSelf);
 			Assert.True(shown, key);
 			Assert.Empty(Engine.Errors);

@@ -550,6 +550,10 @@ public class UIManager : MonoBehaviour
 		}
 		dialog.window.SetActive(false);
 		dialog.isDialogPlaying = false;
+		if (GM.gameFlow == GameFlow.Dungeon && ariaJobSelectWindow == null)
+		{
+			DungeonManager.Instance.TurnOnOffDungeonUI(true); // the dungeon hides its interface for a dialogue
+		}
 	}
 
 	public void LoadIllust(string characterID)
