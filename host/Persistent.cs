@@ -1,6 +1,8 @@
 // The objects that the Title scene holds and that live on across scenes (DontDestroyOnLoad): the managers and the
 // game's interface, built once, as Unity loads them with the first scene.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
@@ -54,7 +56,7 @@ public static partial class Scenes
 		sound.music = Build.Obj("Music", sound.transform).AddComponent<AudioSource>();
 		sound.voices.Add(Build.Obj("Voice", sound.transform).AddComponent<AudioSource>());
 		sound.voiceData = Build.Data<VoiceData>("VoiceData");
-		foreach (string key in new[] { "Title", "Town", "Dungeon_FOREST", "Battle", "Arena" })
+		foreach (string key in new[] { "Title", "Town", "Battle", "BattleBoss", "Arena", "Victory" }.Concat(Enum.GetNames(typeof(REGION)).Select(r => "Dungeon_" + r)))
 			sound.musicClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });
 		foreach (string key in new[] { "BattleLost", "ButtonClick", "ItemPickUp", "ItemPutDown", "ItemReturn", "SellItem" })
 			sound.soundClips.Add(new SoundManager.AudioClipContainer { key = key, clip = new AudioClip { name = key } });

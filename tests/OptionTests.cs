@@ -60,11 +60,13 @@ public class OptionTests
 	}
 
 	[Fact]
-	public void ABattlePlaysTheBattleMusic()
+	public void ASceneChangePlaysThatScenesMusic()
 	{
-		TestBattle.Start("Entry_Slimes", 1, false);
+		TestGame.StartTitle();
+		GameManager.Instance.CreateHero(GameManager.Instance.heroDB[0], 1, 0, "Aria");
+		GameManager.Instance.ChangeScene("Town", false, false);
 		GameHost.Wait(3f);
-		Assert.Equal("Battle", Sound.music.clip.name);
+		Assert.Equal("Town", Sound.music.clip.name);
 		Assert.True(Sound.music.isPlaying);
 	}
 }

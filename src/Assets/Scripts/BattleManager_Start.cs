@@ -57,7 +57,6 @@ public partial class BattleManager
 
         CheckBuffDebuff(false);
         SortBattleLine(1);
-        SoundManager.Instance.PlayMusic(GameFlow.Battle);
         UM.PreventInput(false);
         yield return new WaitForSeconds(1f);
 

@@ -187,7 +187,7 @@ public class UIManager : MonoBehaviour
 		scene = SceneManager.GetActiveScene().name;
 	}
 
-	// A new scene has been built: the loading window goes and the screen fades in
+	// A new scene has been built: the loading window goes, the screen fades in and the scene's music plays
 	void Update()
 	{
 		if (scene != SceneManager.GetActiveScene().name)
@@ -195,6 +195,7 @@ public class UIManager : MonoBehaviour
 			scene = SceneManager.GetActiveScene().name;
 			loading.window.SetActive(false);
 			FadeInOut(true, fadeInTime);
+			SoundManager.Instance.PlayMusic(GM.gameFlow);
 		}
 	}
 
