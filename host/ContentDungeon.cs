@@ -1,5 +1,5 @@
 // The dungeon's content: the opening quest and a forest quest with their maps, the opening's forest backdrop and
-// dialogue (read from Resources/Dialogue.csv as DialogData.ReadCSV does), and the day/night passives.
+// dialogue (read from Resources/Dialogue.csv by DialogData.ReadCSV), and the day/night passives.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -73,19 +73,21 @@ public static partial class Content
 		return map;
 	}
 
-	/// <summary>A dialogue whose talk is the rows KEY_0, KEY_1, ... of Resources/Dialogue.csv.</summary>
+	static readonly List<DialogData> csvDialogs = new List<DialogData>();
+
+	/// <summary>A dialogue whose talk is the rows KEY_0, KEY_1, ... of Resources/Dialogue.csv (read by ReadDialogues).</summary>
 	static DialogData Dialog(GameManager gm, string key)
 	{
 		DialogData dialog = Build.Data<DialogData>(key);
-		string[][] grid = CsvParser2.Parse(((TextAsset)Resources.Load("Dialogue")).text);
-		for (int row = 0, index = 0; row < grid.Length; row++)
-			if (grid[row][0] == key + "_" + index)
-			{
-				var talk = new Talk();
-				dialog.SetTalk(talk, row, grid, index++);
-				dialog.talk.Add(talk);
-			}
 		gm.dialogDB.Add(dialog);
+		csvDialogs.Add(dialog);
 		return dialog;
+	}
+
+	/// <summary>Fills the dialogues from Dialogue.csv with the game's own DialogData.ReadCSV, once GameManager is up.</summary>
+	public static void ReadDialogues()
+	{
+		foreach (DialogData dialog in csvDialogs) dialog.ReadCSV();
+		csvDialogs.Clear();
 	}
 }

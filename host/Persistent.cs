@@ -22,6 +22,7 @@ public static partial class Scenes
 		Content.Fill(gm, itemManager);
 
 		foreach (Component c in new Component[] { itemManager, ui, gm, record, sound }) c.gameObject.SetActive(true);
+		Content.ReadDialogues();
 	}
 
 	static void BuildInterface(UIManager ui)
