@@ -44,13 +44,20 @@ public static class Build
 		return data;
 	}
 
+	/// <summary>A call of target.method with the given arguments; an EventDelegate.Parameter argument is read when the call runs.</summary>
+	public static EventDelegate Call(MonoBehaviour target, string method, params object[] args)
+	{
+		var d = new EventDelegate(target, method);
+		for (int i = 0; i < args.Length; i++)
+			if (args[i] is EventDelegate.Parameter p) d.parameters[i] = p; else d.parameters[i].value = args[i];
+		return d;
+	}
+
 	/// <summary>An NGUI button on the object that calls target.method with the given arguments.</summary>
 	public static UIButton Button(GameObject g, MonoBehaviour target, string method, params object[] args)
 	{
 		UIButton b = g.GetComponent<UIButton>() ?? g.AddComponent<UIButton>();
-		var d = new EventDelegate(target, method);
-		for (int i = 0; i < args.Length; i++) d.parameters[i].value = args[i];
-		b.onClick.Add(d);
+		b.onClick.Add(Call(target, method, args));
 		return b;
 	}
 

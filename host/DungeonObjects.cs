@@ -273,19 +273,12 @@ public static partial class Scenes
 		s.mapEffect = Build.Prefab("MapEffect");
 		s.teleportEffect = Build.Prefab("TeleportEffect");
 		s.traitEffect = Build.Prefab("TraitEffect");
-		Wish(s, dm, "Genie_Rich", Call(s, "NGUI_GiveGold"));
-		Wish(s, dm, "Genie_RareItem", Call(s, "NGUI_GiveItem"), Call(s, "NGUI_GiveItem", Content.Soda), Call(s, "NGUI_MakeRoomEvent", DUNGEONEVENT.TREASURE));
-		Wish(s, dm, "Genie_Adventure", Call(s, "NGUI_Teleport"), Call(s, "NGUI_EraseMap"), Call(s, "NGUI_MakeRoomEvent", DUNGEONEVENT.REST),
-			Call(s, "NGUI_StartQuest"), Call(s, "NGUI_StartBattle", null, "_Adventure_Battle"));
-		Wish(s, dm, "Genie_Wisdom", Call(s, "NGUI_RevealMap"), Call(s, "NGUI_GetTrait"), Call(s, "NGUI_GetCodex"), Call(s, "NGUI_RecoverMental"));
-		Wish(s, dm, "Genie_Power", Call(s, "NGUI_UseSkill", Content.Refresh, 20));
-	}
-
-	static EventDelegate Call(MonoBehaviour target, string method, params object[] args)
-	{
-		var d = new EventDelegate(target, method);
-		for (int i = 0; i < args.Length; i++) d.parameters[i].value = args[i];
-		return d;
+		Wish(s, dm, "Genie_Rich", Build.Call(s, "NGUI_GiveGold"));
+		Wish(s, dm, "Genie_RareItem", Build.Call(s, "NGUI_GiveItem"), Build.Call(s, "NGUI_GiveItem", Content.Soda), Build.Call(s, "NGUI_MakeRoomEvent", DUNGEONEVENT.TREASURE));
+		Wish(s, dm, "Genie_Adventure", Build.Call(s, "NGUI_Teleport"), Build.Call(s, "NGUI_EraseMap"), Build.Call(s, "NGUI_MakeRoomEvent", DUNGEONEVENT.REST),
+			Build.Call(s, "NGUI_StartQuest"), Build.Call(s, "NGUI_StartBattle", null, "_Adventure_Battle"));
+		Wish(s, dm, "Genie_Wisdom", Build.Call(s, "NGUI_RevealMap"), Build.Call(s, "NGUI_GetTrait"), Build.Call(s, "NGUI_GetCodex"), Build.Call(s, "NGUI_RecoverMental"));
+		Wish(s, dm, "Genie_Power", Build.Call(s, "NGUI_UseSkill", Content.Refresh, 20));
 	}
 
 	/// <summary>A choice of the menu: a slot that runs one of its events at random.</summary>

@@ -64,20 +64,11 @@ public static class MenuBuild
 	/// <summary>The manager of that type, built (inactive) before the interface.</summary>
 	public static T Manager<T>() where T : Component => Engine.Objects.Select(g => g.GetComponent<T>()).First(c => c != null);
 
-	/// <summary>A call of target.method; an EventDelegate.Parameter argument is read when the call runs.</summary>
-	static EventDelegate Call(MonoBehaviour target, string method, object[] args)
-	{
-		var d = new EventDelegate(target, method);
-		for (int i = 0; i < args.Length; i++)
-			if (args[i] is EventDelegate.Parameter p) d.parameters[i] = p; else d.parameters[i].value = args[i];
-		return d;
-	}
-
 	/// <summary>A button captioned with its own name (a localization key) that calls target.method.</summary>
 	public static GameObject Btn(Transform parent, string name, MonoBehaviour target, string method, params object[] args)
 	{
 		GameObject g = Text(parent, name, name).gameObject;
-		g.AddComponent<UIButton>().onClick.Add(Call(target, method, args));
+		Build.Button(g, target, method, args);
 		return g;
 	}
 
@@ -162,7 +153,7 @@ public static class MenuBuild
 			ui.heroInfo.traits.Add(trait);
 		}
 		Localize(ui.heroInfo.fireButton.gameObject.AddComponent<UILabel>(), "FireHero");
-		ui.heroInfo.fireButton.onClick.Add(Call(ui, "OpenConfirmWindow", new object[] { "ConfirmFireHero", new EventDelegate.Parameter(ui, "GM"), "FireSelectedHero", null }));
+		ui.heroInfo.fireButton.onClick.Add(Build.Call(ui, "OpenConfirmWindow", "ConfirmFireHero", new EventDelegate.Parameter(ui, "GM"), "FireSelectedHero", null));
 		Localize(ui.heroInfo.successionButton.gameObject.AddComponent<UILabel>(), "Succession");
 		Build.Button(ui.heroInfo.successionButton.gameObject, party, "NGUI_OpenSuccessionHero");
 
@@ -479,7 +470,7 @@ public static class MenuBuild
 		Text(control.transform, "Caption", key);
 		if (target == null) return;
 		List<EventDelegate> onChange = control is UISlider s ? s.onChange : control is UIToggle t ? t.onChange : ((UIPopupList)control).onChange;
-		onChange.Add(Call(target, method, args));
+		onChange.Add(Build.Call(target, method, args));
 		if (control is UIPopupList) onChange.Add(new EventDelegate(Build.Obj("Value", control.transform).AddComponent<UILabel>(), "SetCurrentSelection"));
 	}
 	#endregion
