@@ -156,11 +156,10 @@ public static partial class Content
 		return skill;
 	}
 
-	static CharacterData Monster(string name, RACE race, int hp, int mp, int armor, int damage, int speed, System.Action<CharacterData> fill)
-	{
-		CharacterData data = Build.Data<CharacterData>(name, d =>
+	/// <summary>A character's data with what every character has: one action, its points and status.</summary>
+	static CharacterData Character(string name, RACE race, int hp, int mp, int armor, int damage, int speed, float accuracy) =>
+		Build.Data<CharacterData>(name, d =>
 		{
-			d.portraitImg = "Portrait_" + name;
 			d.race = race;
 			d.maxActionPoint = 1;
 			d.maxHP = hp;
@@ -168,17 +167,22 @@ public static partial class Content
 			d.maxArmor = armor;
 			d.status.damage = damage;
 			d.status.speed = speed;
-			d.status.accuracy = 0.9f;
+			d.status.accuracy = accuracy;
 			d.status.evasion = 0.05f;
 			d.status.critical = 0.05f;
 			d.status.criticalRate = 1.5f;
 			d.status.aggro = 1f;
 			d.adjust.damageMultiplier = 1f;
-			d.levelUp.lvHP = hp / 5;
-			d.levelUp.lvDamage = 1f;
-			d.levelUp.lvSpeed = 0.3f;
-			fill(d);
 		});
+
+	static CharacterData Monster(string name, RACE race, int hp, int mp, int armor, int damage, int speed, System.Action<CharacterData> fill)
+	{
+		CharacterData data = Character(name, race, hp, mp, armor, damage, speed, 0.9f);
+		data.portraitImg = "Portrait_" + name;
+		data.levelUp.lvHP = hp / 5;
+		data.levelUp.lvDamage = 1f;
+		data.levelUp.lvSpeed = 0.3f;
+		fill(data);
 		data.chaPrefab = CharacterPrefab(name);
 		data.chaPrefab.GetComponent<CharacterStats>().statsDB = data;
 		return data;

@@ -75,24 +75,11 @@ public static partial class Content
 	static CharacterData Hero(string name, JOB job, EXPLORESKILL exploreSkill)
 	{
 		int j = (int)job;
-		CharacterData data = Build.Data<CharacterData>(name);
+		CharacterData data = Character(name, RACE.HUMAN, 40 + (j % 3) * 5, 20 + (j % 4) * 5, 3 + j % 3, 6 + j % 3, 8 + j % 5, 1f);
 		data.portraitImg = "Portrait_" + job;
-		data.race = RACE.HUMAN;
 		data.job = job;
 		data.level = 1;
-		data.maxActionPoint = 1;
-		data.maxHP = 40 + (j % 3) * 5;
-		data.maxMP = 20 + (j % 4) * 5;
-		data.maxArmor = 3 + j % 3;
-		data.status.damage = 6 + j % 3;
-		data.status.speed = 8 + j % 5;
-		data.status.accuracy = 1f;
-		data.status.evasion = 0.05f;
-		data.status.critical = 0.05f;
-		data.status.criticalRate = 1.5f;
-		data.status.aggro = 1f;
 		data.status.ultimateRate = 1f;
-		data.adjust.damageMultiplier = 1f;
 		data.exploreSkill = exploreSkill;
 		data.attackElement = ELEMENT.PHYSICAL;
 
