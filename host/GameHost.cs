@@ -40,7 +40,9 @@ public static class GameHost
 		GameObject target = Find(name);
 		if (target == null) return false;
 		Input.PressKey(KeyCode.Mouse0);
-		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		// the interface's input block lies over everything and takes the click, as its collider does in the game
+		if (!(UIManager.Instance != null && UIManager.Instance.inputBlock.activeInHierarchy))
+			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		if (target.GetComponent<Collider2D>() is Collider2D body && body.enabled)
 		{
 			target.SendMessage("OnMouseOver", SendMessageOptions.DontRequireReceiver);

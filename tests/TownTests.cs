@@ -105,6 +105,7 @@ public class TownTests
 		Assert.Equal(4, IM.smithyShopItems[1].stock);
 
 		TestGame.Click("BackToTownButton");
+		GameHost.Wait(1f);
 		TestGame.Click("PartyButton");
 		TestGame.Click("Tab_Inventory");
 		TestGame.Click("Tab_WEAPON");
