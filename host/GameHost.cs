@@ -40,8 +40,10 @@ public static class GameHost
 		GameObject target = Find(name);
 		if (target == null) return false;
 		Input.PressKey(KeyCode.Mouse0);
-		// the interface's input block lies over everything and takes the click, as its collider does in the game
-		if (!(UIManager.Instance != null && UIManager.Instance.inputBlock.activeInHierarchy))
+		// the interface's input block lies over everything and takes the click, as its collider does in the game;
+		// a widget whose collider is switched off is not hit
+		bool blocked = UIManager.Instance != null && UIManager.Instance.inputBlock.activeInHierarchy;
+		if (!blocked && !(target.GetComponent<Collider>() is Collider c && !c.enabled))
 			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		if (target.GetComponent<Collider2D>() is Collider2D body && body.enabled)
 		{
