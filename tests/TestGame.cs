@@ -7,9 +7,16 @@ using Xunit;
 
 public static class TestGame
 {
+	static readonly string root = Path.Combine(Path.GetTempPath(), "fpd-tests");
+
+	static TestGame()
+	{
+		if (Directory.Exists(root)) Directory.Delete(root, true);
+	}
+
 	public static string NewDataFolder()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "fpd-test-" + Guid.NewGuid().ToString("N"));
+		string dir = Path.Combine(root, Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
 	}
