@@ -22,18 +22,10 @@ public static partial class Content
 			new[] { (0, 1, false), (1, 2, false), (1, 3, false) });
 
 		// entrance (its north blocked), three rooms east to the exit (a treasure box in the second), a battle south of the first
-		ForestQuest = Build.Data<QuestData>("Quest_Sub_ForestPath", q =>
-		{
-			q.type = QUESTTYPE.SUB;
-			q.goal = QUESTGOAL.ESCAPE;
-			q.level = 1;
-			q.region = REGION.FOREST;
-			q.mapSize = 6;
-			q.mapData = Map("Map_ForestPath",
-				new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
-				new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) });
-			q.mapData.rooms[2].IS_key = "TreasureBox";
-		});
+		ForestQuest = Quest("Quest_Sub_ForestPath", QUESTTYPE.SUB, QUESTGOAL.ESCAPE, REGION.FOREST, 1, Map("Map_ForestPath",
+			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
+			new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) }));
+		ForestQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { OpeningQuest, ForestQuest });
 
 		GameObject forest = Build.Prefab("OpeningForest");

@@ -47,10 +47,10 @@ public static partial class Content
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Keen", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.status.critical = 0.05f; }));
 
 		// entrance, a room, the exit; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
-		MainQuest = TownQuest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
+		MainQuest = Quest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
 			Map("Map_DeepForest", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT) }, new[] { (0, 1, false), (1, 2, false) }));
 		MainQuest.goalKey = "Quest_Main_DeepForest_Goal";
-		RepeatQuest = TownQuest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
+		RepeatQuest = Quest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
 			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE), (-1, 0, DUNGEONEVENT.TREASURE) }, new[] { (0, 1, false), (0, 2, false) }));
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
@@ -103,7 +103,7 @@ public static partial class Content
 		return buff;
 	}
 
-	static QuestData TownQuest(string name, QUESTTYPE type, QUESTGOAL goal, REGION region, int level, MapData map) => Build.Data<QuestData>(name, q =>
+	static QuestData Quest(string name, QUESTTYPE type, QUESTGOAL goal, REGION region, int level, MapData map) => Build.Data<QuestData>(name, q =>
 	{
 		q.type = type;
 		q.goal = goal;
