@@ -5,9 +5,10 @@ using UnityEngine;
 
 public static partial class Content
 {
-	static readonly string[] heroNames = { "Warrior", "Fighter", "Rogue", "Ranger", "Priest", "Monk", "Charmer", "Druid", "TimeTraveler", "Apparitor", "Invoker", "FAMILIAR" };
+	static readonly string[] heroNames = { "Warrior", "Fighter", "Rogue", "Ranger", "Priest", "Monk", "Charmer", "Druid", "TimeTraveler", "Knight", "Mage", "Bard", "Apparitor", "Invoker", "FAMILIAR" };
 	static readonly EXPLORESKILL[] heroExploreSkills = { EXPLORESKILL.Insurance, EXPLORESKILL.Training, EXPLORESKILL.Lust, EXPLORESKILL.Clairvoyance, EXPLORESKILL.Revelation,
-		EXPLORESKILL.Quash, EXPLORESKILL.Accumulate, EXPLORESKILL.Dowsing, EXPLORESKILL.SharpEye, EXPLORESKILL.Revelation, EXPLORESKILL.Accumulate, EXPLORESKILL.NONE };
+		EXPLORESKILL.Quash, EXPLORESKILL.Accumulate, EXPLORESKILL.Dowsing, EXPLORESKILL.SharpEye, EXPLORESKILL.Insurance, EXPLORESKILL.Clairvoyance, EXPLORESKILL.Training,
+		EXPLORESKILL.Revelation, EXPLORESKILL.Accumulate, EXPLORESKILL.NONE };
 	static readonly RACE[] huntedRaces = { RACE.UNDEAD, RACE.ELEMENTAL, RACE.CRYPTID, RACE.TREASURE, RACE.LODE };
 
 	static partial void FillHeroes(GameManager gm, ItemManager im)

@@ -102,6 +102,9 @@ public class MenuTests
 		TestGame.Click("ItemSlot0/Icon");
 		TestGame.Click("UseItem");
 		Assert.Contains("jobLabel: Warrior", GameHost.Show());
+		Assert.NotNull(GameHost.Find("Job_BARD"));
+		Assert.Null(GameHost.Find("Job_APPARITOR")); // the jobs the tavern can't offer yet are hidden
+		Assert.Null(GameHost.Find("Job_INVOKER"));
 		TestGame.Click("Job_ROGUE");
 		TestGame.Click("ConfirmJobButton");
 		TestGame.Click("accept");

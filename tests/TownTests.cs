@@ -73,6 +73,21 @@ public class TownTests
 	}
 
 	[Fact]
+	public void TheTavernOffersTheApparitorAfterChapterThreeAndTheInvokerOnlyWithItsDLC()
+	{
+		ArriveInTown(1000);
+		Open("Tavern");
+		Assert.False(GM.hasInvokerDLC);
+		Assert.Equal(Enumerable.Range(1, 12).Select(i => (JOB)i), GM.MakeHireableHeroList().Select(x => x.job)); // the regular jobs
+
+		GM.AdjustSwitch("Event_Chapter3", true);
+		Assert.Equal(JOB.APPARITOR, GM.MakeHireableHeroList().Last().job);
+		GM.hasInvokerDLC = true; // the DLC check answering yes
+		Hold("RenewButton");
+		Assert.Contains(GM.tavernHeroes, h => h.data.job == JOB.INVOKER);
+	}
+
+	[Fact]
 	public void TheTavernRefusesWithTooLittleGoldOrAFullRoster()
 	{
 		ArriveInTown(50);
