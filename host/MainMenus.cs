@@ -453,6 +453,7 @@ public static class MenuBuild
 
 		Option(o.resolutionList, display, "Resolution", o, "ChangeResolution");
 		Option(o.fullScreenBox, display, "FullScreen", o, "ChangeResolution");
+		o.fullScreenBox.startsActive = Screen.fullScreen;
 
 		SubButton(o, "Sub_GamePlay", gamePlay.gameObject);
 		SubButton(o, "Sub_Sound", soundMenu.gameObject);

@@ -24,6 +24,7 @@ public static partial class Scenes
 			Build.Button(slot.gameObject, slot, "StartGame");
 		}
 		Build.Button(Build.Obj("BackButton", difficulty.transform), tm, "ShowProfiles");
+		difficulty.SetActive(false); // shown when an empty profile asks for it
 
 		Transform cont = tm.continueTween.transform;
 		tm.label_profile.transform.SetParent(cont, false);

@@ -45,6 +45,7 @@ public class OptionTests
 	public void DefaultsComeBackAndAClosedWindowCancelsWhatWasNotApplied()
 	{
 		OpenOptions("Sub_Sound");
+		Assert.True(Screen.fullScreen);
 		TestGame.Click("soundSlider");
 		TestGame.Click("DefaultSound");
 		Assert.Equal(1f, Sound.sounds[0].volume);

@@ -48,6 +48,7 @@ public class SaveTests
 			TestGame.Click("accept");
 		});
 		Assert.Equal("Title", GameHost.Scene);
+		Assert.False(GameHost.Click("InventoryButton")); // no party bar on the title
 
 		TestGame.StartTitle(data);
 		Assert.StartsWith("Profile 1\n", ProfileLabel);

@@ -19,4 +19,16 @@ public class TitleTests
 		Assert.True(GameHost.Quit);
 		Assert.Equal(1, PlayerPrefs.GetInt("QuitGameSuccessfully"));
 	}
+
+	[Fact]
+	public void OnlyAnEmptyProfileOffersTheDifficultiesOfANewGameAndTheTitlePlaysItsMusic()
+	{
+		NewGameTests.StartNewGame(); // saved in profile 1 as the dungeon loads
+		TestGame.StartTitle(Application.persistentDataPath);
+		Assert.Equal("Title", SoundManager.Instance.music.clip.name);
+		Assert.False(GameHost.Click("Difficulty_Normal"));
+		TestGame.Click("Profile0");
+		Assert.False(GameHost.Click("Difficulty_Normal"));
+		Assert.NotNull(GameHost.Find("ContinueButton"));
+	}
 }

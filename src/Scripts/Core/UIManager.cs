@@ -187,7 +187,12 @@ public class UIManager : MonoBehaviour
 		scene = SceneManager.GetActiveScene().name;
 	}
 
-	// A new scene has been built: the loading window goes, the screen fades in and the scene's music plays
+	void Start()
+	{
+		SoundManager.Instance.PlayMusic(GM.gameFlow);
+	}
+
+	// A new scene has been built: the loading window goes, the screen fades in and the scene's music plays; the title has no party bar
 	void Update()
 	{
 		if (scene != SceneManager.GetActiveScene().name)
@@ -196,6 +201,7 @@ public class UIManager : MonoBehaviour
 			loading.window.SetActive(false);
 			FadeInOut(true, fadeInTime);
 			SoundManager.Instance.PlayMusic(GM.gameFlow);
+			party.gameObject.SetActive(GM.gameFlow != GameFlow.Title);
 		}
 	}
 
