@@ -60,7 +60,7 @@ public static partial class Content
 		PassiveData fury = Build.Data<PassiveData>("Fury", p => { p.passiveType = PASSIVETYPE.BATTLESTART; p.chance = 1f; p.buff = rage; });
 		gm.passiveDB.AddRange(new[] { regeneration, fury });
 
-		CharacterData slime = Monster("Slime", RACE.ELEMENTAL, 24, 0, 0, 7, 3, d => d.skills.Add(bite));
+		CharacterData slime = Monster("Slime", RACE.ELEMENTAL, 24, 0, 0, 7, 3, d => { d.skills.Add(bite); d.resist.poison = 1f; });
 		CharacterData goblin = Monster("Goblin", RACE.CRYPTID, 30, 0, 1, 8, 5, d => d.skills.AddRange(new[] { bite, poisonStab }));
 		SkillParameter callSlime = Skill("CallSlime", TARGETRANGE.FRIENDLY, TARGETNUMBER.SELF, ATTACKTYPE.BUFF, "Cast", s =>
 		{
@@ -107,6 +107,7 @@ public static partial class Content
 		ani.hitPositionAnchor = null;
 		bui.barPosition = Build.Obj("barPosition", g.transform).transform;
 		bui.barPosition.localPosition = new Vector3(0f, 3f, 0f);
+		Build.Obj("Tile", g.transform).AddComponent<MeshRenderer>();
 		stats.ChaAni = ani;
 		stats.ChaBUI = bui;
 		return g;

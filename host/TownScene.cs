@@ -108,7 +108,7 @@ public static partial class Scenes
 		}
 
 		BuildWorldMap(tm);
-		UIButton expedition = UIManager.Instance.questInfo.window.transform.Find("ExpeditionButton").GetComponent<UIButton>();
+		UIButton expedition = UIManager.Instance.questInfo.expeditionButton.GetComponent<UIButton>();
 		expedition.onClick.Clear();
 		Build.Button(expedition.gameObject, tm, "OpenExpeditionParty");
 		root.SetActive(true);
@@ -178,6 +178,9 @@ public static partial class Scenes
 		for (int i = 0; i < 6; i++) shop.hireList.Add(Build.Make<HeroShopSlot>("Hire" + i, shop.hireTable.transform, false));
 		shop.button = HoldButton("HireButton", shop.heroInfoWindow.transform);
 		for (int i = 0; i < 3; i++) shop.traitLabels.Add(Build.Make<TraitSlot>("Trait" + i, shop.heroInfoWindow.transform));
+		foreach (Component part in new Component[] { shop.heroIcon, shop.heroName, shop.heroJob, shop.heroLevel, shop.heroEquip.transform, shop.heroEquipGrid,
+			shop.jobDescription, shop.exploreSkillIcon, shop.exploreSkillName, shop.exploreDescription })
+			part.transform.SetParent(shop.heroInfoWindow.transform, false);
 		shop.renewButton = HoldButton("RenewButton", shop.window.transform);
 		shop.renewButton.finishedEvent.Set(tm, "NGUI_RenewHeroShop");
 		MenuBuild.Localize(shop.noDeadHeroNotice, "NoDeadHero");
@@ -268,6 +271,7 @@ public static partial class Scenes
 		}
 		MenuBuild.Btn(sell.transform, "CloseButton", ui, "CloseWindowByButton", sell.gameObject);
 
-		MenuBuild.Localize(Build.Obj("ExpeditionButton", ui.questInfo.window.transform).AddComponent<UILabel>(), "ExpeditionButton").gameObject.AddComponent<UIButton>();
+		ui.questInfo.expeditionButton.name = "ExpeditionButton";
+		MenuBuild.Localize(ui.questInfo.expeditionButton.AddComponent<UILabel>(), "ExpeditionButton").gameObject.AddComponent<UIButton>();
 	}
 }

@@ -141,4 +141,44 @@ public class MenuTests
 		Assert.Equal(50, aria.stats.exp);
 		Assert.Empty(Engine.Errors);
 	}
+
+	[Fact]
+	public void TheInventoryOpensToChooseAnItemFromThePartyBarAndTheBattlesItemCommand()
+	{
+		NewGameTests.StartNewGame();
+		for (int i = 0; i < 2; i++) { TestGame.Click("MoveArrow_East"); GameHost.Press("PressButton", 0.5f); GameHost.Wait(3f); }
+		GameHost.Wait(4f);
+		TestGame.Click("button_questEnd");
+		GameHost.Wait(3f);
+		TestGame.Click("loading/window");
+		GameHost.Wait(5f);
+		TestGame.Click("PartyButton");
+		TestGame.Click("Tab_Quest");
+		Assert.False(GameHost.Click("ExpeditionButton")); // the quest menu has no quest chosen to set out on
+		TestGame.Click("CloseMenuButton");
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+		TestGame.Click("CANYON/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		TestGame.Click("StartExpeditionButton");
+		TestGame.Click("accept");
+		GameHost.Wait(3f);
+		TestGame.Click("loading/window");
+		GameHost.Wait(5f);
+
+		TestGame.Click("InventoryButton");
+		Assert.Contains("label_selectItem: Choose an item", GameHost.Show());
+		TestGame.Click("CloseMenuButton");
+		TestGame.Click("MoveArrow_East");
+		GameHost.Press("PressButton", 0.5f);
+		TestBattle.WaitForCommand();
+		Assert.Equal("Battle", GameHost.Scene);
+		TestGame.Click("Item");
+		Assert.True(UIManager.Instance.mainMenus[1].JudgeOptional());
+		Assert.Equal(ITEMTYPE.CONSUMABLE, UIManager.Instance.inventory.openedTab);
+		TestGame.Click("CloseMenuButton");
+		TestBattle.Command("Attack", TestBattle.BM.enemyList[0].name);
+		Assert.DoesNotContain("selectTarget", GameHost.Show());
+		Assert.Empty(Engine.Errors);
+	}
 }

@@ -29,6 +29,9 @@ public class RecordTests
 		MonsterGuideSlot slime = monsters.Single(x => x.nameLabel.text == "Slime");
 		Assert.Equal(GM.GetGameRecord("Killed_Slime").ToString(), slime.killedLabel.text);
 		Assert.All(monsters.Where(x => x != slime), x => Assert.Equal("???", x.nameLabel.text));
+		TestGame.Click("ELEMENTAL/grid/MonsterGuideSlot(Clone)");
+		Assert.Contains("skillName: Bite", GameHost.Show());
+		Assert.Contains("percent: Immune", GameHost.Show());
 
 		TestGame.Click("Sub_ItemGuide");
 		List<ItemGuideIcon> items = Object.FindObjectsOfType<ItemGuideIcon>().ToList();

@@ -20,7 +20,10 @@ public class UIManager : MonoBehaviour
 	}
 
 	[System.Serializable]
-	public class QuestInfo : InfoWindow { }
+	public class QuestInfo : InfoWindow
+	{
+		public GameObject expeditionButton; // the world map's quest spots offer the expedition, the quest menu does not
+	}
 
 	[System.Serializable]
 	public class BuffToolTip : InfoWindow
@@ -331,7 +334,7 @@ public class UIManager : MonoBehaviour
 		CloseMainMenu();
 	}
 
-	// optional: the menu's selection mode (choosing an item for a slot or for a command)
+	// optional: the menu's selection mode (choosing an item for a slot or for a command), set once the menu is on (its OnEnable finds no mode)
 	public void OpenMainMenu(MainMenu menu, bool optional = true)
 	{
 		if (!mainMenuWindow.activeSelf)
@@ -342,9 +345,9 @@ public class UIManager : MonoBehaviour
 		{
 			m.gameObject.SetActive(false);
 		}
-		menu.Initialize(optional);
 		mainMenuWindow.SetActive(true);
 		menu.gameObject.SetActive(true);
+		menu.Initialize(optional);
 	}
 
 	public void CloseMainMenu()
@@ -358,13 +361,11 @@ public class UIManager : MonoBehaviour
 		party.tween.PlayReverse();
 	}
 
+	// Every caller ends the choice of a command, so the target text goes with the background
 	public void CloseCommandBG(bool closeTargetText)
 	{
 		commandBG.SetActive(false);
-		if (closeTargetText)
-		{
-			popupText.selectTarget.gameObject.SetActive(false);
-		}
+		popupText.selectTarget.gameObject.SetActive(false);
 	}
 
 	public void SetNavAfterMakeDungeonCommand()

@@ -18,6 +18,7 @@ public class QuestSlot : MonoBehaviour
     public void SetQuestInfo()
     {
         UIManager.Instance.OpenQuestInfo(data, mainMenu_quest.questInfoPosition.position, UIManager.Instance.questInfo);
+        UIManager.Instance.questInfo.expeditionButton.SetActive(false);
     }
 
     public void SetSlotColor()

@@ -12,5 +12,6 @@ public class QuestSpot : MonoBehaviour
     {
         GameManager.Instance.playingQuest = questData;
         UIManager.Instance.OpenQuestInfo(questData, transform.position, UIManager.Instance.questInfo);
+        UIManager.Instance.questInfo.expeditionButton.SetActive(true);
     }
 }
