@@ -1,5 +1,6 @@
 // The content of the menus: the codex's entries (three of each kind, all still unfound), the book that changes Aria's
-// job (a consumable that the inventory uses), and the shield that Aria holds in the job selection's preview.
+// job (a consumable that the inventory uses, sold by the alchemy lab), and the shield that Aria holds in the job
+// selection's preview.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,6 +23,7 @@ public static partial class Content
 			i.coroutine = "IE_SelectAriaJob";
 		});
 		im.itemDB.Add(JobChangeBook);
+		im.itemShopDB.list[0].list.Add(TownStock(JobChangeBook, 1)); // sold by the alchemy lab
 
 		((GameObject)Engine.Assets["SelectAriaJob"]).GetComponent<SelectAriaJob>().shield = TilaShield;
 	}

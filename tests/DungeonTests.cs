@@ -5,7 +5,7 @@ using Xunit;
 public class DungeonTests
 {
 	/// <summary>Points at the move arrow (its press button shows) and holds the press button.</summary>
-	static void Move(string direction)
+	public static void Move(string direction)
 	{
 		TestGame.Click("MoveArrow_" + direction);
 		Assert.True(GameHost.Press("PressButton", 0.5f), "no press button on MoveArrow_" + direction);
@@ -19,9 +19,8 @@ public class DungeonTests
 		GameHost.Wait(5f);
 	}
 
-	/// <summary>A new game, the opening quest walked to its exit and finished, then the forest quest chosen and
-	/// started from town (with a ranger hired into the party when asked).</summary>
-	static DungeonManager StartForestQuest(bool withRanger = false)
+	/// <summary>A new game, the opening quest walked to its exit and finished: back in town.</summary>
+	public static void PlayOpeningToTown()
 	{
 		NewGameTests.StartNewGame();
 		Move("East");
@@ -29,6 +28,13 @@ public class DungeonTests
 		GameHost.Wait(4f);
 		TestGame.Click("button_questEnd");
 		LeaveLoadingScreen();
+	}
+
+	/// <summary>The opening played to town, then the forest quest chosen and started from town (with a ranger hired
+	/// into the party when asked).</summary>
+	static DungeonManager StartForestQuest(bool withRanger = false)
+	{
+		PlayOpeningToTown();
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
 		gm.playingQuest = Content.ForestQuest;

@@ -93,10 +93,16 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void TheBookOfVocationIsUsedToChangeAriasJob()
+	public void TheBookOfVocationBoughtInTheAlchemyLabChangesAriasJob()
 	{
-		PartyMenuInTown();
-		IM.MakeItem(Content.JobChangeBook);
+		DungeonTests.PlayOpeningToTown();
+		TestGame.Click("TownMenu/AlchemyLab");
+		GameHost.Wait(1f);
+		TestGame.Click("ShopSlot2/itemIcon");
+		Assert.Equal(1, IM.CheckInventoryItem(Content.JobChangeBook));
+		TestGame.Click("BackToTownButton");
+		GameHost.Wait(1f);
+		TestGame.Click("PartyButton");
 		TestGame.Click("Tab_Inventory");
 		TestGame.Click("Tab_CONSUMABLE");
 		TestGame.Click("ItemSlot0/Icon");
