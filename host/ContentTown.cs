@@ -22,7 +22,8 @@ public static partial class Content
 		ItemData dagger = TownItem("Dagger", ITEMTYPE.WEAPON, RARITY.NORMAL, 100, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 2; });
 		ItemData buckler = TownItem("Buckler", ITEMTYPE.OFFHAND, RARITY.NORMAL, 80, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 2; });
 		ItemData tunic = TownItem("Tunic", ITEMTYPE.CLOTHES, RARITY.NORMAL, 150, 1, i => i.equipment.HP = 10);
-		ItemData potion = TownItem("Potion", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 30, 5);
+		ItemData potion = TownItem("Potion", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 30, 5, i => i.itemSkill = Skill("Potion_Heal", TARGETRANGE.FRIENDLY, ATTACKTYPE.HEAL,
+			s => { s.absoluteHP = 20; s.element = ELEMENT.HEAL; s.isDungeonSkill = true; s.aniTrigger = "Cast"; }));
 		ItemData steelDagger = TownItem("SteelDagger", ITEMTYPE.WEAPON, RARITY.FINE, 300, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 4; }, TownNeed(ironOre, 3));
 		ItemData towerShield = TownItem("TowerShield", ITEMTYPE.OFFHAND, RARITY.FINE, 260, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 4; }, TownNeed(ironOre, 2), TownNeed(buckler, 1));
 		ItemData hiPotion = TownItem("HiPotion", ITEMTYPE.CONSUMABLE, RARITY.FINE, 80, 5, null, TownNeed(herb, 2), TownNeed(potion, 1));

@@ -160,4 +160,44 @@ public class DungeonTests
 		Assert.False(GameManager.Instance.CheckSwitchConditions("Quest_Sub_ForestPath", true));
 		Assert.Empty(Engine.Errors);
 	}
+
+	[Fact]
+	public void APotionBoughtInTownHealsInTheDungeonAndInBattle()
+	{
+		PlayOpeningToTown();
+		TestGame.Click("TownMenu/AlchemyLab");
+		GameHost.Wait(1f);
+		TestGame.Click("ShopSlot0/itemIcon");
+		TestGame.Click("ShopSlot0/itemIcon");
+		TestGame.Click("BackToTownButton");
+		GameHost.Wait(1f);
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+		TestGame.Click("CANYON/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		TestGame.Click("StartExpeditionButton");
+		TestGame.Click("accept");
+		LeaveLoadingScreen();
+		ItemData potion = ItemManager.Instance.itemDB.Find(x => x.name == "Potion");
+
+		TestGame.Click("InventoryButton");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click("HeroIndicater0");
+		GameHost.Wait(1f);
+		Assert.Contains("PopupNumber(Clone): 20", GameHost.Show());
+		Assert.Equal(1, ItemManager.Instance.CheckInventoryItem(potion));
+
+		Move("East");
+		TestBattle.WaitForCommand();
+		CharacterStats hurt = null;
+		for (int i = 0; i < 10 && (hurt = TestBattle.BM.playerList.Find(h => h.HP < h.maxHP)) == null; i++) TestBattle.Command("Defense");
+		int hp = hurt.HP;
+		TestGame.Click("Item");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click(hurt.name);
+		GameHost.Wait(1f);
+		Assert.Equal(Mathf.Min(hurt.maxHP, hp + 20), hurt.HP);
+		Assert.Equal(0, ItemManager.Instance.CheckInventoryItem(potion));
+		Assert.Empty(Engine.Errors);
+	}
 }
