@@ -1,7 +1,7 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
 // level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest, a
-// repeatable one in the canyon) with the switches that make them known and open the town menus, and the dialogue
-// of a dungeon entered without Tila.
+// repeatable one in the canyon) with the switches that make them known and open the town menus, the dialogue
+// of a dungeon entered without Tila, and a traveller's talk in the tavern.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -56,6 +56,7 @@ public static partial class Content
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
+		Dialog(gm, "Dialog_NPC_Tavern_Traveler");
 
 		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
 		// quest is done the town menus open

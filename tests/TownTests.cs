@@ -222,4 +222,18 @@ public class TownTests
 		Assert.Equal(2, GM.level.smithy);
 		Assert.Equal(5000, GM.ownGold);
 	}
+
+	[Fact]
+	public void ATavernGuestTalks()
+	{
+		DungeonTests.PlayOpeningToTown();
+		Open("Tavern", "Talk");
+		Assert.Contains("npcName: Traveler", GameHost.Show());
+		TestGame.Click("NPC0");
+		GameHost.Wait(1f);
+		Assert.Contains("talkLabel: I came over the canyon road. Mind the slimes there.", GameHost.Show());
+		GameHost.Wait(6f);
+		Assert.Contains("npcName: Traveler", GameHost.Show());
+		Assert.Empty(Engine.Errors);
+	}
 }
