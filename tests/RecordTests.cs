@@ -19,7 +19,6 @@ public class RecordTests
 		ItemData dagger = IM.itemDB.Find(x => x.name == "Dagger");
 		IM.MakeItem(dagger);
 		GM.GetRandomCodex();
-		UIManager.Instance.RegisterPicture(GM.dialogDB[0]);
 		UIManager.Instance.OpenMainMenu(UIManager.Instance.mainMenus[3]);
 		Assert.Equal("1", RecordValue("Victory"));
 		Assert.Equal(GM.GetGameRecord("KilledMonster").ToString(), RecordValue("KilledMonster"));
@@ -43,9 +42,6 @@ public class RecordTests
 
 		TestGame.Click("Sub_Help");
 		Assert.Equal(GM.helps.Count, Object.FindObjectsOfType<HelpSlot>().Length);
-		TestGame.Click("Sub_Album");
-		TestGame.Click("PictureSlot(Clone)");
-		Assert.Equal(GM.dialogDB[0].name, Object.FindObjectOfType<Album>().bigPicture.spriteName);
 		Assert.Empty(Engine.Errors);
 	}
 

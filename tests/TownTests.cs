@@ -224,7 +224,7 @@ public class TownTests
 	}
 
 	[Fact]
-	public void ATavernGuestTalks()
+	public void ATavernGuestTalksAndTheAlbumKeepsAPictureOfEachDialoguePlayed()
 	{
 		DungeonTests.PlayOpeningToTown();
 		Open("Tavern", "Talk");
@@ -234,6 +234,13 @@ public class TownTests
 		Assert.Contains("talkLabel: I came over the canyon road. Mind the slimes there.", GameHost.Show());
 		GameHost.Wait(6f);
 		Assert.Contains("npcName: Traveler", GameHost.Show());
+
+		TestGame.Click("PartyButton");
+		TestGame.Click("Tab_Record");
+		TestGame.Click("Sub_Album");
+		Assert.Equal(new[] { "Lost in the Forest", "The Traveler" }, Object.FindObjectsOfType<PictureSlot>().Select(x => x.title.text).OrderBy(x => x));
+		TestGame.Click("PictureSlot(Clone)");
+		Assert.Contains("bigLabel: Lost in the Forest", GameHost.Show());
 		Assert.Empty(Engine.Errors);
 	}
 }

@@ -537,6 +537,7 @@ public class UIManager : MonoBehaviour
 			yield return new WaitForSeconds(dialog.talkLabel.text.Length / (float)typewriter.charsPerSecond + 1f);
 		}
 
+		RegisterPicture(data);
 		data.SetEndSwitches();
 		foreach (Talk talk in data.endEvents)
 		{
