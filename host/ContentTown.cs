@@ -1,7 +1,7 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
 // level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest, a
-// repeatable one in the canyon) with the switches that make them known and open the town menus, and the dialogue
-// of a dungeon entered without Tila.
+// repeatable one in the canyon) with the switches that make them known and open the town menus, the dialogue
+// of a dungeon entered without Tila, and a traveller's talk in the tavern.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,7 +22,8 @@ public static partial class Content
 		ItemData dagger = TownItem("Dagger", ITEMTYPE.WEAPON, RARITY.NORMAL, 100, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 2; });
 		ItemData buckler = TownItem("Buckler", ITEMTYPE.OFFHAND, RARITY.NORMAL, 80, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 2; });
 		ItemData tunic = TownItem("Tunic", ITEMTYPE.CLOTHES, RARITY.NORMAL, 150, 1, i => i.equipment.HP = 10);
-		ItemData potion = TownItem("Potion", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 30, 5);
+		ItemData potion = TownItem("Potion", ITEMTYPE.CONSUMABLE, RARITY.NORMAL, 30, 5, i => i.itemSkill = Skill("Potion_Heal", TARGETRANGE.FRIENDLY, ATTACKTYPE.HEAL,
+			s => { s.absoluteHP = 20; s.element = ELEMENT.HEAL; s.isDungeonSkill = true; s.aniTrigger = "Cast"; }));
 		ItemData steelDagger = TownItem("SteelDagger", ITEMTYPE.WEAPON, RARITY.FINE, 300, 1, i => { i.weaponType = WEAPONTYPE.DAGGER; i.equipment.status.damage = 4; }, TownNeed(ironOre, 3));
 		ItemData towerShield = TownItem("TowerShield", ITEMTYPE.OFFHAND, RARITY.FINE, 260, 1, i => { i.offhandType = OFFHANDTYPE.SHIELD; i.equipment.Armor = 4; }, TownNeed(ironOre, 2), TownNeed(buckler, 1));
 		ItemData hiPotion = TownItem("HiPotion", ITEMTYPE.CONSUMABLE, RARITY.FINE, 80, 5, null, TownNeed(herb, 2), TownNeed(potion, 1));
@@ -55,6 +56,7 @@ public static partial class Content
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
+		Dialog(gm, "Dialog_NPC_Tavern_Traveler");
 
 		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
 		// quest is done the town menus open

@@ -5,7 +5,7 @@ using Xunit;
 public class DungeonTests
 {
 	/// <summary>Points at the move arrow (its press button shows) and holds the press button.</summary>
-	static void Move(string direction)
+	public static void Move(string direction)
 	{
 		TestGame.Click("MoveArrow_" + direction);
 		Assert.True(GameHost.Press("PressButton", 0.5f), "no press button on MoveArrow_" + direction);
@@ -19,9 +19,8 @@ public class DungeonTests
 		GameHost.Wait(5f);
 	}
 
-	/// <summary>A new game, the opening quest walked to its exit and finished, then the forest quest chosen and
-	/// started from town (with a ranger hired into the party when asked).</summary>
-	static DungeonManager StartForestQuest(bool withRanger = false)
+	/// <summary>A new game, the opening quest walked to its exit and finished: back in town.</summary>
+	public static void PlayOpeningToTown()
 	{
 		NewGameTests.StartNewGame();
 		Move("East");
@@ -29,6 +28,13 @@ public class DungeonTests
 		GameHost.Wait(4f);
 		TestGame.Click("button_questEnd");
 		LeaveLoadingScreen();
+	}
+
+	/// <summary>The opening played to town, then the forest quest chosen and started from town (with a ranger hired
+	/// into the party when asked).</summary>
+	static DungeonManager StartForestQuest(bool withRanger = false)
+	{
+		PlayOpeningToTown();
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
 		gm.playingQuest = Content.ForestQuest;
@@ -152,6 +158,46 @@ public class DungeonTests
 		LeaveLoadingScreen();
 		Assert.Equal("Town", GameHost.Scene);
 		Assert.False(GameManager.Instance.CheckSwitchConditions("Quest_Sub_ForestPath", true));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void APotionBoughtInTownHealsInTheDungeonAndInBattle()
+	{
+		PlayOpeningToTown();
+		TestGame.Click("TownMenu/AlchemyLab");
+		GameHost.Wait(1f);
+		TestGame.Click("ShopSlot0/itemIcon");
+		TestGame.Click("ShopSlot0/itemIcon");
+		TestGame.Click("BackToTownButton");
+		GameHost.Wait(1f);
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+		TestGame.Click("CANYON/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		TestGame.Click("StartExpeditionButton");
+		TestGame.Click("accept");
+		LeaveLoadingScreen();
+		ItemData potion = ItemManager.Instance.itemDB.Find(x => x.name == "Potion");
+
+		TestGame.Click("InventoryButton");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click("HeroIndicater0");
+		GameHost.Wait(1f);
+		Assert.Contains("PopupNumber(Clone): 20", GameHost.Show());
+		Assert.Equal(1, ItemManager.Instance.CheckInventoryItem(potion));
+
+		Move("East");
+		TestBattle.WaitForCommand();
+		CharacterStats hurt = null;
+		for (int i = 0; i < 10 && (hurt = TestBattle.BM.playerList.Find(h => h.HP < h.maxHP)) == null; i++) TestBattle.Command("Defense");
+		int hp = hurt.HP;
+		TestGame.Click("Item");
+		TestGame.Click("ItemSlot0/Icon");
+		TestGame.Click(hurt.name);
+		GameHost.Wait(1f);
+		Assert.Equal(Mathf.Min(hurt.maxHP, hp + 20), hurt.HP);
+		Assert.Equal(0, ItemManager.Instance.CheckInventoryItem(potion));
 		Assert.Empty(Engine.Errors);
 	}
 }
