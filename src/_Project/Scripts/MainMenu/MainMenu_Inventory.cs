@@ -24,7 +24,7 @@ public class MainMenu_Inventory : MainMenu
         UM.ActivateInventoryTab(UM.inventory.openedTab);
         selectHero.gameObject.SetActive(false);
 
-        if (isSelectionMode && UM.inventory.openedTab != ITEMTYPE.HEROLIST && UM.selectFunction.linkedSlot != null && UM.selectFunction.linkedSlot.item.data != null)
+        if (isSelectionMode && UM.inventory.openedTab != ITEMTYPE.HEROLIST && UM.selectFunction.linkedSlot.item.data != null)
         {
             ShowChangingItem(UM.selectFunction.linkedSlot.item.data);
         }
