@@ -56,6 +56,7 @@ public class TownTests
 		Assert.Equal(hired, GM.ownHeroList[2].data);
 		Assert.Contains(GM.ownHeroList[2], GM.entryHero);
 		Assert.Equal(2, GM.tavernHeroes.Count);
+		Assert.DoesNotContain("_Name_", GameHost.Show()); // the hired hero's name is text, not its key
 		Assert.Empty(Engine.Errors);
 	}
 
