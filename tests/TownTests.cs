@@ -57,6 +57,7 @@ public class TownTests
 		Assert.Contains(GM.ownHeroList[2], GM.entryHero);
 		Assert.Equal(2, GM.tavernHeroes.Count);
 		Assert.DoesNotContain("jobDescription", GameHost.Show()); // the hero's information hides whole
+		Assert.DoesNotContain("_Name_", GameHost.Show()); // the hired hero's name is text, not its key
 		Assert.Empty(Engine.Errors);
 	}
 
