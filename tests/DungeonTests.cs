@@ -12,16 +12,15 @@ public class DungeonTests
 		GameHost.Wait(3f);
 	}
 
-	static void LeaveLoadingScreen()
+	static void LeaveLoadingScreen(float wait = 5f)
 	{
 		GameHost.Wait(3f);
 		TestGame.Click("loading/window");
-		GameHost.Wait(5f);
+		GameHost.Wait(wait);
 	}
 
-	/// <summary>A new game, the opening quest walked to its exit and finished, then the forest quest chosen and
-	/// started from town (with a ranger hired into the party when asked).</summary>
-	static DungeonManager StartForestQuest(bool withRanger = false)
+	/// <summary>A new game, the opening quest walked to its exit and finished, back in town.</summary>
+	static void FinishOpening()
 	{
 		NewGameTests.StartNewGame();
 		Move("East");
@@ -29,6 +28,13 @@ public class DungeonTests
 		GameHost.Wait(4f);
 		TestGame.Click("button_questEnd");
 		LeaveLoadingScreen();
+	}
+
+	/// <summary>The opening finished, then the forest quest chosen and started from town (with a ranger hired into
+	/// the party when asked).</summary>
+	static DungeonManager StartForestQuest(bool withRanger = false)
+	{
+		FinishOpening();
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
 		gm.playingQuest = Content.ForestQuest;
@@ -152,6 +158,32 @@ public class DungeonTests
 		LeaveLoadingScreen();
 		Assert.Equal("Town", GameHost.Scene);
 		Assert.False(GameManager.Instance.CheckSwitchConditions("Quest_Sub_ForestPath", true));
+		Assert.Empty(Engine.Errors);
+	}
+
+	/// <summary>The opening finished, then the canyon's hunt set out on from the world map with Tila left out of the entry.</summary>
+	static DungeonManager StartCanyonHuntAlone()
+	{
+		FinishOpening();
+		foreach (string button in new[] { "WorldMapButton", "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
+			"SelectHeroSlot_Party1", "EntrySlot1", "ConfirmEntryButton", "accept", "CloseMenuButton", "StartExpeditionButton", "accept" })
+		{
+			TestGame.Click(button);
+			GameHost.Wait(0.5f);
+		}
+		LeaveLoadingScreen(2f);
+		Assert.Equal(Content.RepeatQuest, GameManager.Instance.playingQuest);
+		return DungeonManager.Instance;
+	}
+
+	[Fact]
+	public void TheInterfaceComesBackAfterADungeonDialogue()
+	{
+		DungeonManager dm = StartCanyonHuntAlone();
+		Assert.Contains("talkLabel: Tila stays in town this time.", GameHost.Show());
+		Assert.Null(GameHost.Find("GiveUpButton"));
+		GameHost.Wait(10f);
+		Assert.All(dm.UI.allUI, ui => Assert.True(ui.activeSelf, ui.name));
 		Assert.Empty(Engine.Errors);
 	}
 }

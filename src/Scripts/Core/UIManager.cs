@@ -127,7 +127,7 @@ public class UIManager : MonoBehaviour
 	public EndingCredit endingCredit; // prefab
 	public GameObject battleResult;
 	public GameObject developButtonWindow;
-	public GameObject ariaJobSelectWindow;
+	[HideInInspector] public GameObject ariaJobSelectWindow; // made when the job book is used
 	public UILabel invenGoldLabel;
 	public TweenScale invenGoldTween;
 	public Loading loading;
