@@ -29,6 +29,7 @@ public static partial class Scenes
 	{
 		Transform root = ui.gameUI.transform;
 		ui.blackOutTween.gameObject.AddComponent<UISprite>().alpha = 1f;
+		ui.flashTween.gameObject.AddComponent<UISprite>();
 		ui.inputBlock.SetActive(false);
 		ui.dialog.talkLabel.gameObject.AddComponent<TypewriterEffect>();
 		ui.commandBG.SetActive(false);

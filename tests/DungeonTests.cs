@@ -5,11 +5,11 @@ using Xunit;
 public class DungeonTests
 {
 	/// <summary>Points at the move arrow (its press button shows) and holds the press button.</summary>
-	static void Move(string direction)
+	static void Move(string direction, float wait = 3f)
 	{
 		TestGame.Click("MoveArrow_" + direction);
 		Assert.True(GameHost.Press("PressButton", 0.5f), "no press button on MoveArrow_" + direction);
-		GameHost.Wait(3f);
+		GameHost.Wait(wait);
 	}
 
 	static void LeaveLoadingScreen(float wait = 5f)
@@ -184,6 +184,25 @@ public class DungeonTests
 		Assert.Null(GameHost.Find("GiveUpButton"));
 		GameHost.Wait(10f);
 		Assert.All(dm.UI.allUI, ui => Assert.True(ui.activeSelf, ui.name));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheLastStaminaPointFlashesTheScreenAndThePartyGoesOnOrGivesUp()
+	{
+		DungeonManager dm = StartCanyonHuntAlone();
+		GameHost.Wait(10f);
+		string[] ways = { "West", "East" };
+		int moves = 0;
+		while (dm.staminaLeft > 0) Move(ways[moves++ % 2], 2f);
+		Assert.Equal(new Color(1f, 0f, 0f, 0f), UIManager.Instance.flashTween.GetComponent<UISprite>().color); // a red flash, faded out
+		Move(ways[moves++ % 2]);
+		Assert.Equal(moves % 2 == 1 ? -100f : 0f, dm.playerRoom.pos.x); // the party goes on
+
+		TestGame.Click("GiveUpButton");
+		TestGame.Click("accept");
+		LeaveLoadingScreen();
+		Assert.Equal("Town", GameHost.Scene);
 		Assert.Empty(Engine.Errors);
 	}
 }
