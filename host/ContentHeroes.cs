@@ -51,14 +51,15 @@ public static partial class Content
 		return g;
 	}
 
-	/// <summary>The actions of a hero's animator (the battle's, and Cast for healing): each sends Impact halfway.</summary>
+	/// <summary>The actions of a hero's animator (the battle's, and Cast for healing): each sends Impact halfway; Flee sends FleeHeroWhenDungeon (the hero leaves the entry).</summary>
 	static RuntimeAnimatorController HeroAnimator(string name)
 	{
 		var controller = new RuntimeAnimatorController { name = name, defaultState = "Idle" };
-		foreach (string state in new[] { "Idle", "Dead", "Hit", "Dodge", "Guard", "Awake", "Attack", "Shoot", "Cast", "Defend" })
+		foreach (string state in new[] { "Idle", "Dead", "Hit", "Dodge", "Guard", "Awake", "Attack", "Shoot", "Cast", "Defend", "Flee" })
 		{
 			var clip = new AnimationClip { name = state, length = state == "Idle" || state == "Dead" ? 1f : 0.8f, isLooping = state == "Idle" || state == "Dead" };
 			if (state == "Attack" || state == "Shoot" || state == "Cast" || state == "Defend") clip.events.Add(new AnimationEvent { time = 0.4f, functionName = "Impact" });
+			if (state == "Flee") clip.events.Add(new AnimationEvent { time = 0.4f, functionName = "FleeHeroWhenDungeon" });
 			controller.animationClips.Add(clip);
 		}
 		return controller;

@@ -188,7 +188,7 @@ public class DungeonTests
 	}
 
 	[Fact]
-	public void TheLastStaminaPointFlashesTheScreenAndThePartyGoesOnOrGivesUp()
+	public void TheLastStaminaPointFlashesTheScreenThenATiredHeroFleesAndTheEmptiedQuestFails()
 	{
 		DungeonManager dm = StartCanyonHuntAlone();
 		GameHost.Wait(10f);
@@ -199,8 +199,14 @@ public class DungeonTests
 		Move(ways[moves++ % 2]);
 		Assert.Equal(moves % 2 == 1 ? -100f : 0f, dm.playerRoom.pos.x); // the party goes on
 
-		TestGame.Click("GiveUpButton");
-		TestGame.Click("accept");
+		// once the totem quest is done a move at no stamina tires the heroes; a hero out of spirit may flee
+		GameManager gm = GameManager.Instance;
+		gm.AdjustSwitch("Quest_Main_SearchTotem", true);
+		for (int i = 0; i < 60 && gm.entryHero.Count > 0; i++) Move(ways[moves++ % 2], 2f);
+		Assert.Empty(gm.entryHero);
+		GameHost.Wait(2f);
+		Assert.Contains("Quest failed", GameHost.Show());
+		GameHost.Wait(2f);
 		LeaveLoadingScreen();
 		Assert.Equal("Town", GameHost.Scene);
 		Assert.Empty(Engine.Errors);
