@@ -38,6 +38,7 @@ public static partial class Scenes
 		ui.confirm = Build.Make<Confirm>("Confirm", root, false);
 		ui.help = Build.Make<Help>("Help", root, false);
 		Build.Button(ui.help.gameObject, ui, "CloseWindowByButton", ui.help.gameObject);
+		Build.Button(ui.codexGet.window, ui, "CloseWindowByButton", ui.codexGet.window);
 		SpeechBubble bubble = Build.Prefab<SpeechBubble>("SpeechBubble");
 		bubble.tweenAlpha.onFinished.Add(new EventDelegate(bubble, "ReturnToPool"));
 		ui.speechBubblePrefab = bubble.gameObject;

@@ -330,10 +330,14 @@ public class ObjectTests
 		aria.level = 3;
 		Wish(AwakeGenie(), "NGUI_GetTrait");
 		Assert.Equal(passives + 1, aria.passives.Count);
-		aria.condition.percent = 10;
 		Wish(AwakeGenie(), "NGUI_GetCodex");
-		Assert.True(UM.codexGet.window.activeSelf || aria.condition.percent > 10);
-		UM.CloseAllWindow();
+		TestGame.Click("codexGet/window"); // the wish ends when the codex window is closed
+		GameHost.Wait(0.5f);
+		Assert.Contains("Farewell!", Shown);
+		GameHost.Wait(3f);
+		Assert.True(DM.playerRoom.eventFinished);
+		Codex saved = ES2.Load<Codex>("Profile0?tag=codex");
+		Assert.Equal(1, new[] { saved.history, saved.geography, saved.trivia, saved.rumor }.Sum(kind => kind.Count(found => found)));
 
 		Wish(AwakeGenie(), "NGUI_StartQuest");
 		Assert.Contains(GM.quests, q => q.data == Content.GenieQuest);

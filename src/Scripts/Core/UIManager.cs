@@ -318,7 +318,7 @@ public class UIManager : MonoBehaviour
 		openedWindows.Clear();
 
 		foreach (GameObject window in new GameObject[] { confirm.gameObject, help.gameObject, itemInfo.gameObject, selectFunction.gameObject, skillInfo.window,
-			buffToolTip.window, traitToolTip.window, lootItem.window, traitGet.window })
+			buffToolTip.window, traitToolTip.window, lootItem.window, traitGet.window, codexGet.window })
 		{
 			window.SetActive(false);
 		}
