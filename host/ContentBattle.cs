@@ -21,7 +21,7 @@ public static partial class Content
 		if (gm.GMstats == null)
 		{
 			gm.GMstats = Build.Obj("GMstats", gm.transform).AddComponent<CharacterStats>();
-			gm.GMstats.statsDB = Build.Data<CharacterData>("GM", d => d.adjust.damageMultiplier = 1f);
+			gm.GMstats.statsDB = Build.Data<CharacterData>("GM", d => { d.adjust.damageMultiplier = 1f; d.status.criticalRate = 1.5f; });
 			gm.GMstats.characterName = "GM";
 		}
 

@@ -105,6 +105,7 @@ public class ObjectTests
 		Assert.True(PartyHP < hp);
 
 		hp = PartyHP;
+		GM.GMstats.level = 11; // the stuff of a quest ten levels above the party: its heal is always a critical
 		Use(PutInRoom("HealingPond", STATE.NONE, DUNGEONEVENT.REST));
 		Assert.True(PartyHP > hp);
 		Assert.True(DM.playerRoom.eventFinished);
