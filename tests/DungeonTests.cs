@@ -5,18 +5,18 @@ using Xunit;
 public class DungeonTests
 {
 	/// <summary>Points at the move arrow (its press button shows) and holds the press button.</summary>
-	public static void Move(string direction)
+	public static void Move(string direction, float wait = 3f)
 	{
 		TestGame.Click("MoveArrow_" + direction);
 		Assert.True(GameHost.Press("PressButton", 0.5f), "no press button on MoveArrow_" + direction);
-		GameHost.Wait(3f);
+		GameHost.Wait(wait);
 	}
 
-	static void LeaveLoadingScreen()
+	static void LeaveLoadingScreen(float wait = 5f)
 	{
 		GameHost.Wait(3f);
 		TestGame.Click("loading/window");
-		GameHost.Wait(5f);
+		GameHost.Wait(wait);
 	}
 
 	/// <summary>A new game, the opening quest walked to its exit and finished: back in town.</summary>
@@ -198,6 +198,57 @@ public class DungeonTests
 		GameHost.Wait(1f);
 		Assert.Equal(Mathf.Min(hurt.maxHP, hp + 20), hurt.HP);
 		Assert.Equal(0, ItemManager.Instance.CheckInventoryItem(potion));
+		Assert.Empty(Engine.Errors);
+	}
+
+	/// <summary>The opening finished, then the canyon's hunt set out on from the world map with Tila left out of the entry.</summary>
+	static DungeonManager StartCanyonHuntAlone()
+	{
+		PlayOpeningToTown();
+		foreach (string button in new[] { "WorldMapButton", "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
+			"SelectHeroSlot_Party1", "EntrySlot1", "ConfirmEntryButton", "accept", "CloseMenuButton", "StartExpeditionButton", "accept" })
+		{
+			TestGame.Click(button);
+			GameHost.Wait(0.5f);
+		}
+		LeaveLoadingScreen(2f);
+		Assert.Equal(Content.RepeatQuest, GameManager.Instance.playingQuest);
+		return DungeonManager.Instance;
+	}
+
+	[Fact]
+	public void TheInterfaceComesBackAfterADungeonDialogue()
+	{
+		DungeonManager dm = StartCanyonHuntAlone();
+		Assert.Contains("talkLabel: Tila stays in town this time.", GameHost.Show());
+		Assert.Null(GameHost.Find("GiveUpButton"));
+		GameHost.Wait(10f);
+		Assert.All(dm.UI.allUI, ui => Assert.True(ui.activeSelf, ui.name));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheLastStaminaPointFlashesTheScreenThenATiredHeroFleesAndTheEmptiedQuestFails()
+	{
+		DungeonManager dm = StartCanyonHuntAlone();
+		GameHost.Wait(10f);
+		string[] ways = { "West", "East" };
+		int moves = 0;
+		while (dm.staminaLeft > 0) Move(ways[moves++ % 2], 2f);
+		Assert.Equal(new Color(1f, 0f, 0f, 0f), UIManager.Instance.flashTween.GetComponent<UISprite>().color); // a red flash, faded out
+		Move(ways[moves++ % 2]);
+		Assert.Equal(moves % 2 == 1 ? -100f : 0f, dm.playerRoom.pos.x); // the party goes on
+
+		// once the totem quest is done a move at no stamina tires the heroes; a hero out of spirit may flee
+		GameManager gm = GameManager.Instance;
+		gm.AdjustSwitch("Quest_Main_SearchTotem", true);
+		for (int i = 0; i < 60 && gm.entryHero.Count > 0; i++) Move(ways[moves++ % 2], 2f);
+		Assert.Empty(gm.entryHero);
+		GameHost.Wait(2f);
+		Assert.Contains("Quest failed", GameHost.Show());
+		GameHost.Wait(2f);
+		LeaveLoadingScreen();
+		Assert.Equal("Town", GameHost.Scene);
 		Assert.Empty(Engine.Errors);
 	}
 }

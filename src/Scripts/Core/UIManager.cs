@@ -130,7 +130,7 @@ public class UIManager : MonoBehaviour
 	public EndingCredit endingCredit; // prefab
 	public GameObject battleResult;
 	public GameObject developButtonWindow;
-	public GameObject ariaJobSelectWindow;
+	[HideInInspector] public GameObject ariaJobSelectWindow; // made when the job book is used
 	public UILabel invenGoldLabel;
 	public TweenScale invenGoldTween;
 	public Loading loading;
@@ -327,7 +327,7 @@ public class UIManager : MonoBehaviour
 		openedWindows.Clear();
 
 		foreach (GameObject window in new GameObject[] { confirm.gameObject, help.gameObject, itemInfo.gameObject, selectFunction.gameObject, skillInfo.window,
-			buffToolTip.window, traitToolTip.window, lootItem.window, traitGet.window })
+			buffToolTip.window, traitToolTip.window, lootItem.window, traitGet.window, codexGet.window })
 		{
 			window.SetActive(false);
 		}
