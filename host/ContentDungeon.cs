@@ -1,11 +1,10 @@
-// The dungeon's content: the opening quest and a forest quest with their maps, the opening's forest backdrop and
+// The dungeon's content: the opening quest and its map, the opening's forest backdrop and
 // dialogue (read from Resources/Dialogue.csv by DialogData.ReadCSV), and the day/night passives.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Content
 {
-	public static QuestData ForestQuest;
 	public const int FrontProps = 1, CenterProps = 4, StageProps = 1, TileProps = 1, BackProps = 5; // a room's prop slots (DungeonScene's backgrounds)
 
 	static partial void FillDungeon(GameManager gm, ItemManager im)
@@ -21,12 +20,7 @@ public static partial class Content
 			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT), (1, 1, DUNGEONEVENT.BATTLE) },
 			new[] { (0, 1, false), (1, 2, false), (1, 3, false) });
 
-		// entrance (its north blocked), three rooms east to the exit (a treasure box in the second), a battle south of the first
-		ForestQuest = Quest("Quest_Sub_ForestPath", QUESTTYPE.SUB, QUESTGOAL.ESCAPE, REGION.FOREST, 1, Map("Map_ForestPath",
-			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
-			new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) }));
-		ForestQuest.mapData.rooms[2].IS_key = "TreasureBox";
-		gm.questDB.AddRange(new[] { OpeningQuest, ForestQuest });
+		gm.questDB.Add(OpeningQuest);
 
 		GameObject forest = Build.Prefab("OpeningForest");
 		Build.Obj("Background", forest.transform).AddComponent<SpriteRenderer>();

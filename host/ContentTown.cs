@@ -1,7 +1,7 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
-// level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest, a
-// repeatable one in the canyon) with the switches that make them known and open the town menus, and the dialogue
-// of a dungeon entered without Tila.
+// level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest that the
+// town hall's dialogue gives, a repeatable one in the canyon) with the switches that make them known and open the town
+// menus, and the dialogue of a dungeon entered without Tila.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -46,15 +46,24 @@ public static partial class Content
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Sturdy", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.adjHPper = 0.1f; }));
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Keen", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.status.critical = 0.05f; }));
 
-		// entrance, a room, the exit; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
-		MainQuest = Quest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
-			Map("Map_DeepForest", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT) }, new[] { (0, 1, false), (1, 2, false) }));
-		MainQuest.goalKey = "Quest_Main_DeepForest_Goal";
+		// the main quest's: entrance (its north blocked), three rooms east to the exit (a treasure box in the second), a battle
+		// south of the first; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
+		MainQuest = Quest("Quest_Main_SearchTotem", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 1, Map("Map_ForestPath",
+			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
+			new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) }));
+		MainQuest.mapData.rooms[2].IS_key = "TreasureBox";
+		MainQuest.goalKey = "Quest_Main_SearchTotem_Goal";
 		RepeatQuest = Quest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
 			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE), (-1, 0, DUNGEONEVENT.TREASURE) }, new[] { (0, 1, false), (0, 2, false) }));
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
+
+		// the town hall's dialogue gives the main quest
+		DialogData townHall = Dialog(gm, "Dialog_TownHall_SearchTotem");
+		townHall.endEvents.Add(new Talk { dialogEvent = DialogEvent.StartQuest, text = MainQuest.name });
+		Dialog(gm, "Dialog_Event_RemainedConversation"); // the world map refused while a town menu has a dialogue: the first time,
+		Dialog(gm, "Dialog_Event_RemainedConversation2"); // then each time after
 
 		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
 		// quest is done the town menus open

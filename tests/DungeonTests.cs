@@ -5,34 +5,30 @@ using Xunit;
 public class DungeonTests
 {
 	/// <summary>Points at the move arrow (its press button shows) and holds the press button.</summary>
-	static void Move(string direction)
+	public static void Move(string direction)
 	{
 		TestGame.Click("MoveArrow_" + direction);
 		Assert.True(GameHost.Press("PressButton", 0.5f), "no press button on MoveArrow_" + direction);
 		GameHost.Wait(3f);
 	}
 
-	static void LeaveLoadingScreen()
+	public static void LeaveLoadingScreen()
 	{
 		GameHost.Wait(3f);
 		TestGame.Click("loading/window");
 		GameHost.Wait(5f);
 	}
 
-	/// <summary>A new game, the opening quest walked to its exit and finished, then the forest quest chosen and
-	/// started from town (with a ranger hired into the party when asked).</summary>
-	static DungeonManager StartForestQuest(bool withRanger = false)
+	/// <summary>The quest of that region chosen on the world map (after the town hall's dialogue) and started with
+	/// Aria and Tila (and a ranger hired into the party when asked).</summary>
+	public static DungeonManager StartQuest(string region = "FOREST", bool withRanger = false)
 	{
-		NewGameTests.StartNewGame();
-		Move("East");
-		Move("East");
-		GameHost.Wait(4f);
-		TestGame.Click("button_questEnd");
-		LeaveLoadingScreen();
+		QuestTests.OpenWorldMap();
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
-		gm.playingQuest = Content.ForestQuest;
-		gm.ConfirmStartExpedition();
+		TestGame.Click(region + "/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		TestGame.Click("StartExpeditionButton");
 		TestGame.Click("accept");
 		LeaveLoadingScreen();
 		Assert.Equal("Dungeon", GameHost.Scene);
@@ -40,9 +36,10 @@ public class DungeonTests
 	}
 
 	[Fact]
-	public void MovingSpendsStaminaAndABlockedWayIsRefusedUntilItsObstacleIsBroken()
+	public void TheMainQuestFromTheTownHallIsPlayedThroughItsBlockedWayAndStaminaIsSpent()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
+		Assert.Same(Content.MainQuest, GameManager.Instance.playingQuest);
 		Assert.Equal(90, dm.staminaLeft); // 70, and 20 for Aria's Insurance
 		Assert.False(GameHost.Click("MoveArrow_North"));
 		TestGame.Click("Obstacle_North");
@@ -51,24 +48,26 @@ public class DungeonTests
 		GameHost.Wait(2f);
 		Assert.Equal(87, dm.staminaLeft);
 		Assert.False(dm.playerRoom.passage.blocked[0]);
-		Assert.NotNull(GameHost.Find("MoveArrow_North"));
+		Move("North");
+		Assert.Equal(new Vector3(0f, 100f, 0f), dm.playerRoom.pos);
+		Move("South");
 
 		Move("East");
 		Move("East");
 		Assert.Equal(new Vector3(200f, 0f, 0f), dm.playerRoom.pos);
-		Assert.Equal(83, dm.staminaLeft);
-		Assert.Contains("staminaLeft: 83", GameHost.Show());
+		Assert.Equal(81, dm.staminaLeft);
+		Assert.Contains("staminaLeft: 81", GameHost.Show());
 		Move("West");
 		Assert.Equal(new Vector3(100f, 0f, 0f), dm.playerRoom.pos);
-		Assert.Equal(83, dm.staminaLeft); // a visited room is free with Tila's Training
-		Assert.Equal(3, dm.moved);
+		Assert.Equal(81, dm.staminaLeft); // a visited room is free with Tila's Training
+		Assert.Equal(5, dm.moved);
 		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void TheMapWindowShowsTheVisitedRooms()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
 		Move("East");
 		TestGame.Click("MapButton");
 		Assert.True(dm.UI.zoomMap.activeSelf);
@@ -85,7 +84,7 @@ public class DungeonTests
 	[Fact]
 	public void ARangersClairvoyanceSpotsEveryRoomAtTheEntrance()
 	{
-		DungeonManager dm = StartForestQuest(withRanger: true);
+		DungeonManager dm = StartQuest(withRanger: true);
 		Assert.Contains("exeploreSKillName: Clairvoyance", GameHost.Show());
 		Assert.All(dm.rooms, r => Assert.True(r.spoted));
 		Assert.Empty(Engine.Errors);
@@ -94,7 +93,7 @@ public class DungeonTests
 	[Fact]
 	public void ARoomBattleLoadsTheBattleSceneAndTheRoomIsDoneAfterIt()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
 		Move("East");
 		Move("South");
 		GameManager gm = GameManager.Instance;
@@ -140,7 +139,7 @@ public class DungeonTests
 	[Fact]
 	public void GivingUpAQuestAsksFirstThenReturnsToTown()
 	{
-		StartForestQuest();
+		StartQuest();
 		TestGame.Click("GiveUpButton");
 		Assert.Contains("warning: Give up the quest and return to town?", GameHost.Show());
 		TestGame.Click("cancel");
@@ -151,7 +150,7 @@ public class DungeonTests
 		TestGame.Click("accept");
 		LeaveLoadingScreen();
 		Assert.Equal("Town", GameHost.Scene);
-		Assert.False(GameManager.Instance.CheckSwitchConditions("Quest_Sub_ForestPath", true));
+		Assert.False(GameManager.Instance.CheckSwitchConditions(Content.MainQuest.name, true));
 		Assert.Empty(Engine.Errors);
 	}
 }

@@ -8,11 +8,19 @@ public class QuestTests
 
 	static string Error => UIManager.Instance.popupText.error.gameObject.activeSelf ? UIManager.Instance.popupText.error.text : "";
 
-	/// <summary>In town with the main quest accepted (as a quest giver does), the world map open.</summary>
-	static void OpenWorldMap()
+	/// <summary>A new game, the opening quest walked to its exit, back in town, then the town hall's dialogue heard
+	/// (it gives the main quest), the world map open.</summary>
+	public static void OpenWorldMap()
 	{
-		TownTests.ArriveInTown(1000);
-		GM.StartQuest(Content.MainQuest.name);
+		NewGameTests.StartNewGame();
+		DungeonTests.Move("East");
+		DungeonTests.Move("East");
+		GameHost.Wait(4f);
+		TestGame.Click("button_questEnd");
+		DungeonTests.LeaveLoadingScreen();
+		TestGame.Click("TownMenu/TownHall");
+		for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
+		GameHost.Wait(1f);
 		TestGame.Click("WorldMapButton");
 		GameHost.Wait(1.5f);
 	}
@@ -24,6 +32,7 @@ public class QuestTests
 		string map = GameHost.Show();
 		Assert.Contains("nameLabel: Forest Escape", map);
 		Assert.Contains("nameLabel: Canyon Hunt", map);
+		Assert.Equal(Content.MainQuest, GM.quests.Last().data);
 		TestGame.Click("FOREST/QuestSpot(Clone)");
 		Assert.Contains("description: Goal : Find the way through the deep forest", GameHost.Show());
 		TestGame.Click("ExpeditionButton");
@@ -55,6 +64,11 @@ public class QuestTests
 		TownTests.ArriveInTown(1000);
 		Assert.NotNull(GameHost.Find("TownMenu/Tavern"));
 		Assert.Equal(Content.RepeatQuest, Assert.Single(GM.quests).data);
+
+		// the world map waits while the town hall has a dialogue
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1f);
+		Assert.Contains("talkLabel: Wait. Someone in town is waiting to talk to us.", GameHost.Show());
 
 		GM.AdjustSwitch(Content.RepeatQuest.name, false);
 		GM.quests.Clear();

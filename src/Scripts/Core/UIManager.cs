@@ -544,6 +544,10 @@ public class UIManager : MonoBehaviour
 			{
 				ItemManager.Instance.MakeItem(ItemManager.Instance.itemDB.Find(x => x.name == talk.text), true);
 			}
+			else if (talk.dialogEvent == DialogEvent.StartQuest)
+			{
+				GM.StartQuest(talk.text);
+			}
 		}
 		foreach (CharacterIllust illust in dialog.illusts)
 		{
@@ -554,6 +558,10 @@ public class UIManager : MonoBehaviour
 		if (GM.gameFlow == GameFlow.Dungeon && ariaJobSelectWindow == null)
 		{
 			DungeonManager.Instance.TurnOnOffDungeonUI(true); // the dungeon hides its interface for a dialogue
+		}
+		else if (GM.gameFlow == GameFlow.Town)
+		{
+			Singleton<TownManager>.Instance.TurnOnTownUIWhenDialogisFinished(); // so does the town
 		}
 	}
 

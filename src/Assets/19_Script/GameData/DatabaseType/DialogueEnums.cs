@@ -4,4 +4,4 @@ public enum Emotion { Normal, Nonsense }
 
 public enum PortraitPosition { LEFT }
 
-public enum DialogEvent { Null, GainItem }
+public enum DialogEvent { Null, GainItem, StartQuest }
