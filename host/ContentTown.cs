@@ -1,7 +1,7 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
 // level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest that the
 // town hall's dialogue gives, a repeatable one in the canyon) with the switches that make them known and open the town
-// menus, and the dialogue of a dungeon entered without Tila.
+// menus and the arena, and the dialogue of a dungeon entered without Tila.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -59,9 +59,10 @@ public static partial class Content
 		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
 
-		// the town hall's dialogue gives the main quest
+		// the town hall's dialogue gives the main quest and opens the arena
 		DialogData townHall = Dialog(gm, "Dialog_TownHall_SearchTotem");
 		townHall.endEvents.Add(new Talk { dialogEvent = DialogEvent.StartQuest, text = MainQuest.name });
+		townHall.endSwitches.Add(new Switches { key = "Event_ArenaOpen", isDone = true });
 		Dialog(gm, "Dialog_Event_RemainedConversation"); // the world map refused while a town menu has a dialogue: the first time,
 		Dialog(gm, "Dialog_Event_RemainedConversation2"); // then each time after
 

@@ -6,18 +6,16 @@ public class ArenaTests
 {
 	static GameManager GM => GameManager.Instance;
 
-	/// <summary>A warrior and a priest of that level in town, then through the world map's arena to the Arena scene.</summary>
+	/// <summary>A new game's Aria and Tila, raised to that level, through the world map's arena (open after the town
+	/// hall's dialogue) to the Arena scene.</summary>
 	static void EnterArena(int level)
 	{
-		TestGame.StartTitle();
-		GM.difficulty = GameDifficulty.Normal;
-		foreach (int i in new[] { 0, 4 }) GM.entryHero.Add(GM.CreateHero(GM.heroDB[i], level, i, ""));
-		GM.AdjustSwitch("Event_ArenaOpen");
-		GM.ChangeScene("Town", false, false);
-		GameHost.Wait(3f);
-		GM.StartQuest(Content.MainQuest.name);
-		TestGame.Click("WorldMapButton");
-		GameHost.Wait(1.5f);
+		QuestTests.OpenWorldMap();
+		foreach (HeroControl hero in GM.entryHero)
+		{
+			while (hero.stats.level < level) hero.stats.UpLevel();
+			hero.stats.MakeMaxStatus();
+		}
 		TestGame.Click("arena");
 		LoadingKey();
 	}
