@@ -1,7 +1,7 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
-// level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest that the
-// town hall's dialogue gives, a repeatable one in the canyon) with the switches that make them known and open the town
-// menus and the arena, and the dialogue of a dungeon entered without Tila.
+// level, the upgrade costs, the blessings and traits of the tavern, and three quests (a main one in the forest that the
+// town hall's dialogue gives, a repeatable one in the canyon and one made at random in the ruins) with the switches that
+// make them known and open the town menus and the arena, and the dialogue of a dungeon entered without Tila.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,7 +10,7 @@ public static partial class Content
 	public static readonly string[] TownMenus = { "TownHall", "Tavern", "Smithy", "AlchemyLab", "Church", "Market" };
 	public static List<ShopData> UpgradeCosts;
 	public static List<BuffDebuff> Blessings;
-	public static QuestData MainQuest, RepeatQuest;
+	public static QuestData MainQuest, RepeatQuest, RuinQuest;
 
 	static partial void FillTown(GameManager gm, ItemManager im)
 	{
@@ -56,7 +56,18 @@ public static partial class Content
 		RepeatQuest = Quest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
 			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE), (-1, 0, DUNGEONEVENT.TREASURE) }, new[] { (0, 1, false), (0, 2, false) }));
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
-		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
+		// a repeatable quest in the ruins, its rooms made at random: how many of each room event
+		RuinQuest = Build.Data<QuestData>("Quest_Repeat_RUIN_CARTOGRAPH", q =>
+		{
+			q.type = QUESTTYPE.REPEAT;
+			q.goal = QUESTGOAL.CARTOGRAPH;
+			q.region = REGION.RUIN;
+			q.level = 2;
+			q.mapSize = 10;
+			q.encounter = q.treasure = q.rest = q.merchant = 1;
+			q.misc = 3;
+		});
+		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest, RuinQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
 
 		// the town hall's dialogue gives the main quest and opens the arena
@@ -66,9 +77,10 @@ public static partial class Content
 		Dialog(gm, "Dialog_Event_RemainedConversation"); // the world map refused while a town menu has a dialogue: the first time,
 		Dialog(gm, "Dialog_Event_RemainedConversation2"); // then each time after
 
-		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
+		// the opening dialogue makes the repeatable quests known (the first return registers them); once the opening
 		// quest is done the town menus open
-		gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = RepeatQuest.name, isDone = true });
+		foreach (QuestData quest in new[] { RepeatQuest, RuinQuest })
+			gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = quest.name, isDone = true });
 		var opened = new GameManager.EventSwitchCheck { needSwitches = new List<Switches> { new Switches { key = "Quest_Main_Opening", isDone = true } }, adjustSwitches = new List<Switches>() };
 		foreach (string menu in TownMenus) opened.adjustSwitches.Add(new Switches { key = "TownMenuActivate_" + menu, isDone = true });
 		gm.eventSwitches.Add(opened);

@@ -50,22 +50,19 @@ public class ObjectTests
 	static string Shown => GameHost.Show();
 
 	[Fact]
-	public void ARandomDungeonPlacesTheStuffByItsRoomsEvents()
+	public void TheRuinsQuestMakesARandomDungeonAndPlacesTheStuffByItsRoomsEvents()
 	{
-		NewGameInDungeon();
-		GM.playingQuest = Content.GenieQuest;
-		GM.ChangeScene("Dungeon", true);
-		GameHost.Wait(3f);
-		TestGame.Click("loading/window");
-		GameHost.Wait(5f);
+		DungeonTests.StartQuest("RUIN");
+		Assert.Same(Content.RuinQuest, GM.playingQuest);
 		foreach (DungeonRoom room in DM.rooms.Where(r => r.IS != null))
 		{
 			Assert.Same(room.IS, DM.ISList.Find(x => x.name == room.IS_key));
 			Assert.Contains(room.dungeonEvent, room.IS.roomEvents);
 			Assert.Contains(room.IS.states, s => s.state == room.IS_state);
 		}
-		foreach (DUNGEONEVENT e in new[] { DUNGEONEVENT.TREASURE, DUNGEONEVENT.MERCHANT, DUNGEONEVENT.DAMAGE, DUNGEONEVENT.MISC })
-			Assert.True(DM.rooms.Exists(r => r.dungeonEvent == e && r.IS != null), e.ToString());
+		Assert.Equal(Content.RuinQuest.misc, DM.rooms.Count(r => r.dungeonEvent == DUNGEONEVENT.MISC && r.IS != null));
+		foreach (DUNGEONEVENT e in new[] { DUNGEONEVENT.BATTLE, DUNGEONEVENT.TREASURE, DUNGEONEVENT.REST, DUNGEONEVENT.MERCHANT })
+			Assert.True(DM.rooms.Exists(r => r.dungeonEvent == e), e.ToString());
 		Assert.NotEmpty(DM.rooms.First(r => r.dungeonEvent == DUNGEONEVENT.TREASURE).gainedItems);
 		Assert.Empty(Engine.Errors);
 	}

@@ -32,6 +32,7 @@ public class QuestTests
 		string map = GameHost.Show();
 		Assert.Contains("nameLabel: Forest Escape", map);
 		Assert.Contains("nameLabel: Canyon Hunt", map);
+		Assert.Contains("nameLabel: Ruins Cartography", map);
 		Assert.Equal(Content.MainQuest, GM.quests.Last().data);
 		TestGame.Click("FOREST/QuestSpot(Clone)");
 		Assert.Contains("description: Goal : Find the way through the deep forest", GameHost.Show());
@@ -59,11 +60,11 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void TheOpeningOpensTheTownMenusAndBringsTheCanyonQuestOnTheMap()
+	public void TheOpeningOpensTheTownMenusAndBringsTheRepeatableQuestsOnTheMap()
 	{
 		TownTests.ArriveInTown(1000);
 		Assert.NotNull(GameHost.Find("TownMenu/Tavern"));
-		Assert.Equal(Content.RepeatQuest, Assert.Single(GM.quests).data);
+		Assert.Equal(new[] { Content.RepeatQuest, Content.RuinQuest }, GM.quests.Select(q => q.data));
 
 		// the world map waits while the town hall has a dialogue
 		TestGame.Click("WorldMapButton");
@@ -71,6 +72,7 @@ public class QuestTests
 		Assert.Contains("talkLabel: Wait. Someone in town is waiting to talk to us.", GameHost.Show());
 
 		GM.AdjustSwitch(Content.RepeatQuest.name, false);
+		GM.AdjustSwitch(Content.RuinQuest.name, false);
 		GM.quests.Clear();
 		TownManager.Instance.RegisterRepeatableQuest();
 		Assert.Empty(GM.quests);
