@@ -17,6 +17,7 @@ public static class GameHost
 	public static void Start(string dataFolder, int? seed = null)
 	{
 		Engine.Reset();
+		hovered = null;
 		UnityEngine.Random.InitState(seed ?? Environment.TickCount);
 		Application.persistentDataPath = dataFolder;
 		Directory.CreateDirectory(dataFolder);
@@ -34,6 +35,8 @@ public static class GameHost
 
 	static string PathOf(GameObject g) => g.transform.parent == null ? "/" + g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
+	static GameObject hovered;
+
 	/// <summary>A mouse click on that object, as NGUI's camera sends it (and OnMouseOver, OnMouseDown to a 2D collider in the world); then one frame.</summary>
 	public static bool Click(string name)
 	{
@@ -47,6 +50,10 @@ public static class GameHost
 			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		if (target.GetComponent<Collider2D>() is Collider2D body && body.enabled)
 		{
+			// the pointer leaves the world object it was over, as a mouse moving to another one does
+			if (hovered != null && hovered != target && hovered.activeInHierarchy)
+				hovered.SendMessage("OnMouseExit", SendMessageOptions.DontRequireReceiver);
+			hovered = target;
 			target.SendMessage("OnMouseOver", SendMessageOptions.DontRequireReceiver);
 			target.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
 		}
