@@ -1,7 +1,8 @@
 // The town's content: the items of the shops and the crafts with their materials, the shop and craft lists by
-// level, the upgrade costs, the blessings and traits of the tavern, and two quests (a main one in the forest, a
-// repeatable one in the canyon) with the switches that make them known and open the town menus, the dialogue
-// of a dungeon entered without Tila, and a traveller's talk in the tavern.
+// level, the upgrade costs, the blessings and traits of the tavern, and three quests (a main one in the forest that the
+// town hall's dialogue gives, a repeatable one in the canyon and one made at random in the ruins) with the switches that
+// make them known and open the town menus and the arena, the dialogue of a dungeon entered without Tila,
+// and a traveller's talk in the tavern.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,7 +11,7 @@ public static partial class Content
 	public static readonly string[] TownMenus = { "TownHall", "Tavern", "Smithy", "AlchemyLab", "Church", "Market" };
 	public static List<ShopData> UpgradeCosts;
 	public static List<BuffDebuff> Blessings;
-	public static QuestData MainQuest, RepeatQuest;
+	public static QuestData MainQuest, RepeatQuest, RuinQuest;
 
 	static partial void FillTown(GameManager gm, ItemManager im)
 	{
@@ -47,20 +48,42 @@ public static partial class Content
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Sturdy", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.adjHPper = 0.1f; }));
 		gm.passiveDB.Add(Build.Data<PassiveData>("Trait_Keen", p => { p.passiveType = PASSIVETYPE.HUNTER; p.traitType = TRAITTYPE.GROWTH; p.status.critical = 0.05f; }));
 
-		// entrance, a room, the exit; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
-		MainQuest = Quest("Quest_Main_DeepForest", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 2,
-			Map("Map_DeepForest", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.EXIT) }, new[] { (0, 1, false), (1, 2, false) }));
-		MainQuest.goalKey = "Quest_Main_DeepForest_Goal";
+		// the main quest's: entrance (its north blocked), three rooms east to the exit (a treasure box in the second), a battle
+		// south of the first; the canyon's: a battle east of the entrance, a treasure box to the west (the dungeon's Map)
+		MainQuest = Quest("Quest_Main_SearchTotem", QUESTTYPE.MAIN, QUESTGOAL.ESCAPE, REGION.FOREST, 1, Map("Map_ForestPath",
+			new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.NONE), (2, 0, DUNGEONEVENT.TREASURE), (3, 0, DUNGEONEVENT.EXIT), (1, -1, DUNGEONEVENT.BATTLE), (0, 1, DUNGEONEVENT.NONE) },
+			new[] { (0, 1, false), (1, 2, false), (2, 3, false), (1, 4, false), (0, 5, true) }));
+		MainQuest.mapData.rooms[2].IS_key = "TreasureBox";
+		MainQuest.goalKey = "Quest_Main_SearchTotem_Goal";
 		RepeatQuest = Quest("Quest_Repeat_CanyonHunt", QUESTTYPE.REPEAT, QUESTGOAL.HUNT, REGION.CANYON, 2,
 			Map("Map_CanyonHunt", new[] { (0, 0, DUNGEONEVENT.ENTERANCE), (1, 0, DUNGEONEVENT.BATTLE), (-1, 0, DUNGEONEVENT.TREASURE) }, new[] { (0, 1, false), (0, 2, false) }));
 		RepeatQuest.mapData.rooms[2].IS_key = "TreasureBox";
-		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest });
+		// a repeatable quest in the ruins, its rooms made at random: how many of each room event
+		RuinQuest = Build.Data<QuestData>("Quest_Repeat_RUIN_CARTOGRAPH", q =>
+		{
+			q.type = QUESTTYPE.REPEAT;
+			q.goal = QUESTGOAL.CARTOGRAPH;
+			q.region = REGION.RUIN;
+			q.level = 2;
+			q.mapSize = 10;
+			q.encounter = q.treasure = q.rest = q.merchant = 1;
+			q.misc = 3;
+		});
+		gm.questDB.AddRange(new[] { MainQuest, RepeatQuest, RuinQuest });
 		Dialog(gm, "Dialog_Dungeon_MainQuestWithoutTila");
 		Dialog(gm, "Dialog_NPC_Tavern_Traveler");
 
-		// the opening dialogue makes the canyon's quest known (the first return registers it); once the opening
+		// the town hall's dialogue gives the main quest and opens the arena
+		DialogData townHall = Dialog(gm, "Dialog_TownHall_SearchTotem");
+		townHall.endEvents.Add(new Talk { dialogEvent = DialogEvent.StartQuest, text = MainQuest.name });
+		townHall.endSwitches.Add(new Switches { key = "Event_ArenaOpen", isDone = true });
+		Dialog(gm, "Dialog_Event_RemainedConversation"); // the world map refused while a town menu has a dialogue: the first time,
+		Dialog(gm, "Dialog_Event_RemainedConversation2"); // then each time after
+
+		// the opening dialogue makes the repeatable quests known (the first return registers them); once the opening
 		// quest is done the town menus open
-		gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = RepeatQuest.name, isDone = true });
+		foreach (QuestData quest in new[] { RepeatQuest, RuinQuest })
+			gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = quest.name, isDone = true });
 		var opened = new GameManager.EventSwitchCheck { needSwitches = new List<Switches> { new Switches { key = "Quest_Main_Opening", isDone = true } }, adjustSwitches = new List<Switches>() };
 		foreach (string menu in TownMenus) opened.adjustSwitches.Add(new Switches { key = "TownMenuActivate_" + menu, isDone = true });
 		gm.eventSwitches.Add(opened);

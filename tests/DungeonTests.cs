@@ -12,7 +12,7 @@ public class DungeonTests
 		GameHost.Wait(wait);
 	}
 
-	static void LeaveLoadingScreen(float wait = 5f)
+	public static void LeaveLoadingScreen(float wait = 5f)
 	{
 		GameHost.Wait(3f);
 		TestGame.Click("loading/window");
@@ -30,15 +30,16 @@ public class DungeonTests
 		LeaveLoadingScreen();
 	}
 
-	/// <summary>The opening played to town, then the forest quest chosen and started from town (with a ranger hired
-	/// into the party when asked).</summary>
-	static DungeonManager StartForestQuest(bool withRanger = false)
+	/// <summary>The quest of that region chosen on the world map (after the town hall's dialogue) and started with
+	/// Aria and Tila (and a ranger hired into the party when asked).</summary>
+	public static DungeonManager StartQuest(string region = "FOREST", bool withRanger = false)
 	{
-		PlayOpeningToTown();
+		QuestTests.OpenWorldMap();
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
-		gm.playingQuest = Content.ForestQuest;
-		gm.ConfirmStartExpedition();
+		TestGame.Click(region + "/QuestSpot(Clone)");
+		TestGame.Click("ExpeditionButton");
+		TestGame.Click("StartExpeditionButton");
 		TestGame.Click("accept");
 		LeaveLoadingScreen();
 		Assert.Equal("Dungeon", GameHost.Scene);
@@ -46,9 +47,10 @@ public class DungeonTests
 	}
 
 	[Fact]
-	public void MovingSpendsStaminaAndABlockedWayIsRefusedUntilItsObstacleIsBroken()
+	public void TheMainQuestFromTheTownHallIsPlayedThroughItsBlockedWayAndStaminaIsSpent()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
+		Assert.Same(Content.MainQuest, GameManager.Instance.playingQuest);
 		Assert.Equal(90, dm.staminaLeft); // 70, and 20 for Aria's Insurance
 		Assert.False(GameHost.Click("MoveArrow_North"));
 		TestGame.Click("Obstacle_North");
@@ -57,24 +59,26 @@ public class DungeonTests
 		GameHost.Wait(2f);
 		Assert.Equal(87, dm.staminaLeft);
 		Assert.False(dm.playerRoom.passage.blocked[0]);
-		Assert.NotNull(GameHost.Find("MoveArrow_North"));
+		Move("North");
+		Assert.Equal(new Vector3(0f, 100f, 0f), dm.playerRoom.pos);
+		Move("South");
 
 		Move("East");
 		Move("East");
 		Assert.Equal(new Vector3(200f, 0f, 0f), dm.playerRoom.pos);
-		Assert.Equal(83, dm.staminaLeft);
-		Assert.Contains("staminaLeft: 83", GameHost.Show());
+		Assert.Equal(81, dm.staminaLeft);
+		Assert.Contains("staminaLeft: 81", GameHost.Show());
 		Move("West");
 		Assert.Equal(new Vector3(100f, 0f, 0f), dm.playerRoom.pos);
-		Assert.Equal(83, dm.staminaLeft); // a visited room is free with Tila's Training
-		Assert.Equal(3, dm.moved);
+		Assert.Equal(81, dm.staminaLeft); // a visited room is free with Tila's Training
+		Assert.Equal(5, dm.moved);
 		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void TheMapWindowShowsTheVisitedRooms()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
 		Move("East");
 		TestGame.Click("MapButton");
 		Assert.True(dm.UI.zoomMap.activeSelf);
@@ -91,7 +95,7 @@ public class DungeonTests
 	[Fact]
 	public void ARangersClairvoyanceSpotsEveryRoomAtTheEntrance()
 	{
-		DungeonManager dm = StartForestQuest(withRanger: true);
+		DungeonManager dm = StartQuest(withRanger: true);
 		Assert.Contains("exeploreSKillName: Clairvoyance", GameHost.Show());
 		Assert.All(dm.rooms, r => Assert.True(r.spoted));
 		Assert.Empty(Engine.Errors);
@@ -100,7 +104,7 @@ public class DungeonTests
 	[Fact]
 	public void ARoomBattleLoadsTheBattleSceneAndTheRoomIsDoneAfterIt()
 	{
-		DungeonManager dm = StartForestQuest();
+		DungeonManager dm = StartQuest();
 		Move("East");
 		Move("South");
 		GameManager gm = GameManager.Instance;
@@ -146,7 +150,7 @@ public class DungeonTests
 	[Fact]
 	public void GivingUpAQuestAsksFirstThenReturnsToTown()
 	{
-		StartForestQuest();
+		StartQuest();
 		TestGame.Click("GiveUpButton");
 		Assert.Contains("warning: Give up the quest and return to town?", GameHost.Show());
 		TestGame.Click("cancel");
@@ -157,22 +161,22 @@ public class DungeonTests
 		TestGame.Click("accept");
 		LeaveLoadingScreen();
 		Assert.Equal("Town", GameHost.Scene);
-		Assert.False(GameManager.Instance.CheckSwitchConditions("Quest_Sub_ForestPath", true));
+		Assert.False(GameManager.Instance.CheckSwitchConditions(Content.MainQuest.name, true));
 		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void APotionBoughtInTownHealsInTheDungeonAndInBattle()
 	{
-		PlayOpeningToTown();
-		TestGame.Click("TownMenu/AlchemyLab");
-		GameHost.Wait(1f);
-		TestGame.Click("ShopSlot0/itemIcon");
-		TestGame.Click("ShopSlot0/itemIcon");
-		TestGame.Click("BackToTownButton");
-		GameHost.Wait(1f);
-		TestGame.Click("WorldMapButton");
-		GameHost.Wait(1.5f);
+		QuestTests.OpenWorldMap(() =>
+		{
+			TestGame.Click("TownMenu/AlchemyLab");
+			GameHost.Wait(1f);
+			TestGame.Click("ShopSlot0/itemIcon");
+			TestGame.Click("ShopSlot0/itemIcon");
+			TestGame.Click("BackToTownButton");
+			GameHost.Wait(1f);
+		});
 		TestGame.Click("CANYON/QuestSpot(Clone)");
 		TestGame.Click("ExpeditionButton");
 		TestGame.Click("StartExpeditionButton");
@@ -204,8 +208,8 @@ public class DungeonTests
 	/// <summary>The opening finished, then the canyon's hunt set out on from the world map with Tila left out of the entry.</summary>
 	static DungeonManager StartCanyonHuntAlone()
 	{
-		PlayOpeningToTown();
-		foreach (string button in new[] { "WorldMapButton", "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
+		QuestTests.OpenWorldMap();
+		foreach (string button in new[] { "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
 			"SelectHeroSlot_Party1", "EntrySlot1", "ConfirmEntryButton", "accept", "CloseMenuButton", "StartExpeditionButton", "accept" })
 		{
 			TestGame.Click(button);

@@ -154,19 +154,13 @@ public class MenuTests
 	[Fact]
 	public void TheInventoryOpensToChooseAnItemFromThePartyBarAndTheBattlesItemCommand()
 	{
-		NewGameTests.StartNewGame();
-		for (int i = 0; i < 2; i++) { TestGame.Click("MoveArrow_East"); GameHost.Press("PressButton", 0.5f); GameHost.Wait(3f); }
-		GameHost.Wait(4f);
-		TestGame.Click("button_questEnd");
-		GameHost.Wait(3f);
-		TestGame.Click("loading/window");
-		GameHost.Wait(5f);
-		TestGame.Click("PartyButton");
-		TestGame.Click("Tab_Quest");
-		Assert.False(GameHost.Click("ExpeditionButton")); // the quest menu has no quest chosen to set out on
-		TestGame.Click("CloseMenuButton");
-		TestGame.Click("WorldMapButton");
-		GameHost.Wait(1.5f);
+		QuestTests.OpenWorldMap(() =>
+		{
+			TestGame.Click("PartyButton");
+			TestGame.Click("Tab_Quest");
+			Assert.False(GameHost.Click("ExpeditionButton")); // the quest menu has no quest chosen to set out on
+			TestGame.Click("CloseMenuButton");
+		});
 		TestGame.Click("CANYON/QuestSpot(Clone)");
 		TestGame.Click("ExpeditionButton");
 		TestGame.Click("StartExpeditionButton");
