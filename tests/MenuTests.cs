@@ -8,17 +8,12 @@ public class MenuTests
 	static ItemManager IM => ItemManager.Instance;
 	static MainMenu_Party Party => (MainMenu_Party)UIManager.Instance.mainMenus[0];
 
-	/// <summary>Back in town after the opening quest with Aria and Tila in the entry and four heroes of level 3 beside
-	/// them, the party menu opened by the town's button.</summary>
+	/// <summary>Played back to town after the opening quest with Aria and Tila in the entry and four heroes of level 3
+	/// beside them, the party menu opened by the town's button.</summary>
 	static void PartyMenuInTown()
 	{
-		TestGame.StartTitle();
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[0], 1, 0, "Aria"));
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[1], 1, 0, "Tila"));
+		DungeonTests.PlayOpeningToTown();
 		for (int i = 2; i < 6; i++) GM.CreateHero(GM.heroDB[i], 3, 0, "");
-		GM.AdjustSwitch(Content.OpeningQuest.name, true);
-		GM.ChangeScene("Town", false, false, true);
-		GameHost.Wait(3f);
 		TestGame.Click("PartyButton");
 	}
 
@@ -129,6 +124,7 @@ public class MenuTests
 	{
 		PartyMenuInTown();
 		HeroControl rogue = GM.ownHeroList[2], aria = GM.ownHeroList[0];
+		int exp = aria.stats.exp;
 		PassiveData trait = GM.passiveDB.Find(x => x.traitType == TRAITTYPE.GROWTH);
 		trait.AddPassive(rogue.stats);
 		TestGame.Click("HeroSlot2");
@@ -147,7 +143,7 @@ public class MenuTests
 		GameHost.Wait(8f);
 		Assert.DoesNotContain(rogue, GM.ownHeroList);
 		Assert.Contains(trait, aria.stats.passives);
-		Assert.Equal(50, aria.stats.exp);
+		Assert.Equal(exp + 50, aria.stats.exp); // half the rogue's
 		Assert.Empty(Engine.Errors);
 	}
 

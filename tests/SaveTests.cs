@@ -6,24 +6,15 @@ public class SaveTests
 {
 	static GameManager GM => GameManager.Instance;
 
-	/// <summary>A new game on profile 1, in town: Aria at level 3, Tila with her shield, 1234 gold and a main quest
-	/// accepted. Returns the data folder.</summary>
+	/// <summary>A new game on profile 1 played to town, the town hall heard (a main quest accepted) and the world map
+	/// closed. Returns the data folder.</summary>
 	static string NewGameInTown()
 	{
-		string data = TestGame.NewDataFolder();
-		TestGame.StartTitle(data);
-		GM.profileIndex = 0;
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[0], 3, 0, "Aria"));
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[1], 1, 0, "Tila"));
-		ItemManager.Instance.MakeItem(Content.TilaShield);
-		ItemManager.Instance.offhandItem[0].Equip(GM.ownHeroList[1].stats, 1);
-		GM.ownGold = 1234;
-		GM.StartQuest(MainQuest.name);
-		ChangeScene(() => GM.ChangeScene("Town", true, true, true));
-		return data;
+		QuestTests.OpenWorldMap();
+		TestGame.Click("CloseMapButton");
+		GameHost.Wait(1f);
+		return Application.persistentDataPath;
 	}
-
-	static QuestData MainQuest => GM.questDB.Find(x => x.type == QUESTTYPE.MAIN);
 
 	/// <summary>Runs a scene change with its loading window to its end: the player presses a key when asked.</summary>
 	static void ChangeScene(System.Action change)
@@ -40,6 +31,7 @@ public class SaveTests
 	public void SaveAndQuitThenContinueFromTheTitleRestoresTheGame()
 	{
 		string data = NewGameInTown();
+		int gold = GM.ownGold, exp = GM.ownHeroList[0].stats.exp;
 		ChangeScene(() =>
 		{
 			TestGame.Click("PartyButton");
@@ -57,11 +49,11 @@ public class SaveTests
 		ChangeScene(() => TestGame.Click("ContinueButton"));
 
 		Assert.Equal("Town", GameHost.Scene);
-		Assert.Equal(1234, GM.ownGold);
+		Assert.Equal(gold, GM.ownGold);
 		Assert.Equal(new[] { "Aria", "Tila" }, GM.entryHero.ConvertAll(h => h.stats.characterName));
-		Assert.Equal(3, GM.ownHeroList[0].stats.level);
+		Assert.Equal(exp, GM.ownHeroList[0].stats.exp);
 		Assert.Equal(Content.TilaShield, GM.ownHeroList[1].stats.equippedItem[1].data);
-		Assert.Equal(MainQuest, Assert.Single(GM.quests).data);
+		Assert.Contains(GM.quests, q => q.data == Content.MainQuest);
 		Assert.Empty(Engine.Errors);
 	}
 

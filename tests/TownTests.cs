@@ -8,21 +8,11 @@ public class TownTests
 	static ItemManager IM => ItemManager.Instance;
 	static TownManager TM => TownManager.Instance;
 
-	/// <summary>A new game back in town from the opening quest (its dialogue's switches set, and as
-	/// DungeonManager.FinishQuest leaves it): Aria and Tila in the entry, that much gold.</summary>
+	/// <summary>A new game played back to town from the opening quest, with that much gold.</summary>
 	public static void ArriveInTown(int gold)
 	{
-		TestGame.StartTitle();
-		Random.InitState(1);
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[0], 1, 0, "Aria"));
-		GM.entryHero.Add(GM.CreateHero(GM.heroDB[1], 1, 0, "Tila"));
+		DungeonTests.PlayOpeningToTown();
 		GM.ownGold = gold;
-		GM.GetDialog("Dialog_Dungeon_Opening").SetEndSwitches();
-		GM.playingQuest = Content.OpeningQuest;
-		GM.AdjustSwitch(Content.OpeningQuest.name, true);
-		GM.hasQuestCompleted = true;
-		GM.ChangeScene("Town", false, false, true);
-		GameHost.Wait(3f);
 	}
 
 	static void Open(string menu, string sub = null)
