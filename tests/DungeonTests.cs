@@ -23,8 +23,13 @@ public class DungeonTests
 	public static void PlayOpeningToTown()
 	{
 		NewGameTests.StartNewGame();
-		Move("East");
-		Move("East");
+		WalkEastToTown(2);
+	}
+
+	/// <summary>The party walked that many rooms east to the quest's exit and the quest ended: back in town.</summary>
+	static void WalkEastToTown(int rooms)
+	{
+		for (int i = 0; i < rooms; i++) Move("East");
 		GameHost.Wait(4f);
 		TestGame.Click("button_questEnd");
 		LeaveLoadingScreen();
@@ -205,10 +210,19 @@ public class DungeonTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	/// <summary>The opening finished, then the canyon's hunt set out on from the world map with Tila left out of the entry.</summary>
-	static DungeonManager StartCanyonHuntAlone()
+	/// <summary>The opening finished (and the main quest, walked to its exit, when asked), then the canyon's hunt set out on
+	/// from the world map with Tila left out of the entry.</summary>
+	static DungeonManager StartCanyonHuntAlone(bool mainQuestDone = false)
 	{
-		QuestTests.OpenWorldMap();
+		if (mainQuestDone)
+		{
+			StartQuest();
+			WalkEastToTown(3);
+			Assert.True(GameManager.Instance.CheckSwitchConditions(Content.MainQuest.name));
+			TestGame.Click("WorldMapButton");
+			GameHost.Wait(1.5f);
+		}
+		else QuestTests.OpenWorldMap();
 		foreach (string button in new[] { "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
 			"SelectHeroSlot_Party1", "EntrySlot1", "ConfirmEntryButton", "accept", "CloseMenuButton", "StartExpeditionButton", "accept" })
 		{
@@ -234,7 +248,7 @@ public class DungeonTests
 	[Fact]
 	public void TheLastStaminaPointFlashesTheScreenThenATiredHeroFleesAndTheEmptiedQuestFails()
 	{
-		DungeonManager dm = StartCanyonHuntAlone();
+		DungeonManager dm = StartCanyonHuntAlone(true);
 		GameHost.Wait(10f);
 		string[] ways = { "West", "East" };
 		int moves = 0;
@@ -243,9 +257,8 @@ public class DungeonTests
 		Move(ways[moves++ % 2]);
 		Assert.Equal(moves % 2 == 1 ? -100f : 0f, dm.playerRoom.pos.x); // the party goes on
 
-		// once the totem quest is done a move at no stamina tires the heroes; a hero out of spirit may flee
+		// the totem quest done (by its quest end), a move at no stamina tires the heroes; a hero out of spirit may flee
 		GameManager gm = GameManager.Instance;
-		gm.AdjustSwitch("Quest_Main_SearchTotem", true);
 		for (int i = 0; i < 60 && gm.entryHero.Count > 0; i++) Move(ways[moves++ % 2], 2f);
 		Assert.Empty(gm.entryHero);
 		GameHost.Wait(2f);
