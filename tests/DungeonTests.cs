@@ -206,6 +206,7 @@ public class DungeonTests
 		TestGame.Click(hurt.name);
 		GameHost.Wait(1f);
 		Assert.Equal(Mathf.Min(hurt.maxHP, hp + 20), hurt.HP);
+		Assert.DoesNotContain("selectTarget", GameHost.Show());
 		Assert.Equal(0, ItemManager.Instance.CheckInventoryItem(potion));
 		Assert.Empty(Engine.Errors);
 	}
