@@ -82,8 +82,9 @@ public static partial class Content
 
 		// the opening dialogue makes the repeatable quests known (the first return registers them); once the opening
 		// quest is done the town menus open
+		DialogData opening = gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening");
 		foreach (QuestData quest in new[] { RepeatQuest, RuinQuest })
-			gm.dialogDB.Find(x => x.name == "Dialog_Dungeon_Opening").endSwitches.Add(new Switches { key = quest.name, isDone = true });
+			opening.endSwitches.Add(new Switches { key = quest.name, isDone = true });
 		var opened = new GameManager.EventSwitchCheck { needSwitches = new List<Switches> { new Switches { key = "Quest_Main_Opening", isDone = true } }, adjustSwitches = new List<Switches>() };
 		foreach (string menu in TownMenus) opened.adjustSwitches.Add(new Switches { key = "TownMenuActivate_" + menu, isDone = true });
 		gm.eventSwitches.Add(opened);

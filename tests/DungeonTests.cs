@@ -35,11 +35,11 @@ public class DungeonTests
 		LeaveLoadingScreen();
 	}
 
-	/// <summary>The quest of that region chosen on the world map (after the town hall's dialogue) and started with
-	/// Aria and Tila (and a ranger hired into the party when asked).</summary>
-	public static DungeonManager StartQuest(string region = "FOREST", bool withRanger = false)
+	/// <summary>The quest of that region chosen on the world map (after the town hall's dialogue, and what is done in town
+	/// first) and started with Aria and Tila (and a ranger hired into the party when asked).</summary>
+	public static DungeonManager StartQuest(string region = "FOREST", bool withRanger = false, System.Action inTown = null)
 	{
-		QuestTests.OpenWorldMap();
+		QuestTests.OpenWorldMap(inTown);
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
 		TestGame.Click(region + "/QuestSpot(Clone)");
@@ -173,7 +173,7 @@ public class DungeonTests
 	[Fact]
 	public void APotionBoughtInTownHealsInTheDungeonAndInBattle()
 	{
-		QuestTests.OpenWorldMap(() =>
+		StartQuest("CANYON", inTown: () =>
 		{
 			TestGame.Click("TownMenu/AlchemyLab");
 			GameHost.Wait(1f);
@@ -182,11 +182,6 @@ public class DungeonTests
 			TestGame.Click("BackToTownButton");
 			GameHost.Wait(1f);
 		});
-		TestGame.Click("CANYON/QuestSpot(Clone)");
-		TestGame.Click("ExpeditionButton");
-		TestGame.Click("StartExpeditionButton");
-		TestGame.Click("accept");
-		LeaveLoadingScreen();
 		ItemData potion = ItemManager.Instance.itemDB.Find(x => x.name == "Potion");
 
 		TestGame.Click("InventoryButton");

@@ -150,20 +150,13 @@ public class MenuTests
 	[Fact]
 	public void TheInventoryOpensToChooseAnItemFromThePartyBarAndTheBattlesItemCommand()
 	{
-		QuestTests.OpenWorldMap(() =>
+		DungeonTests.StartQuest("CANYON", inTown: () =>
 		{
 			TestGame.Click("PartyButton");
 			TestGame.Click("Tab_Quest");
 			Assert.False(GameHost.Click("ExpeditionButton")); // the quest menu has no quest chosen to set out on
 			TestGame.Click("CloseMenuButton");
 		});
-		TestGame.Click("CANYON/QuestSpot(Clone)");
-		TestGame.Click("ExpeditionButton");
-		TestGame.Click("StartExpeditionButton");
-		TestGame.Click("accept");
-		GameHost.Wait(3f);
-		TestGame.Click("loading/window");
-		GameHost.Wait(5f);
 
 		TestGame.Click("InventoryButton");
 		Assert.Contains("label_selectItem: Choose an item", GameHost.Show());
