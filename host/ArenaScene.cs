@@ -12,6 +12,7 @@ public static partial class Scenes
 		am.menus = new[] { Build.Obj("MainMenu", root.transform), Build.Obj("ConquestMenu", root.transform), Build.Obj("ChallengeMenu", root.transform) };
 		foreach (GameObject menu in am.menus) menu.AddComponent<TweenPosition>();
 		Build.Wire(am, am.transform);
+		am.label_exp.transform.SetParent(am.label_newRecord.transform, false); // shown and hidden with the record
 		Transform main = am.menus[0].transform, conquest = am.menus[1].transform, challenge = am.menus[2].transform;
 
 		ArenaButton("ConquestButton", main, am, "NGUI_OpenMenu", "Arena_Conquest", am.menus[1]);

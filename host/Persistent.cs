@@ -31,7 +31,7 @@ public static partial class Scenes
 		ui.blackOutTween.gameObject.AddComponent<UISprite>().alpha = 1f;
 		ui.flashTween.gameObject.AddComponent<UISprite>();
 		ui.inputBlock.SetActive(false);
-		ui.dialog.talkLabel.gameObject.AddComponent<TypewriterEffect>();
+		ui.dialog.talkLabel.gameObject.AddComponent<TypewriterEffect>().charsPerSecond = 60; // the options' Normal
 		ui.commandBG.SetActive(false);
 		foreach (Component part in new Component[] { ui.popupText.commandIcon, ui.popupText.commandName, ui.popupText.commandDescription })
 			part.transform.SetParent(ui.commandBG.transform, false);

@@ -57,6 +57,7 @@ public class ArenaTests
 		Assert.Contains("label_rewardGet: Conquest reward for 1 wins", GameHost.Show());
 		TestGame.Click("RewardOKButton");
 		GameHost.Wait(1f);
+		Assert.DoesNotContain("label_exp", GameHost.Show());
 		Assert.Equal(1, ItemManager.Instance.CheckInventoryItem(Content.ArenaMedal));
 		Assert.Equal(1, GM.maxWinStreak);
 		Assert.Equal(0, GM.arenaWinStreak);

@@ -42,6 +42,20 @@ public class OptionTests
 	}
 
 	[Fact]
+	public void TheFirstOpeningReadsNormalSpeedsAndASoundApplyKeepsThem()
+	{
+		OpenOptions("Sub_Sound");
+		MainMenu_Options options = Object.FindObjectOfType<MainMenu_Options>();
+		Assert.Equal(0.5f, options.battleSpeedSlider.value);
+		Assert.Equal(0.5f, options.dialogSpeedSlider.value);
+		Assert.Equal(1f, options.joypadVibSlider.value);
+		TestGame.Click("soundSlider");
+		TestGame.Click("ApplyButton");
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("battleSpeed"));
+		Assert.Equal(60, UIManager.Instance.dialog.talkLabel.GetComponent<TypewriterEffect>().charsPerSecond);
+	}
+
+	[Fact]
 	public void DefaultsComeBackAndAClosedWindowCancelsWhatWasNotApplied()
 	{
 		OpenOptions("Sub_Sound");

@@ -88,6 +88,7 @@ public class QuestTests
 		GameHost.Wait(2f);
 		TestGame.Click("StartExpeditionButton");
 		Assert.Equal("Someone refuses this quest.", Error);
+		Assert.Contains("I won't go anywhere without Aria!", GameHost.Show());
 		GameHost.Wait(1f);
 		Assert.Equal("Town", GameHost.Scene);
 	}

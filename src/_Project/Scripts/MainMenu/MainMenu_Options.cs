@@ -51,9 +51,9 @@ public class MainMenu_Options : MainMenu
         voiceSlider.value = SoundManager.Instance.voices[0].volume;
 
         dialogSpeedSlider.value = GetSpeedValue(UM.dialog.talkLabel.GetComponent<TypewriterEffect>().charsPerSecond, true);
-        battleSpeedSlider.value = PlayerPrefs.GetFloat("battleSpeed");
+        battleSpeedSlider.value = PlayerPrefs.GetFloat("battleSpeed", 0.5f);
 
-        joypadVibSlider.value = PlayerPrefs.GetFloat("JoypadVibration");
+        joypadVibSlider.value = PlayerPrefs.GetFloat("JoypadVibration", 1f);
 
 
         //초기 설정값 저장하기
