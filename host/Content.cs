@@ -19,6 +19,8 @@ public static partial class Content
 		FillTown(gm, im);
 		FillBattle(gm, im);
 		FillMenus(gm, im);
+		FillStory(gm, im);
+		FillQuestEvents(gm, im);
 	}
 
 	// each area's content, in its own file
@@ -27,4 +29,6 @@ public static partial class Content
 	static partial void FillTown(GameManager gm, ItemManager im);
 	static partial void FillBattle(GameManager gm, ItemManager im);
 	static partial void FillMenus(GameManager gm, ItemManager im);
+	static partial void FillStory(GameManager gm, ItemManager im);
+	static partial void FillQuestEvents(GameManager gm, ItemManager im);
 }
