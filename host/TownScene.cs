@@ -214,7 +214,7 @@ public static partial class Scenes
 	{
 		TownManager.WorldMap map = tm.worldMap;
 		foreach (REGION region in System.Enum.GetValues(typeof(REGION)))
-			if (region != REGION.ARENA) map.regionGrids.Add(Build.Obj(region.ToString(), map.window.transform).AddComponent<UIGrid>());
+			if (region != REGION.ARENA) map.regionGrids.Add(Build.Obj(region.ToString(), (region == REGION.ANCIENT ? map.ancientCity : map.window).transform).AddComponent<UIGrid>());
 		MenuBuild.Btn(map.window.transform, "CloseMapButton", tm, "CloseWorldMap");
 		Build.Button(map.arena, GameManager.Instance, "ChangeScene", "Arena", true, true, true);
 

@@ -27,7 +27,7 @@ public class DungeonTests
 	}
 
 	/// <summary>The party walked that many rooms east to the quest's exit and the quest ended: back in town.</summary>
-	static void WalkEastToTown(int rooms)
+	public static void WalkEastToTown(int rooms)
 	{
 		for (int i = 0; i < rooms; i++) Move("East");
 		GameHost.Wait(4f);

@@ -14,11 +14,7 @@ public class QuestTests
 	{
 		DungeonTests.PlayOpeningToTown();
 		inTown?.Invoke();
-		TestGame.Click("TownMenu/TownHall");
-		for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
-		GameHost.Wait(1f);
-		TestGame.Click("WorldMapButton");
-		GameHost.Wait(1.5f);
+		StoryTests.HearTheTownHall();
 	}
 
 	[Fact]

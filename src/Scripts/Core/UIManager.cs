@@ -556,6 +556,10 @@ public class UIManager : MonoBehaviour
 			{
 				GM.StartQuest(talk.text);
 			}
+			else if (talk.dialogEvent == DialogEvent.EndingCredit)
+			{
+				ShowEndingCredit(); // the story's end, played in town; its close finds Quest_Main_OMEGA done
+			}
 		}
 		foreach (CharacterIllust illust in dialog.illusts)
 		{
@@ -685,6 +689,7 @@ public class UIManager : MonoBehaviour
 
 	public void ShowGainedTrait(PassiveData trait, CharacterStats cha)
 	{
+		if (trait == null) return; // AddRandomTrait finds none of a type the hero lacks
 		traitGet.name.text = Localization.Get(cha.characterName) + " : " + trait.ReturnPassiveName();
 		traitGet.description.text = MakePassiveDescription(trait);
 		traitGet.window.SetActive(true);

@@ -4,4 +4,4 @@ public enum Emotion { Normal, Nonsense }
 
 public enum PortraitPosition { LEFT }
 
-public enum DialogEvent { Null, GainItem, StartQuest }
+public enum DialogEvent { Null, GainItem, StartQuest, EndingCredit }
