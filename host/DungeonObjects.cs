@@ -41,12 +41,13 @@ public static partial class Scenes
 		Stuff<IS_TreasureBox>(dm, "TreasureBox_Epic", "Open", DUNGEONEVENT.NONE, 1f, 0, s => TreasureBox(s, 50, 100));
 		Stuff<IS_HealingPond>(dm, "HealingPond", "Drink", DUNGEONEVENT.REST, 0.5f, 0, s =>
 		{
-			s.healSkill = s.alternateSkill = Content.Refresh;
+			s.healSkill = Content.Refresh;
+			s.alternateSkill = Content.Bless;
 			s.failedSkill = Content.Hurt;
 			s.pondEffects = Children(s, "PondEffect", 4);
 			s.states.Add(new IS_State { state = STATE.LOCKED, needSkill = EXPLORESKILL.Quash, chance = 0.3f });
 		});
-		Stuff<IS_SavePoint>(dm, "Bonfire", "Rest", DUNGEONEVENT.REST, 1f, 0, s => s.saveSkill = s.alternateSkill = Content.Refresh);
+		Stuff<IS_SavePoint>(dm, "Bonfire", "Rest", DUNGEONEVENT.REST, 1f, 0, s => { s.saveSkill = Content.Refresh; s.alternateSkill = Content.Bless; });
 		Stuff<IS_Merchant>(dm, "Merchant", "Trade", DUNGEONEVENT.MERCHANT, 1f, 0, s => Loot(s.root, RACE.TREASURE, 0, 0, 3, 1f));
 		Stuff<IS_TerrainDamage>(dm, "Thorns", "Thorns", DUNGEONEVENT.DAMAGE, 1f, 0, s =>
 		{

@@ -33,7 +33,7 @@ public class ObjectTests
 	}
 
 	/// <summary>A click on the stuff (its press button shows), then the press button held until it acts, then some time.</summary>
-	static void Use(InteractiveStuff stuff, float wait = 8f)
+	public static void Use(InteractiveStuff stuff, float wait = 8f)
 	{
 		TestGame.Click(stuff.name);
 		Assert.True(GameHost.Press("PressButton", UM.pressButton.completeTime + 0.1f), "no press button on " + stuff.name);

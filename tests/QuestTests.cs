@@ -60,7 +60,7 @@ public class QuestTests
 	{
 		TownTests.ArriveInTown(1000);
 		Assert.NotNull(GameHost.Find("TownMenu/Tavern"));
-		Assert.Equal(new[] { Content.RepeatQuest, Content.RuinQuest }, GM.quests.Select(q => q.data));
+		Assert.Equal(new[] { Content.RepeatQuest, Content.BountyQuest, Content.RuinQuest }, GM.quests.Select(q => q.data));
 
 		// the world map waits while the town hall has a dialogue
 		TestGame.Click("WorldMapButton");
@@ -69,6 +69,7 @@ public class QuestTests
 
 		GM.AdjustSwitch(Content.RepeatQuest.name, false);
 		GM.AdjustSwitch(Content.RuinQuest.name, false);
+		GM.AdjustSwitch(Content.BountyQuest.name, false);
 		GM.quests.Clear();
 		TownManager.Instance.RegisterRepeatableQuest();
 		Assert.Empty(GM.quests);
