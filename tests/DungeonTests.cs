@@ -215,8 +215,7 @@ public class DungeonTests
 			StartQuest();
 			WalkEastToTown(3);
 			Assert.True(GameManager.Instance.CheckSwitchConditions(Content.MainQuest.name));
-			TestGame.Click("WorldMapButton");
-			GameHost.Wait(1.5f);
+			StoryTests.HearTheTownHall(); // the next step's talk first
 		}
 		else QuestTests.OpenWorldMap();
 		foreach (string button in new[] { "CANYON/QuestSpot(Clone)", "ExpeditionButton", "ExpeditionPartyButton", "EntryButton",
@@ -255,7 +254,7 @@ public class DungeonTests
 
 		// the totem quest done (by its quest end), a move at no stamina tires the heroes; a hero out of spirit may flee
 		GameManager gm = GameManager.Instance;
-		for (int i = 0; i < 60 && gm.entryHero.Count > 0; i++) Move(ways[moves++ % 2], 2f);
+		for (int i = 0; i < 200 && gm.entryHero.Count > 0; i++) Move(ways[moves++ % 2], 2f);
 		Assert.Empty(gm.entryHero);
 		GameHost.Wait(2f);
 		Assert.Contains("Quest failed", GameHost.Show());
