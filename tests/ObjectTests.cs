@@ -19,7 +19,7 @@ public class ObjectTests
 
 	/// <summary>The room gets the stuff of that name (the player's room by default), as the dungeon's generation
 	/// places a stuff by name, with its loot; the player's room turns it on.</summary>
-	static InteractiveStuff PutInRoom(string key, STATE state = STATE.NONE, DUNGEONEVENT roomEvent = DUNGEONEVENT.MISC, DungeonRoom room = null)
+	public static InteractiveStuff PutInRoom(string key, STATE state = STATE.NONE, DUNGEONEVENT roomEvent = DUNGEONEVENT.MISC, DungeonRoom room = null)
 	{
 		room = room ?? DM.playerRoom;
 		room.dungeonEvent = roomEvent;
@@ -33,7 +33,7 @@ public class ObjectTests
 	}
 
 	/// <summary>A click on the stuff (its press button shows), then the press button held until it acts, then some time.</summary>
-	static void Use(InteractiveStuff stuff, float wait = 8f)
+	public static void Use(InteractiveStuff stuff, float wait = 8f)
 	{
 		TestGame.Click(stuff.name);
 		Assert.True(GameHost.Press("PressButton", UM.pressButton.completeTime + 0.1f), "no press button on " + stuff.name);
@@ -156,6 +156,34 @@ public class ObjectTests
 		Assert.Equal(0, Owned(Content.CapsuleKey));
 		Assert.Equal(3, GM.entryHero.Count);
 		Assert.Equal(JOB.TIMETRAVELER, GM.entryHero.Last().stats.job);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ATorchAndACoinFoundInTheCaveMeltTheFrozenThingAndBuyASoda()
+	{
+		DungeonTests.StartQuest("SNOWLAND");
+		DungeonWalk.To(DM.rooms.First(r => r.dungeonEvent == DUNGEONEVENT.MERCHANT));
+		Use(DM.playerRoom.IS);
+		TestGame.Click("MerchantSlot" + UM.merchantShop.slots.FindIndex(s => s.shopItem.item == Content.Coin) + "/itemIcon");
+		Assert.Contains("invenGoldLabel: 2145 Gold", Shown); // the coin's 5
+		TestGame.Click("merchantShop/window/CloseButton");
+		DungeonWalk.To(DM.rooms.First(r => r.dungeonEvent == DUNGEONEVENT.TREASURE && r.gainedItems.Exists(x => x.item == Content.Torch)));
+		Use(DM.playerRoom.IS);
+		TestGame.Click("LootIcon" + UM.lootItem.icons.FindIndex(i => i.data == Content.Torch));
+		Assert.Equal(1, Owned(Content.Torch));
+		Assert.Equal(1, Owned(Content.Coin));
+		TestGame.Click("lootItem/window/CloseButton");
+
+		InteractiveStuff frozen = PutInRoom("FrozenThing");
+		frozen.successChance = 1f;
+		Use(frozen);
+		Assert.Equal(0, Owned(Content.Torch));
+		Assert.Equal(3, GM.entryHero.Count); // the one in the ice joins
+		Use(PutInRoom("BendingMachine"));
+		TestGame.Click("LootIcon0");
+		Assert.Equal(0, Owned(Content.Coin));
+		Assert.Equal(1, Owned(Content.Soda));
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -9,14 +9,18 @@ public class QuestTests
 	static string Error => UIManager.Instance.popupText.error.gameObject.activeSelf ? UIManager.Instance.popupText.error.text : "";
 
 	/// <summary>A new game, the opening quest walked to its exit, back in town, then the town hall's dialogue heard
-	/// (it gives the main quest and opens the arena), the world map open; what is done in town first is given.</summary>
+	/// (it gives the main quest and opens the arena) and the tavern's (the time capsule's quest), the world map open;
+	/// what is done in town first is given.</summary>
 	public static void OpenWorldMap(System.Action inTown = null)
 	{
 		DungeonTests.PlayOpeningToTown();
 		inTown?.Invoke();
-		TestGame.Click("TownMenu/TownHall");
-		for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
-		GameHost.Wait(1f);
+		foreach (string menu in new[] { "TownHall", "Tavern" })
+		{
+			TestGame.Click("TownMenu/" + menu);
+			for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
+			GameHost.Wait(1f);
+		}
 		TestGame.Click("WorldMapButton");
 		GameHost.Wait(1.5f);
 	}
@@ -29,7 +33,7 @@ public class QuestTests
 		Assert.Contains("nameLabel: Forest Escape", map);
 		Assert.Contains("nameLabel: Canyon Hunt", map);
 		Assert.Contains("nameLabel: Ruins Cartography", map);
-		Assert.Equal(Content.MainQuest, GM.quests.Last().data);
+		Assert.Equal(new[] { Content.MainQuest, Content.TimeCapsuleQuest }, GM.quests.Skip(2).Select(q => q.data));
 		TestGame.Click("FOREST/QuestSpot(Clone)");
 		Assert.Contains("description: Goal : Find the way through the deep forest", GameHost.Show());
 		TestGame.Click("ExpeditionButton");
