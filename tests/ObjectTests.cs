@@ -19,7 +19,7 @@ public class ObjectTests
 
 	/// <summary>The room gets the stuff of that name (the player's room by default), as the dungeon's generation
 	/// places a stuff by name, with its loot; the player's room turns it on.</summary>
-	static InteractiveStuff PutInRoom(string key, STATE state = STATE.NONE, DUNGEONEVENT roomEvent = DUNGEONEVENT.MISC, DungeonRoom room = null)
+	public static InteractiveStuff PutInRoom(string key, STATE state = STATE.NONE, DUNGEONEVENT roomEvent = DUNGEONEVENT.MISC, DungeonRoom room = null)
 	{
 		room = room ?? DM.playerRoom;
 		room.dungeonEvent = roomEvent;
@@ -156,6 +156,49 @@ public class ObjectTests
 		Assert.Equal(0, Owned(Content.CapsuleKey));
 		Assert.Equal(3, GM.entryHero.Count);
 		Assert.Equal(JOB.TIMETRAVELER, GM.entryHero.Last().stats.job);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ATorchAndACoinFoundInTheDungeonMeltTheFrozenThingAndBuyASoda()
+	{
+		DungeonTests.StartQuest("RUIN");
+		System.Func<ItemData, DungeonRoom> holder = item => DM.rooms.Find(r => (r.dungeonEvent == DUNGEONEVENT.MERCHANT || r.dungeonEvent == DUNGEONEVENT.TREASURE) && r.gainedItems.Exists(x => x.item == item));
+		for (int i = 0; i < 20 && (holder(Content.Coin) == null || holder(Content.Torch) == null); i++) // given up and set out on again
+		{
+			foreach (string button in new[] { "GiveUpButton", "accept" }) TestGame.Click(button);
+			DungeonTests.LeaveLoadingScreen();
+			TestGame.Click("WorldMapButton");
+			GameHost.Wait(1.5f);
+			foreach (string button in new[] { "RUIN/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
+			DungeonTests.LeaveLoadingScreen();
+		}
+		var holders = new[] { Content.Coin, Content.Torch }.ToDictionary(item => item, holder);
+		foreach (ItemData found in holders.Keys) // bought from the merchant or taken from a treasure box
+		{
+			if (DM.playerRoom.pos != holders[found].pos)
+			{
+				GameHost.Click("merchantShop/window/CloseButton");
+				GameHost.Click("lootItem/window/CloseButton");
+				DungeonWalk.To(holders[found]);
+				Use(DM.playerRoom.IS);
+			}
+			TestGame.Click(DM.playerRoom.dungeonEvent == DUNGEONEVENT.MERCHANT ? "MerchantSlot" + UM.merchantShop.slots.FindIndex(x => x.shopItem.item == found) + "/itemIcon"
+				: "LootIcon" + UM.lootItem.icons.FindIndex(i => i.data == found));
+			Assert.Equal(1, Owned(found));
+		}
+		GameHost.Click("merchantShop/window/CloseButton");
+		GameHost.Click("lootItem/window/CloseButton");
+
+		InteractiveStuff frozen = PutInRoom("FrozenThing");
+		frozen.successChance = 1f;
+		Use(frozen);
+		Assert.Equal(0, Owned(Content.Torch));
+		Assert.Equal(3, GM.entryHero.Count); // the one in the ice joins
+		Use(PutInRoom("BendingMachine"));
+		TestGame.Click("LootIcon0");
+		Assert.Equal(0, Owned(Content.Coin));
+		Assert.Equal(1, Owned(Content.Soda));
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -17,12 +17,16 @@ public class StoryTests
 		for (int i = 0; i < steps; i++) PlayStep(Content.Story[i]);
 	}
 
-	/// <summary>The town hall's talk heard, then the world map opened.</summary>
+	/// <summary>The town hall's talk heard (and the tavern's, once it has one), then the world map opened.</summary>
 	public static void HearTheTownHall()
 	{
-		TestGame.Click("TownMenu/TownHall");
-		for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
-		GameHost.Wait(1f);
+		foreach (string menu in new[] { "TownHall", "Tavern" })
+		{
+			if (menu == "Tavern" && !GM.CheckSwitchConditions(Content.Story[1].name)) break;
+			TestGame.Click("TownMenu/" + menu);
+			for (int i = 0; i < 300 && !GameHost.Click("BackToTownButton"); i++) GameHost.Wait(0.1f);
+			GameHost.Wait(1f);
+		}
 		TestGame.Click("WorldMapButton");
 		GameHost.Wait(1.5f);
 	}
