@@ -75,16 +75,8 @@ public class BountyTests
 	public void AHiddenRoomIsReachedThroughAPortalPairForItsEpicTreasureBox()
 	{
 		StartBounty();
-		while (!DM.rooms.Exists(r => r.hidden)) // half the bounties have one: given up and set out on again
-		{
-			TestGame.Click("GiveUpButton");
-			TestGame.Click("accept");
-			DungeonTests.LeaveLoadingScreen();
-			TestGame.Click("WorldMapButton");
-			GameHost.Wait(1.5f);
-			foreach (string button in new[] { "SNOWLAND/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
-			DungeonTests.LeaveLoadingScreen(); // the quest event's help shows only the first time
-		}
+		while (!DM.rooms.Exists(r => r.hidden)) // half the bounties have one (the quest event's help shows only the first time)
+			DungeonTests.GiveUpAndSetOutAgain("SNOWLAND");
 		DungeonRoom portal = DM.rooms.Find(r => r.hidden && r.IS_key == "Portal" && !r.passage.connectedRoom.hidden).passage.connectedRoom;
 		Vector3 epic = DM.rooms.Find(r => r.IS_key == "TreasureBox_Epic").pos;
 		if (portal.IS_state == STATE.LOCKED) // its key lies in a treasure box

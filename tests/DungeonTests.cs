@@ -42,13 +42,27 @@ public class DungeonTests
 		QuestTests.OpenWorldMap(inTown);
 		GameManager gm = GameManager.Instance;
 		if (withRanger) gm.entryHero.Add(gm.CreateHero(gm.heroDB[(int)JOB.RANGER - 1], 1, 0, string.Empty));
-		TestGame.Click(region + "/QuestSpot(Clone)");
-		TestGame.Click("ExpeditionButton");
-		TestGame.Click("StartExpeditionButton");
-		TestGame.Click("accept");
+		SetOut(region);
 		LeaveLoadingScreen();
 		Assert.Equal("Dungeon", GameHost.Scene);
 		return DungeonManager.Instance;
+	}
+
+	/// <summary>From the open world map: the quest of that region chosen and set out on, with the party as it is.</summary>
+	public static void SetOut(string region)
+	{
+		foreach (string button in new[] { region + "/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
+	}
+
+	/// <summary>The quest given up, then the one of that region set out on again: a dungeon made anew.</summary>
+	public static void GiveUpAndSetOutAgain(string region)
+	{
+		foreach (string button in new[] { "GiveUpButton", "accept" }) TestGame.Click(button);
+		LeaveLoadingScreen();
+		TestGame.Click("WorldMapButton");
+		GameHost.Wait(1.5f);
+		SetOut(region);
+		LeaveLoadingScreen();
 	}
 
 	[Fact]

@@ -164,15 +164,8 @@ public class ObjectTests
 	{
 		DungeonTests.StartQuest("RUIN");
 		System.Func<ItemData, DungeonRoom> holder = item => DM.rooms.Find(r => (r.dungeonEvent == DUNGEONEVENT.MERCHANT || r.dungeonEvent == DUNGEONEVENT.TREASURE) && r.gainedItems.Exists(x => x.item == item));
-		for (int i = 0; i < 20 && (holder(Content.Coin) == null || holder(Content.Torch) == null); i++) // given up and set out on again
-		{
-			foreach (string button in new[] { "GiveUpButton", "accept" }) TestGame.Click(button);
-			DungeonTests.LeaveLoadingScreen();
-			TestGame.Click("WorldMapButton");
-			GameHost.Wait(1.5f);
-			foreach (string button in new[] { "RUIN/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
-			DungeonTests.LeaveLoadingScreen();
-		}
+		for (int i = 0; i < 20 && (holder(Content.Coin) == null || holder(Content.Torch) == null); i++)
+			DungeonTests.GiveUpAndSetOutAgain("RUIN");
 		var holders = new[] { Content.Coin, Content.Torch }.ToDictionary(item => item, holder);
 		foreach (ItemData found in holders.Keys) // bought from the merchant or taken from a treasure box
 		{

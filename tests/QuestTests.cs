@@ -9,8 +9,7 @@ public class QuestTests
 	static string Error => UIManager.Instance.popupText.error.gameObject.activeSelf ? UIManager.Instance.popupText.error.text : "";
 
 	/// <summary>A new game, the opening quest walked to its exit, back in town, then the town hall's dialogue heard
-	/// (it gives the main quest and opens the arena), the world map open;
-	/// what is done in town first is given.</summary>
+	/// (it gives the main quest and opens the arena), the world map open; what is done in town first is given.</summary>
 	public static void OpenWorldMap(System.Action inTown = null)
 	{
 		DungeonTests.PlayOpeningToTown();

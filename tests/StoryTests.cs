@@ -37,7 +37,7 @@ public class StoryTests
 	public static void PlayStep(QuestData quest, System.Action inBattle = null)
 	{
 		HearTheTownHall();
-		foreach (string button in new[] { quest.region + "/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
+		DungeonTests.SetOut(quest.region.ToString());
 		GameHost.Wait(1f);
 		for (int room = 1; quest.mapData != null && room < quest.mapData.rooms.Count && GameHost.Scene != "Battle"; room++)
 		{

@@ -9,7 +9,7 @@ public class TimeCapsuleTests
 	{
 		StoryTests.PlayStory(2); // the story gone from the forest, the tavern's dialogue gives the quest
 		StoryTests.HearTheTownHall();
-		foreach (string button in new[] { "FOREST/QuestSpot(Clone)", "ExpeditionButton", "StartExpeditionButton", "accept" }) TestGame.Click(button);
+		DungeonTests.SetOut("FOREST");
 		DungeonTests.LeaveLoadingScreen();
 		DungeonManager dm = DungeonManager.Instance;
 		GameManager gm = GameManager.Instance;
