@@ -24,11 +24,14 @@ public static class Program
 					break;
 				case "press":
 					int space = arg.LastIndexOf(' ');
-					if (space < 0 || !GameHost.Press(arg.Substring(0, space), float.Parse(arg.Substring(space + 1), System.Globalization.CultureInfo.InvariantCulture)))
+					if (space < 0 || !TryParseSeconds(arg.Substring(space + 1), out float held))
+						Console.WriteLine("press NAME SECONDS: SECONDS is a number");
+					else if (!GameHost.Press(arg.Substring(0, space), held))
 						Console.WriteLine("press NAME SECONDS: no active object named " + arg);
 					break;
 				case "wait":
-					GameHost.Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+					if (TryParseSeconds(arg, out float seconds)) GameHost.Wait(seconds);
+					else Console.WriteLine("wait SECONDS: SECONDS is a number");
 					break;
 				case "show":
 					Console.Write(GameHost.Show());
@@ -44,4 +47,7 @@ public static class Program
 		}
 		return 0;
 	}
+
+	static bool TryParseSeconds(string text, out float seconds) =>
+		float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds);
 }

@@ -48,7 +48,7 @@ public class ArenaTests
 		LoadingKey();
 		string screen = GameHost.Show();
 		Assert.Contains("label_newRecord: 1 wins in a row! /  New record!", screen);
-		Assert.Contains("label_exp: Exp gained : 18", screen);
+		Assert.Contains("label_exp: Exp gained : 21", screen); // (6 + 1) * 1 * 3: a streak of 1 to 5 is level 1
 		Assert.Equal(6, warrior.level);
 		for (int i = 0; i < 100 && GameHost.Find("LootIcon0") == null; i++) GameHost.Wait(0.1f);
 		TestGame.Click("LootIcon0");

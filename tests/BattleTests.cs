@@ -245,6 +245,7 @@ public class BattleTests
 		TestBattle.Start("Entry_Ogre");
 		CharacterStats hero = BM.playableStats, ogre = BM.enemyList[0];
 		Assert.Equal(hero.status.damage + hero.adjust.physical - ogre.armor, Hit(hero, ogre));
+		Assert.Empty(ogre.killCharacters); // a hit that leaves the target standing is no kill
 		int plain = Hit(ogre, hero);
 		Assert.Equal(ogre.status.damage + ogre.adjust.physical - hero.armor - hero.additionalArmor, plain);
 		TestBattle.Command("Defense");
@@ -260,6 +261,28 @@ public class BattleTests
 		TestGame.Click(hero.name);
 		for (int i = 0; i < 30 && hero.HP <= hp; i++) GameHost.Wait(0.05f);
 		Assert.True(hero.HP > hp);
+		GameHost.Wait(3f);
+
+		// a buff that breaks under damage lasts until the damage taken reaches its threshold
+		BuffDebuff weakness = GameManager.Instance.buffDB.Find(x => x.buffName == "Weakness").InstantBuff(ogre, hero, 0f, ogre.ChaBUI.barPosition);
+		weakness.destroyDamage = 1000;
+		Hit(hero, ogre);
+		Assert.Same(weakness, ogre.CheckBuff("Weakness"));
+		weakness.destroyDamage = 1;
+		Hit(hero, ogre);
+		Assert.Null(ogre.CheckBuff("Weakness"));
+
+		// two critical hits at once flash the light, which then goes back to its color
+		Color light = GameManager.Instance.lightCon.mainLight.color;
+		hero.status.critical = 1f;
+		for (int i = 0; i < 2; i++)
+		{
+			ogre.CalculateImpact(hero.skills[0].SetCommand(hero), 0);
+			ogre.SettleDamageHeal();
+		}
+		Assert.Equal(Color.red, GameManager.Instance.lightCon.mainLight.color);
+		GameHost.Wait(1.5f);
+		Assert.Equal(light, GameManager.Instance.lightCon.mainLight.color);
 	}
 
 	[Fact]

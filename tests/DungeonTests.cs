@@ -108,6 +108,12 @@ public class DungeonTests
 		TestGame.Click("DungeonMap/CloseButton");
 		Assert.False(dm.UI.zoomMap.activeSelf);
 		Assert.Same(dm.UI.allUI[0].transform, dm.UI.map.transform.parent);
+
+		// the delete-room button takes the room to the east off the map, with every way to it
+		DungeonRoom east = dm.playerRoom.passage.room[3];
+		dm.DeleteRoomByButton("East");
+		Assert.DoesNotContain(east, dm.rooms);
+		Assert.Null(dm.playerRoom.passage.room[3]);
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -64,6 +64,9 @@ public class ObjectTests
 		foreach (DUNGEONEVENT e in new[] { DUNGEONEVENT.BATTLE, DUNGEONEVENT.TREASURE, DUNGEONEVENT.REST, DUNGEONEVENT.MERCHANT })
 			Assert.True(DM.rooms.Exists(r => r.dungeonEvent == e), e.ToString());
 		Assert.NotEmpty(DM.rooms.First(r => r.dungeonEvent == DUNGEONEVENT.TREASURE).gainedItems);
+		InteractiveStuff lode = DM.ISList.Find(x => x.name == "Lode");
+		lode.states.Clear(); // no state rolled: the stuff stays plain
+		Assert.Equal(STATE.NONE, lode.RunPostProcess(DM.playerRoom));
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -85,6 +85,7 @@ public class SaveTests
 		TestGame.Click("Profile0");
 		TestGame.Click("CheckPointButton");
 		Assert.Contains("questComplete: <", GameHost.Show());
+		Assert.Single(Engine.Objects, g => g.GetComponent<GameManager>() != null); // the slot's loaded copy is let go
 		TestGame.Click("CheckPoint0");
 		ChangeScene(() => TestGame.Click("accept"));
 

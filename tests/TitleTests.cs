@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -30,5 +32,19 @@ public class TitleTests
 		TestGame.Click("Profile0");
 		Assert.False(GameHost.Click("Difficulty_Normal"));
 		Assert.NotNull(GameHost.Find("ContinueButton"));
+	}
+
+	[Fact]
+	public void TheHostAnswersAMistypedNumberWithItsUsage()
+	{
+		TextWriter console = Console.Out;
+		var output = new StringWriter();
+		Console.SetIn(new StringReader("wait soon\npress QuitButton soon\nshow\nquit\n"));
+		Console.SetOut(output);
+		try { Assert.Equal(0, Program.Main(new[] { "--data", TestGame.NewDataFolder() })); }
+		finally { Console.SetOut(console); }
+		Assert.Contains("wait SECONDS: SECONDS is a number", output.ToString());
+		Assert.Contains("press NAME SECONDS: SECONDS is a number", output.ToString());
+		Assert.Contains("scene: Title", output.ToString());
 	}
 }

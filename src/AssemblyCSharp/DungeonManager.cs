@@ -1364,7 +1364,7 @@ public class DungeonManager : MonoBehaviour
                 yield return new WaitForSeconds(1.6f);
             }
 
-            if (GM.entryHero.Contains(GM.ownHeroList[1]) && !GM.entryHero.Contains(GM.ownHeroList[0]))
+            if (i == 0 && GM.entryHero.Contains(GM.ownHeroList[1]) && !GM.entryHero.Contains(GM.ownHeroList[0]))
             {
                 GM.ownHeroList[1].stats.PlayFleeAni(false);
                 yield return new WaitForSeconds(1.6f);
@@ -2607,7 +2607,7 @@ public class DungeonManager : MonoBehaviour
 
                 room.transform.localPosition = room.pos;
 
-                room.dialogs = mapData.rooms[i].dialogs;
+                room.dialogs = new List<DialogData>(mapData.rooms[i].dialogs);
                 room.monsterEntryData = mapData.rooms[i].monsterEntryData;
 
                 if (mapData.rooms[i].dungeonEvent == DUNGEONEVENT.BATTLE && mapData.rooms[i].monsterEntryData == null)
@@ -2838,8 +2838,8 @@ public class DungeonManager : MonoBehaviour
         test.totalMoveCost += test.moveCost;
         test.totalMoveTime += test.moveTime;
 
-        test.averageMoveCost = test.totalMoveCost / test.runTime;
-        test.averageMoveTime = test.totalMoveTime / test.runTime;
+        test.averageMoveCost = (float)test.totalMoveCost / test.runTime;
+        test.averageMoveTime = (float)test.totalMoveTime / test.runTime;
 
         test.moveCostLabel.text = test.averageMoveCost.ToString();
         test.moveTimeLabel.text = test.averageMoveTime.ToString();
@@ -2857,8 +2857,8 @@ public class DungeonManager : MonoBehaviour
         test.totalCompleteMoveCost += test.moveCost;
         test.totalCompleteMoveTime += test.moveTime;
 
-        test.averageCompleteMoveCost = test.totalCompleteMoveCost / test.completeRunTime;
-        test.averageCompleteMoveTime = test.totalCompleteMoveTime / test.completeRunTime;
+        test.averageCompleteMoveCost = (float)test.totalCompleteMoveCost / test.completeRunTime;
+        test.averageCompleteMoveTime = (float)test.totalCompleteMoveTime / test.completeRunTime;
 
         test.completeMoveCostLabel.text = test.averageCompleteMoveCost.ToString();
         test.completeMoveTimeLabel.text = test.averageCompleteMoveTime.ToString();
@@ -2989,21 +2989,22 @@ public class DungeonManager : MonoBehaviour
             d = 3;
         }
 
-        if (playerRoom.passage.room[d] != null)
+        DungeonRoom deletedRoom = playerRoom.passage.room[d];
+        if (deletedRoom != null)
         {
             for(int i =0; i < rooms.Count; ++i)
             {
                 for (int j = 0; j < rooms[i].passage.room.Length; ++j)
                 {
-                    if (rooms[i].passage.room[j] == playerRoom.passage.room[d])
+                    if (rooms[i].passage.room[j] == deletedRoom)
                     {
                         rooms[i].passage.room[j] = null;
                     }
                 }
             }
            
-            rooms.Remove(playerRoom.passage.room[d]);
-            Destroy(playerRoom.passage.room[d].gameObject);
+            rooms.Remove(deletedRoom);
+            Destroy(deletedRoom.gameObject);
             BG.TurnOnRoomProps(playerRoom);
             SwitchMovable(true);
         }

@@ -32,6 +32,11 @@ public class CharacterIllust : MonoBehaviour
             gameObject.SetActive(true);
             FadeIn();
         }
+        else
+        {
+            StopAllCoroutines();
+            FadeIn();
+        }
         if (animator.GetCurrentAnimatorStateInfo(0).IsName(emotion.ToString()) == false)
         {
             animator.SetTrigger(emotion.ToString());

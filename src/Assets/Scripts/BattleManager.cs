@@ -788,15 +788,15 @@ public partial class BattleManager : MonoBehaviour
                         case PASSIVETYPE.SENSE:
                             if (battleTurn > 0)
                             {
-                                if (!buffTargetList[b].buffs.Exists(x => x.buffName == buffTargetList[b].passives[p].buff.buffName))
+                                if (!buffTargetList[b].buffs.Exists(x => x.buffName == chaList[i].passives[p].buff.buffName))
                                 {
                                     for (int t = 0; t < chaList.Count; t++)
                                     {
-                                        if (chaList[t].race == buffTargetList[b].passives[p].race)
+                                        if (chaList[t].race == chaList[i].passives[p].race)
                                         {
                                             if (chaList[t].cha_State != CHA_STATE.DEAD)
                                             {
-                                                buffTargetList[b].passives[p].buff.InstantBuff(buffTargetList[b], buffTargetList[b], buffTargetList[b].passives[p].buffPowerRatio, buffTargetList[b].ChaBUI.barPosition, false, 1);
+                                                chaList[i].passives[p].buff.InstantBuff(buffTargetList[b], buffTargetList[b], chaList[i].passives[p].buffPowerRatio, buffTargetList[b].ChaBUI.barPosition, false, 1);
                                                 break;
                                             }
                                         }
@@ -2139,9 +2139,9 @@ public partial class BattleManager : MonoBehaviour
                         for (int b = 0; b < CmC.commandExecuter.buffs.Count; b++)
                         {
                             CmC.commandExecuter.buffs[b].cha = transform;
-                            CharacterStats maker = CmC.commandExecuter;
+                            CharacterStats maker = CmC.commandExecuter.buffs[b].maker;
                             CmC.commandExecuter.buffs[b].maker = maker;
-                            if (maker)
+                            if (maker == CmC.commandExecuter)
                             {
                                 CmC.commandExecuter.buffs[b].maker = transform;
                             }
@@ -3689,12 +3689,12 @@ public partial class BattleManager : MonoBehaviour
             writer.Write(chaList[i].turnPassives.Count, tag+"cha_turnPassivesCount_"+i);
             for (int r = 0; r < chaList[i].turnPassives.Count; r++)
             {
-                writer.Write(chaList[i].turnPassives[r].name, tag + "cha_turnPassive_" + i);
+                writer.Write(chaList[i].turnPassives[r].name, tag + "cha_turnPassive_" + i + "_" + r);
             }
-            writer.Write(chaList[i].turnPassives.Count, tag + "cha_battlePassivesCount_" + i);
+            writer.Write(chaList[i].battlePassives.Count, tag + "cha_battlePassivesCount_" + i);
             for (int r = 0; r < chaList[i].battlePassives.Count; r++)
             {
-                writer.Write(chaList[i].battlePassives[r].name, tag + "cha_battlePassive_" + i);
+                writer.Write(chaList[i].battlePassives[r].name, tag + "cha_battlePassive_" + i + "_" + r);
             }
 
             writer.Write(chaList[i].primaryTarget == null ? 0 : chaList[i].primaryTarget.ID, tag + "cha_primaryTargetID_" + i);

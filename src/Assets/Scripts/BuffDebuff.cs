@@ -482,7 +482,8 @@ public class BuffDebuff : MonoBehaviour
                 else if (destroyConditions[i].happen == HAPPEN.Revive)
                     destroyConditionsText += Localization.Get("FriendRevive") + ", ";
             }
-            destroyConditionsText = destroyConditionsText.Remove(destroyConditionsText.Length - 2);
+            if (destroyConditionsText.Length > 0)
+                destroyConditionsText = destroyConditionsText.Remove(destroyConditionsText.Length - 2);
             if (description.Length > 0)
                 description += "\n";
             description += Localization.Get("BuffDescription_destroyWhen") + "\n";
@@ -1043,7 +1044,7 @@ public class BuffDebuff : MonoBehaviour
                     }
                     else
                     {
-                        if (cha.race == RACE.HUMAN)
+                        if (target.race == RACE.HUMAN)
                         {
                             target.triggerComa = true;
                             target.killCharacters.Add(maker);

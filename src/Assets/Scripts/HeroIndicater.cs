@@ -205,7 +205,7 @@ public class HeroIndicater : MonoBehaviour
             }
             for (int i = 0; i < GM.entryHero.Count; i++)
             {
-                if (commandExecuter.targetNumber == TARGETNUMBER.ONELINE)
+                if (commandExecuter.targetNumber == TARGETNUMBER.ONELINE || commandExecuter.targetNumber == TARGETNUMBER.FRONTLINE || commandExecuter.targetNumber == TARGETNUMBER.BACKLINE)
                 {
                     if (hero.stats.cha_Position == GM.entryHero[i].stats.cha_Position)
                     {

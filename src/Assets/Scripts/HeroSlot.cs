@@ -187,7 +187,7 @@ public class HeroSlot : MonoBehaviour
             exp.text = stats.statsDB.levelUp.GetExpText(stats.exp, stats.level);
             slider_HP.value = (float)stats.HP / stats.maxHP;
             slider_MP.value = (float)stats.MP / stats.maxMP;
-            slider_armor.value = (float)stats.armor / stats.maxArmor;
+            slider_armor.value = stats.maxArmor == 0 ? 0f : (float)stats.armor / stats.maxArmor;
             slider_exp.value = stats.statsDB.levelUp.GetExpBarValue(stats.exp, stats.level);
             levelupIcon.enabled = stats.CheckPassiveActivatable();
             heroLevel.text = stats.level.ToString();

@@ -504,7 +504,7 @@ public class AnimationControl : MonoBehaviour
                             if (BM.chaList[i].ChaAni.animator.GetCurrentAnimatorStateInfo(0).normalizedTime >= 1.0f)
                             {
                                 aniPlaying = false;
-                                break;
+                                continue;
                             }
                             else
                             {

@@ -76,7 +76,7 @@ public class IS_Signpost : InteractiveStuff
                         room.SetRoomIcon(true);
                     }
                     yield return new WaitForSeconds(1f);
-                    UM.ShowInteractionMessage(Localization.Get(localizingKey + "_Exit"));
+                    UM.ShowInteractionMessage(Localization.Get(localizingKey + "_Quest"));
                     break;
             }
         }

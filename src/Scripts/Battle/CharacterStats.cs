@@ -575,7 +575,7 @@ public class CharacterStats : MonoBehaviour
 
 			if (totalHP < 0)
 			{
-				if (totalHP < HP)
+				if (Mathf.Abs(totalHP) >= HP)
 				{
 					for (int i = 0; i < deals.Count; i++)
 					{
@@ -636,7 +636,7 @@ public class CharacterStats : MonoBehaviour
 				// 일정 대미지를 받으면 파괴되는 버프
 				for (int i = buffs.Count - 1; i >= 0; i--)
 				{
-					if (buffs[i].destroyDamage > 0 && buffs[i].destroyDamage >= buffs[i].gainedDamage)
+					if (buffs[i].destroyDamage > 0 && buffs[i].gainedDamage >= buffs[i].destroyDamage)
 					{
 						if (buffs[i].isDetonateWhenDispel)
 						{
@@ -1854,7 +1854,7 @@ public class CharacterStats : MonoBehaviour
 						switch (buffs[i].parameter)
 						{
 							case PARAMETER.HP:
-								targets[j].SetDeal(PARAMETER.HP, buffs[i].power + Mathf.RoundToInt(buffs[i].power * adjust.healRecieved), buffs[i].maker, 0, false, false);
+								targets[j].SetDeal(PARAMETER.HP, buffs[i].power + Mathf.RoundToInt(buffs[i].power * targets[j].adjust.healRecieved), buffs[i].maker, 0, false, false);
 								break;
 							case PARAMETER.MP:
 								targets[j].SetDeal(PARAMETER.MP, buffs[i].power, buffs[i].maker, 0, false, false);

@@ -128,6 +128,7 @@ public class GameManager : MonoBehaviour
 
 		set
 		{
+			m_ariaJobChangeInt = value;
 			if (value >= heroDB.Count)
 			{
 				m_ariaJobChangeInt = 0;
@@ -814,6 +815,10 @@ public class GameManager : MonoBehaviour
 							break;
 						}
 					}
+				}
+				if (entryHero.Count == 0)
+				{
+					entryHero.Add(hero);
 				}
 			}
 			else

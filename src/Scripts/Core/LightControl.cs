@@ -24,16 +24,26 @@ public class LightControl : MonoBehaviour
 		}
 	}
 
+	Coroutine blink;
+	Color original;
+
+	// a flash started while another runs ends that one first, so the light goes back to its color before both
 	public void MainLightBlink(float time, Color color)
 	{
-		StartCoroutine(IE_MainLightBlink(time, color));
+		if (blink != null)
+		{
+			StopCoroutine(blink);
+			mainLight.color = original;
+		}
+		blink = StartCoroutine(IE_MainLightBlink(time, color));
 	}
 
 	IEnumerator IE_MainLightBlink(float time, Color color)
 	{
-		Color original = mainLight.color;
+		original = mainLight.color;
 		mainLight.color = color;
 		yield return new WaitForSeconds(time);
 		mainLight.color = original;
+		blink = null;
 	}
 }

@@ -853,11 +853,15 @@ public class UIManager : MonoBehaviour
 		obj.SetActive(false);
 	}
 
+	readonly Dictionary<UILabel, Coroutine> messageHides = new Dictionary<UILabel, Coroutine>();
+
+	// a message shown again restarts its two seconds: the earlier hide is stopped
 	void ShowMessage(UILabel label, string text)
 	{
 		label.text = text;
 		label.gameObject.SetActive(true);
-		StartCoroutine(IE_Hide(label.gameObject, 2f));
+		if (messageHides.TryGetValue(label, out Coroutine hide)) StopCoroutine(hide);
+		messageHides[label] = StartCoroutine(IE_Hide(label.gameObject, 2f));
 	}
 
 	public void ShowErrorMessage(string key)

@@ -566,6 +566,11 @@ public class InteractiveStuff : MonoBehaviour
             }
         }
 
+        if (result.Count == 0)
+        {
+            return STATE.NONE;
+        }
+
         return result[Random.Range(0, result.Count)];
     }
 

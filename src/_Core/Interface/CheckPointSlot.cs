@@ -47,6 +47,7 @@ public class CheckPointSlot : MonoBehaviour
 		GameObject.Destroy(charStats.gameObject);
 		var gm = ES2.Load<GameManager>(sourcePath + "?tag=GM");
 		float time = gm.playedTime;
+		GameObject.Destroy(gm.gameObject);
 		int seconds = (int)time;
 		int minutes = seconds / 60;
 		int hours = minutes / 60;

@@ -226,7 +226,7 @@ public class IS_Forge : InteractiveStuff
                 break;
         }
 
-        int getted = Mathf.RoundToInt(sumGold / essence.itemCost);
+        int getted = Mathf.RoundToInt((float)sumGold / essence.itemCost);
 
         if (getted == 0)
         {

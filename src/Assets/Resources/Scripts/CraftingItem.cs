@@ -13,17 +13,17 @@ public class CraftingItem : MonoBehaviour
         foreach (CraftingItem c in Singleton<TownManager>.Instance.craft.smithyCatalog)
         {
             c.selectedBG.enabled = false;
-            this.itemName.color = Color.white;
+            c.itemName.color = Color.white;
         }
         foreach (CraftingItem c2 in Singleton<TownManager>.Instance.craft.alchemyCatalog)
         {
             c2.selectedBG.enabled = false;
-            this.itemName.color = Color.white;
+            c2.itemName.color = Color.white;
         }
         foreach (CraftingItem c3 in Singleton<TownManager>.Instance.craft.marketCatalog)
         {
             c3.selectedBG.enabled = false;
-            this.itemName.color = Color.white;
+            c3.itemName.color = Color.white;
         }
         this.selectedBG.enabled = true;
         this.itemName.color = Color.black;

@@ -87,6 +87,7 @@ public class MainMenu_Quest : MainMenu
                 else
                 {
                     grid = folder[1].grid;
+                    slot.isDone = false;
                 }
                 if (GM.playingQuest == GM.questDB[i])
                 {

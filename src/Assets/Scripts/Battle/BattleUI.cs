@@ -819,7 +819,7 @@ public class BattleUI : MonoBehaviour {
         HP_Bar hpBar = cha.ChaBUI.HPbar;
         while (cha.cha_State != CHA_STATE.DEAD)
         {
-            while (cha.race != RACE.SUMMON && hpBar.hpSlider != null)
+            if (cha.race != RACE.SUMMON && hpBar.hpSlider != null)
             {
                 if ((float)cha.HP / (float)cha.maxHP > hpBar.hpSlider.fillAmount && HPMPPanel.isActiveAndEnabled)
                 {
@@ -833,8 +833,8 @@ public class BattleUI : MonoBehaviour {
                         yield return null;
                     }
                 }
-                yield return null;
             }
+            yield return null;
         }
     }
 

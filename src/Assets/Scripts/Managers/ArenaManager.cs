@@ -82,7 +82,7 @@ public class ArenaManager : MonoBehaviour
             UM.PreventInput(true);
 
             int win = GM.arenaWinStreak;
-            int level = Mathf.CeilToInt(win / 5);
+            int level = Mathf.CeilToInt(win / 5f);
 
             // new record for Conquest
             label_newRecord.gameObject.SetActive(true);

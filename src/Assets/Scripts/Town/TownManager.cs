@@ -1549,7 +1549,7 @@ public class TownManager : Singleton<TownManager>
         {
             if(i == lostAndFound.icons.Count)
             {
-                return;
+                break;
             }
 
             lostAndFound.icons[i].SetItem(IM.lostItem[i].data, IM.lostItem[i].quantity);

@@ -95,6 +95,10 @@ public class SoundManager : MonoBehaviour {
                 break;
         }
 
+        if (musicPlaying != null) {
+            StopCoroutine(musicPlaying);
+            music.volume = beforeVolume;
+        }
         music.clip = ReturnAudioClip(key, false);
         music.Play();
     }
@@ -126,6 +130,7 @@ public class SoundManager : MonoBehaviour {
             yield return null;
         }
         music.volume = beforeVolume;
+        musicPlaying = null;
     }
     #endregion
 

@@ -19,6 +19,7 @@ public class MainMenu_Options : MainMenu
     private string recentLanguage;
     private bool recentHelpOpen;
     private float recentJoypadVib;
+    private float vibratedJoypadVib;
     private GameDifficulty recentDifficulty;
 
     public UIPopupList languageList;
@@ -305,13 +306,13 @@ public class MainMenu_Options : MainMenu
 
     public void SetJoypadVib(float value)
     {
-        if (UIManager.Instance.controllerID >= 2 && value != 0 && recentJoypadVib != value)
+        if (UIManager.Instance.controllerID >= 2 && value != 0 && vibratedJoypadVib != value)
         {
             rewiredPlayer.SetVibration(0, 0.2f * value, 0.5f);
         }
 
         joypadVibSlider.value = value;
-        recentJoypadVib = value;
+        vibratedJoypadVib = value;
     }
 
     public void SetBattleSpeed(float value)

@@ -198,7 +198,7 @@ public class MainMenu_Party : MainMenu
 
     public void NGUI_SetNavToSelectedHero()
     {
-        if (UM.selectedHero != null)
+        if (UM.selectedHero != null && heroSlots.Exists(x => x.hero == UM.selectedHero))
         {
             UM.SetNavigation(heroSlots.Find(x => x.hero == UM.selectedHero).gameObject);
         }
@@ -210,7 +210,7 @@ public class MainMenu_Party : MainMenu
 
     void Update()
     {
-        if (UM.selectedHero.stats != null)
+        if (UM.selectedHero != null && UM.selectedHero.stats != null)
         {
             subMenuButtons[2].noticeIcon.enabled = UM.selectedHero.stats.CheckPassiveActivatable();
         }

@@ -100,7 +100,7 @@ public class DialogData : ScriptableObject
         talk.chaPosition = (PortraitPosition)System.Enum.Parse(typeof(PortraitPosition), grid[csvIndex][3]);
 
         int voice = 1;
-        int.TryParse(grid[csvIndex][4], out voice);
+        if (!int.TryParse(grid[csvIndex][4], out voice)) voice = 1;
         talk.voice = voice;
 
         talk.text = grid[csvIndex][5];

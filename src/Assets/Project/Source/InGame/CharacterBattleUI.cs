@@ -66,7 +66,7 @@ public class CharacterBattleUI : MonoBehaviour
 			{
 				if (BM.CmC.targetNumber == TARGETNUMBER.SELF)
 				{
-					if (BM.playableStats == this)
+					if (BM.playableStats == stats)
 					{
 						BM.ExecuteCommand(stats);
 					}

@@ -55,6 +55,7 @@ public class EquipSlot : ItemSlot
 
 		label_itemName.text = string.Empty;
 		
+		if (UIManager.Instance.selectedHero != null)
 		switch(slotType)
 		{
 			case ITEMTYPE.WEAPON:
