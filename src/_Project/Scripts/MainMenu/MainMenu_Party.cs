@@ -198,9 +198,10 @@ public class MainMenu_Party : MainMenu
 
     public void NGUI_SetNavToSelectedHero()
     {
-        if (UM.selectedHero != null && heroSlots.Exists(x => x.hero == UM.selectedHero))
+        HeroSlot selectedSlot = heroSlots.Find(x => x.hero == UM.selectedHero);
+        if (UM.selectedHero != null && selectedSlot != null)
         {
-            UM.SetNavigation(heroSlots.Find(x => x.hero == UM.selectedHero).gameObject);
+            UM.SetNavigation(selectedSlot.gameObject);
         }
         else
         {
