@@ -123,7 +123,7 @@ public class MainMenu_Party : MainMenu
     public void NGUI_SortHeroGrid()
     {
         SortHeroGrid(sortType);
-        if (sortType.GetHashCode() == 3)
+        if (sortType == GRIDSORT.MENTAL)
         {
             sortType = GRIDSORT.JOB;
         }

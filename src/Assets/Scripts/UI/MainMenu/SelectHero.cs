@@ -79,7 +79,7 @@ public class SelectHero : MonoBehaviour
     public void NGUI_SortSelectHeroGrid()
     {
         SortSelectHeroGrid(partyMenu.sortType);
-        if (partyMenu.sortType.GetHashCode() == 3)      partyMenu.sortType = GRIDSORT.JOB;
+        if (partyMenu.sortType == GRIDSORT.MENTAL)      partyMenu.sortType = GRIDSORT.JOB;
         else                                            partyMenu.sortType += 1;
         label_sort.text = Localization.Get("SortBy" + partyMenu.sortType.ToString());
     }
