@@ -29,17 +29,17 @@ public class EntrySlot : MonoBehaviour
             
             else
             {
-                EntrySlot es = selectHero.entrySlots.Find(x=>x.heroSlot == selectHero.selectedSlot);
+                EntrySlot selectedEntry = selectHero.entrySlots.Find(x=>x.heroSlot == selectHero.selectedSlot);
 
 
-                if(es != null)
+                if(selectedEntry != null)
                 {
-                    SelectHeroSlot_Party h = heroSlot; 
+                    SelectHeroSlot_Party swappedSlot = heroSlot; 
                     MakeEmpty();
                     SoundManager.Instance.PlaySound("ItemPutDown");
                     SetSlot();
-                    selectHero.selectedSlot = h;
-                    es.SetSlot();
+                    selectHero.selectedSlot = swappedSlot;
+                    selectedEntry.SetSlot();
                     return;
                 }
                 
@@ -86,11 +86,11 @@ public class EntrySlot : MonoBehaviour
 
     public void SetSlot(SelectHeroSlot_Party slot = null)
     {
-        foreach(EntrySlot ff in selectHero.entrySlots)
+        foreach(EntrySlot entry in selectHero.entrySlots)
             {
-                if(ff.heroSlot == selectHero.selectedSlot)
+                if(entry.heroSlot == selectHero.selectedSlot)
                 {
-                    ff.MakeEmpty();
+                    entry.MakeEmpty();
                 }
             }
 

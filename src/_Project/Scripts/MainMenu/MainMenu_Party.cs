@@ -144,10 +144,10 @@ public class MainMenu_Party : MainMenu
         }
         else
         {
-            HeroSlot temp = heroSlots.Find(x => x.hero == UM.selectedHero);
-            if (temp != null && temp.gameObject.activeInHierarchy)
+            HeroSlot selectedSlot = heroSlots.Find(x => x.hero == UM.selectedHero);
+            if (selectedSlot != null && selectedSlot.gameObject.activeInHierarchy)
             {
-                temp.SetHeroInfo();
+                selectedSlot.SetHeroInfo();
             }
             else
             {

@@ -173,13 +173,13 @@ public class SelectHero_Succession : SelectHero
             slots[i].Reset(true);
         }
 
-        int num = 0;
+        int slotIndex = 0;
         for (int i = 0; i < hero.stats.passives.Count; i++)
         {
             if(hero.stats.passives[i].traitType != TRAITTYPE.NONE)
             {
-                num = hero.stats.passives[i].traitType.GetHashCode() - 1;
-                slots[num].Initialize(hero.stats.passives[i], true);
+                slotIndex = hero.stats.passives[i].traitType.GetHashCode() - 1;
+                slots[slotIndex].Initialize(hero.stats.passives[i], true);
             }
         }
     }
@@ -283,12 +283,12 @@ public class SelectHero_Succession : SelectHero
             if (successorSlot.hero.stats.CheckLevelUp())
             {
                 BuffDebuff buff = GM.levelUpEffect.InstantBuff(successorSlot.hero.stats, successorSlot.hero.stats, 0f, successorSlot_trait.bubbleTrans, false, 1, false);
-                GameObject obj = UM.PopupBattleSpeech(successorSlot.hero.stats, successorSlot_trait.bubbleTrans, "LevelUp", TEXTCOLOR.WHITE, 1, 1.5f);
-                if (obj != null)
+                GameObject speech = UM.PopupBattleSpeech(successorSlot.hero.stats, successorSlot_trait.bubbleTrans, "LevelUp", TEXTCOLOR.WHITE, 1, 1.5f);
+                if (speech != null)
                 {
-                    obj.transform.SetParent(successorSlot_trait.portrait.transform);
-                    obj.SetActive(false);
-                        obj.SetActive(true);
+                    speech.transform.SetParent(successorSlot_trait.portrait.transform);
+                    speech.SetActive(false);
+                        speech.SetActive(true);
                     yield return new WaitForSeconds(1f);
                 }
                 buff.DestroyBuff();

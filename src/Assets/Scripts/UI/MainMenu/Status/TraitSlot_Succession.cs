@@ -30,11 +30,11 @@ public class TraitSlot_Succession : TraitSlot
 			}
 		}
 
-		foreach (TraitSlot_Succession firm in selectHero.successorTraits)
+		foreach (TraitSlot_Succession successor in selectHero.successorTraits)
 		{
-			if (firm != this)
+			if (successor != this)
 			{
-				firm.TurnSelected(false);
+				successor.TurnSelected(false);
 			}
 		}
 
