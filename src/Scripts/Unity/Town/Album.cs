@@ -26,20 +26,20 @@ public class Album : MonoBehaviour {
             s.gameObject.SetActive(false);
         }
 
-        PictureSlot s3 = null;
+        PictureSlot slot = null;
         for (int i = 0; i < GM.pictures.Count; i++)
         {
             if (slots.Count <= i)
             {
-                s3 = Instantiate(pictureSlotPrefab, table.transform).GetComponent<PictureSlot>();
-                slots.Add(s3);
+                slot = Instantiate(pictureSlotPrefab, table.transform).GetComponent<PictureSlot>();
+                slots.Add(slot);
             }
             else
             {
-                s3 = slots[i];
+                slot = slots[i];
             }
 
-            s3.Initialize(GM.pictures.Keys.ToList()[i], GM.pictures.Values.ToList()[i], this);
+            slot.Initialize(GM.pictures.Keys.ToList()[i], GM.pictures.Values.ToList()[i], this);
         }
 
         table.Reposition();

@@ -34,7 +34,7 @@ public class HelpRecord : MonoBehaviour {
 
         help.gameObject.SetActive(false);
 
-        List<HelpSlot> s2 = new List<HelpSlot>();
+        List<HelpSlot> shownSlots = new List<HelpSlot>();
         for(int i = 0; i < GM.helps.Count; i++)
         {
             HelpSlot s;
@@ -73,15 +73,15 @@ public class HelpRecord : MonoBehaviour {
             }
             s.transform.SetParent(folder[0].grid.transform);
             s.gameObject.SetActive(true);
-            s2.Add(slots[i]);
+            shownSlots.Add(slots[i]);
         }
 
-        s2.Sort((o1, o2) => o1.key.CompareTo(o2.key));
+        shownSlots.Sort((o1, o2) => o1.key.CompareTo(o2.key));
         
-        for(int i = 0; i < s2.Count; i++)
+        for(int i = 0; i < shownSlots.Count; i++)
         {
-            s2[i].transform.SetParent(folder[s2[i].index].grid.transform);
-            s2[i].InitializeSlot(this);
+            shownSlots[i].transform.SetParent(folder[shownSlots[i].index].grid.transform);
+            shownSlots[i].InitializeSlot(this);
         }
 
         foreach(SubMenuFolder f in folder)
