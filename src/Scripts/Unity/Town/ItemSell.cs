@@ -108,16 +108,16 @@ public class ItemSell : MonoBehaviour {
         SetItemSellQuantityCostLabel(maxQuantity, quantity, data.itemCost);
     }
 
-    public int SetItemSellQuantityCostLabel(int max, int q, int itemCost)
+    public int SetItemSellQuantityCostLabel(int max, int amount, int itemCost)
     {
-        int gold = (int)(itemCost * q * 0.5f);
-        quantityLabel.text = q.ToString();
+        int gold = (int)(itemCost * amount * 0.5f);
+        quantityLabel.text = amount.ToString();
 
-        if (max == q)
+        if (max == amount)
         {
             quantityLabel.color = new Color(1, 0.85f, 0);
             plusButton.isEnabled = false;
-            if (q == 1)
+            if (amount == 1)
             {
                 minusButton.isEnabled = false;
             }
@@ -130,7 +130,7 @@ public class ItemSell : MonoBehaviour {
         {
             quantityLabel.color = Color.white;
             plusButton.isEnabled = true;
-            if (q == 1)
+            if (amount == 1)
             {
                 minusButton.isEnabled = false;
             }

@@ -83,25 +83,25 @@ public class ShopItemSlot : MonoBehaviour {
             cover.enabled = true;
         }
 
-        int i = 0;
+        int ownedCount = 0;
 
         if (shopItem != null)
         {
-            i = ItemManager.Instance.CheckInventoryItem(shopItem.item);
+            ownedCount = ItemManager.Instance.CheckInventoryItem(shopItem.item);
         }
         else
         {
             if(throwItem != null)
             {
-                i = ItemManager.Instance.CheckInventoryItem(throwItem.data);
+                ownedCount = ItemManager.Instance.CheckInventoryItem(throwItem.data);
             }
         }
         
 
-        if (i > 0)
+        if (ownedCount > 0)
         {
             have.gameObject.SetActive(true);
-            have.text = i.ToString();
+            have.text = ownedCount.ToString();
         }
         else
         {
