@@ -50,12 +50,12 @@ public class SelectAriaJob : MonoBehaviour
                 break;
         }
         
-        GameObject aria_ = Instantiate(GameManager.Instance.ariaTilaPrefab[0],preview);
-        ChangeLayersRecursively(aria_.transform,"Illust");
-        aria_.transform.localPosition = Vector3.zero;
-        aria = aria_.GetComponent<CharacterStats>();
+        GameObject ariaObject = Instantiate(GameManager.Instance.ariaTilaPrefab[0],preview);
+        ChangeLayersRecursively(ariaObject.transform,"Illust");
+        ariaObject.transform.localPosition = Vector3.zero;
+        aria = ariaObject.GetComponent<CharacterStats>();
         aria.equippedItem[1].data = shield;
-        aria_.GetComponent<BoxCollider2D>().enabled = false;
+        ariaObject.GetComponent<BoxCollider2D>().enabled = false;
         TurnOffIconLight();
 
         UIManager.Instance.TurnOnOffBGBlur(true);

@@ -28,9 +28,9 @@ public class SelectFunction : MonoBehaviour
             transform.position = new Vector3(transform.position.x,-4,transform.position.z);
         }
         
-        foreach(UIButton g in functions)
+        foreach(UIButton button in functions)
         {
-            g.gameObject.SetActive(false);
+            button.gameObject.SetActive(false);
         }
         
         uiNavList = UIManager.Instance.TurnOnOffUINavList();

@@ -291,16 +291,16 @@ public class MainMenu_Options : MainMenu
     }
     public void SetDialogTextSpeed(float value)
     {
-        TypewriterEffect temp = UM.dialog.talkLabel.GetComponent<TypewriterEffect>();
-        temp.charsPerSecond = Mathf.RoundToInt(GetSpeedValue(value, false));
+        TypewriterEffect typewriter = UM.dialog.talkLabel.GetComponent<TypewriterEffect>();
+        typewriter.charsPerSecond = Mathf.RoundToInt(GetSpeedValue(value, false));
 
-        if (temp.charsPerSecond > 60)
+        if (typewriter.charsPerSecond > 60)
         {
-            temp.delayOnPeriod = 0.01f;
+            typewriter.delayOnPeriod = 0.01f;
         }
         else
         {
-            temp.delayOnPeriod = 0.1f;
+            typewriter.delayOnPeriod = 0.1f;
         }
     }
 
