@@ -81,7 +81,7 @@ public class CodexCheck : MonoBehaviour {
         CodexSlot slot;
         for(int i = 0; i < list.Count; i++)
         {
-            GameObject o = (GameObject)Instantiate(prefab, folder[type.GetHashCode()].grid.transform);
+            GameObject o = Instantiate(prefab, folder[type.GetHashCode()].grid.transform);
             slot = o.GetComponent<CodexSlot>();
             slot.type = type;
             slot.index = i;

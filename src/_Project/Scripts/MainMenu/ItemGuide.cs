@@ -69,8 +69,7 @@ public class ItemGuide : MonoBehaviour
 
     private int ComparerRank(ItemData lhs, ItemData rhs)
     {
-        int rank = 0;
-        rank = lhs.itemType.CompareTo(rhs.itemType);
+        int rank = lhs.itemType.CompareTo(rhs.itemType);
 
         if (rank == 0)
             rank = lhs.itemRarity.CompareTo(rhs.itemRarity);
@@ -105,16 +104,12 @@ public class ItemGuide : MonoBehaviour
 
         if (rank == 0)
         {
-            int leftValue = lhs.itemCost;
-            int rightValue = rhs.itemCost;
-            rank = leftValue.CompareTo(rightValue);
+            rank = lhs.itemCost.CompareTo(rhs.itemCost);
         }
 
         if (rank == 0)
         {
-            string leftValue = lhs.itemName;
-            string rightValue = rhs.itemName;
-            rank = leftValue.CompareTo(rightValue);
+            rank = lhs.itemName.CompareTo(rhs.itemName);
         }
         return rank;
     }

@@ -273,8 +273,7 @@ public class MainMenu_Options : MainMenu
     }
     private void SetResolutions()
     {
-        Resolution[] res = Screen.resolutions;
-        resolutions = res.ToList();
+        resolutions = Screen.resolutions.ToList();
         resolutionList.Clear();
         for (int i = 0; i < resolutions.Count; i++)
         {
