@@ -24,9 +24,9 @@ public class MainMenu_Party : MainMenu
         editWindow.SetActive(false);
         successionWindow.SetActive(false);
 
-        int extraSlotNum = GM.ownHeroList.Count - GM.ownHeroList.FindAll(x => x.stats.cha_State == CHA_STATE.DEAD).Count;
+        int neededSlotCount = GM.ownHeroList.Count - GM.ownHeroList.FindAll(x => x.stats.cha_State == CHA_STATE.DEAD).Count;
 
-        while (heroSlots.Count < extraSlotNum)
+        while (heroSlots.Count < neededSlotCount)
         {
             HeroSlot tempSlot = Instantiate(heroSlotPrefab, table.transform).GetComponent<HeroSlot>();
             tempSlot.party = this;
