@@ -7,13 +7,13 @@ public class MainMenu_Record : MainMenu
 
     private void Update()
     {
-        float num = GM.playedTime;
-        int num2 = (int)num;
-        int num3 = num2 / 60;
-        int num4 = num3 / 60;
-        num2 %= 60;
-        num3 %= 60;
+        float time = GM.playedTime;
+        int seconds = (int)time;
+        int minutes = seconds / 60;
+        int hours = minutes / 60;
+        seconds %= 60;
+        minutes %= 60;
 
-        playedTime.value.text = string.Format("{0:D2}:{1:D2}:{2:D2}", num4, num3, num2);
+        playedTime.value.text = string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, seconds);
     }
 }
