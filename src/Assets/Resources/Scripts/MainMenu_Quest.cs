@@ -53,33 +53,33 @@ public class MainMenu_Quest : MainMenu
             slot.gameObject.SetActive(false);
         }
 
-        int n = 0;
+        int slotCount = 0;
         for (int i = 0; i < GM.questDB.Count; i++)
         {
-            Switches s = GM.ReturnSwitch(GM.questDB[i].name);
-            if (s != null)
+            Switches questSwitch = GM.ReturnSwitch(GM.questDB[i].name);
+            if (questSwitch != null)
             {
-                if ((GM.questDB[i].type == QUESTTYPE.REPEAT) && (s.isDone == true))
+                if ((GM.questDB[i].type == QUESTTYPE.REPEAT) && (questSwitch.isDone == true))
                 {
                     continue;
                 }
 
                 QuestSlot slot = null;
-                if (n >= catalog.Count)
+                if (slotCount >= catalog.Count)
                 {
-                    slot = (Instantiate(questSlotPrefab, (folder[0].grid.transform)) as GameObject).GetComponent<QuestSlot>();
+                    slot = Instantiate(questSlotPrefab, folder[0].grid.transform).GetComponent<QuestSlot>();
                     slot.mainMenu_quest = this;
                     catalog.Add(slot);
                 }
                 else
                 {
-                    slot = catalog[n];
+                    slot = catalog[slotCount];
                     slot.gameObject.SetActive(true);
                 }
-                n++;
+                slotCount++;
 
                 UIGrid grid = null;
-                if (s.isDone == true)
+                if (questSwitch.isDone == true)
                 {
                     grid = folder[2].grid;
                     slot.isDone = true;
@@ -110,7 +110,7 @@ public class MainMenu_Quest : MainMenu
         table.repositionNow = true;
         scrollView.ResetPosition();
 
-        yield break; ;
+        yield break;
     }
 
     public UITable table;
