@@ -27,7 +27,7 @@ public class MonsterGuide : MonoBehaviour
         MonsterGuideSlot slot = null;
         foreach (CharacterData mon in GM.monChaDB)
         {
-            slot = (UnityEngine.Object.Instantiate(this.slotPrefab, this.folders[0].grid.transform) as GameObject).GetComponent<MonsterGuideSlot>();
+            slot = UnityEngine.Object.Instantiate(this.slotPrefab, this.folders[0].grid.transform).GetComponent<MonsterGuideSlot>();
             slot.transform.SetParent(this.folders.Find((SubMenuFolder x) => x.name == mon.race.ToString()).grid.transform);
             slot.SetSlot(this, mon);
             this.guideSlots.Add(slot);
@@ -121,10 +121,10 @@ public class MonsterGuide : MonoBehaviour
         this.nameLabel.text = Localization.Get(DB.name, true);
         this.previewPrefab = UnityEngine.Object.Instantiate(DB.chaPrefab, UIManager.Instance.previewContainer);
         this.previewPrefab.transform.Find("Tile").GetComponent<MeshRenderer>().enabled = false;
-        var sprite = this.previewPrefab.transform.Find("Shadow");
-        if (sprite != null)
+        var shadow = this.previewPrefab.transform.Find("Shadow");
+        if (shadow != null)
         {
-            sprite.GetComponent<SpriteRenderer>().enabled = false;
+            shadow.GetComponent<SpriteRenderer>().enabled = false;
         }
         this.previewPrefab.transform.localScale = Vector3.one;
         this.previewPrefab.transform.localPosition = new Vector3(0, 0, 0);
@@ -169,7 +169,7 @@ public class MonsterGuide : MonoBehaviour
         this.resIcons[16].SetIcon("Debuff", "DEBUFF", DB.resist.debuff);
         resGrid.Reposition();
 
-        int n = 0;
+        int slotCount = 0;
         MonsterSkillSLot slot = null;
         foreach (MonsterSkillSLot mSLot in this.skillSlots)
         {
@@ -182,35 +182,35 @@ public class MonsterGuide : MonoBehaviour
                 continue;
             }
 
-            if (this.skillSlots.Count <= n)
+            if (this.skillSlots.Count <= slotCount)
             {
                 this.skillSlots.Add(UnityEngine.Object.Instantiate(this.skillPrefab, this.skillTable.transform).GetComponent<MonsterSkillSLot>());
             }
-            slot = this.skillSlots[n];
+            slot = this.skillSlots[slotCount];
             slot.SetSlot(DB.skills[j]);
-            n++;
+            slotCount++;
         }
 
         for (int y = 0; y < DB.buffs.Count; y++)
         {
-            if (this.skillSlots.Count <= n)
+            if (this.skillSlots.Count <= slotCount)
             {
                 this.skillSlots.Add(UnityEngine.Object.Instantiate(this.skillPrefab, this.skillTable.transform).GetComponent<MonsterSkillSLot>());
             }
-            slot = this.skillSlots[n];
+            slot = this.skillSlots[slotCount];
             slot.SetSlot(DB.buffs[y]);
-            n++;
+            slotCount++;
         }
 
         for (int i = 0; i < DB.passives.Count; i++)
         {
-            if (this.skillSlots.Count <= n)
+            if (this.skillSlots.Count <= slotCount)
             {
                 this.skillSlots.Add(UnityEngine.Object.Instantiate(this.skillPrefab, this.skillTable.transform).GetComponent<MonsterSkillSLot>());
             }
-            slot = this.skillSlots[n];
+            slot = this.skillSlots[slotCount];
             slot.SetSlot(DB.passives[i]);
-            n++;
+            slotCount++;
         }
         this.skillTable.Reposition();
     }
