@@ -403,7 +403,7 @@ public static class MenuBuild
 			g.skillPrefab = Part<MonsterSkillSLot>("MonsterSkillSlot", null).gameObject;
 			g.stickIcon = Part<GamePadIcon>("StickIcon", g.transform);
 		});
-		UnityEngine.Object.DestroyImmediate(guide.previewPrefab);
+		UnityEngine.Object.DestroyImmediate(guide.preview);
 		foreach (RACE race in Enum.GetValues(typeof(RACE))) guide.folders.Add(Folder(race.ToString(), guide.transform));
 		Transform view = guide.guideScrollView.transform;
 		foreach (Component c in new Component[] { guide.icon, guide.nameLabel, guide.skillTable, guide.regionGrid, guide.resGrid }) Move(c, view);

@@ -91,9 +91,9 @@ public class MonsterGuide : MonoBehaviour
 
     private void OnDisable()
     {
-        if (this.previewPrefab != null)
+        if (this.preview != null)
         {
-            UnityEngine.Object.Destroy(this.previewPrefab);
+            UnityEngine.Object.Destroy(this.preview);
         }
 
         this.stickIcon.gameObject.SetActive(false);
@@ -101,9 +101,9 @@ public class MonsterGuide : MonoBehaviour
 
     public void SetGuide(CharacterData DB, MonsterGuideSlot gSlot, bool playSound = true)
     {
-        if (this.previewPrefab != null)
+        if (this.preview != null)
         {
-            UnityEngine.Object.Destroy(this.previewPrefab);
+            UnityEngine.Object.Destroy(this.preview);
         }
 
         if (playSound == true)
@@ -119,15 +119,15 @@ public class MonsterGuide : MonoBehaviour
 
         this.icon.spriteName = DB.portraitImg;
         this.nameLabel.text = Localization.Get(DB.name, true);
-        this.previewPrefab = UnityEngine.Object.Instantiate(DB.chaPrefab, UIManager.Instance.previewContainer);
-        this.previewPrefab.transform.Find("Tile").GetComponent<MeshRenderer>().enabled = false;
-        var shadow = this.previewPrefab.transform.Find("Shadow");
+        this.preview = UnityEngine.Object.Instantiate(DB.chaPrefab, UIManager.Instance.previewContainer);
+        this.preview.transform.Find("Tile").GetComponent<MeshRenderer>().enabled = false;
+        var shadow = this.preview.transform.Find("Shadow");
         if (shadow != null)
         {
             shadow.GetComponent<SpriteRenderer>().enabled = false;
         }
-        this.previewPrefab.transform.localScale = Vector3.one;
-        this.previewPrefab.transform.localPosition = new Vector3(0, 0, 0);
+        this.preview.transform.localScale = Vector3.one;
+        this.preview.transform.localPosition = new Vector3(0, 0, 0);
 
         foreach (UISprite regionIcon in this.regionIcons)
         {
@@ -220,7 +220,7 @@ public class MonsterGuide : MonoBehaviour
     public TweenScale guideTween;
     public UISprite icon;
     public UILabel nameLabel;
-    public GameObject previewPrefab;
+    public GameObject preview;
     public UITable skillTable;
     public CharacterData openDB;
     public GameObject skillPrefab;
