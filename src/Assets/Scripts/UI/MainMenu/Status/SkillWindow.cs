@@ -23,7 +23,7 @@ public class SkillWindow : MonoBehaviour
 
 			CharacterStats status = UIManager.Instance.selectedHero.stats;
 
-			int num = 0;
+			int slotCount = 0;
 			List<SkillParameter> sorting = new List<SkillParameter>(status.skills);
 
 			sorting.Sort(ComparerRank);
@@ -32,19 +32,19 @@ public class SkillWindow : MonoBehaviour
 			{
 				if (sorting[i].costUlt == 0)
 				{
-					skillList[num].Initialize(status, sorting[i]);
-					num++;
+					skillList[slotCount].Initialize(status, sorting[i]);
+					slotCount++;
 				}
 			}
 
-			num = 0;
+			slotCount = 0;
 
 			for (int i = 0; i < status.skills.Count; i++)
 			{
 				if (status.skills[i].costUlt != 0)
 				{
-					ultList[num].Initialize(status, status.skills[i]);
-					num++;
+					ultList[slotCount].Initialize(status, status.skills[i]);
+					slotCount++;
 				}
 			}	
 
