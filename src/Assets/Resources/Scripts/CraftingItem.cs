@@ -10,20 +10,20 @@ public class CraftingItem : MonoBehaviour
 
     public void SetItemInfo()
     {
-        foreach (CraftingItem c in Singleton<TownManager>.Instance.craft.smithyCatalog)
+        foreach (CraftingItem item in Singleton<TownManager>.Instance.craft.smithyCatalog)
         {
-            c.selectedBG.enabled = false;
-            c.itemName.color = Color.white;
+            item.selectedBG.enabled = false;
+            item.itemName.color = Color.white;
         }
-        foreach (CraftingItem c2 in Singleton<TownManager>.Instance.craft.alchemyCatalog)
+        foreach (CraftingItem item in Singleton<TownManager>.Instance.craft.alchemyCatalog)
         {
-            c2.selectedBG.enabled = false;
-            c2.itemName.color = Color.white;
+            item.selectedBG.enabled = false;
+            item.itemName.color = Color.white;
         }
-        foreach (CraftingItem c3 in Singleton<TownManager>.Instance.craft.marketCatalog)
+        foreach (CraftingItem item in Singleton<TownManager>.Instance.craft.marketCatalog)
         {
-            c3.selectedBG.enabled = false;
-            c3.itemName.color = Color.white;
+            item.selectedBG.enabled = false;
+            item.itemName.color = Color.white;
         }
         this.selectedBG.enabled = true;
         this.itemName.color = Color.black;
