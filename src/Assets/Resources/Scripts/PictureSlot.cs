@@ -19,7 +19,7 @@ public class PictureSlot : MonoBehaviour
         }
     }
 
-    public void Initialize(string pictureKey, bool seen, Album al)
+    public void Initialize(string pictureKey, bool seen, Album album)
     {
         base.gameObject.SetActive(true);
         this.picture.GrayScale(true);
@@ -27,7 +27,7 @@ public class PictureSlot : MonoBehaviour
         this.newLabel.enabled = (!seen);
         this.picture.spriteName = pictureKey;
         this.title.text = Localization.Get(pictureKey, true);
-        this.album = al;
+        this.album = album;
     }
 
     private void OnHover(bool isOver)
