@@ -37,44 +37,44 @@ public class ItemOffer : MonoBehaviour
             label_offerItems.text = Localization.Get(forge.localizingKey + "_OfferItems");
         }
 
-        List<OwnItem> tempList = new List<OwnItem>();
+        List<OwnItem> offerableItems = new List<OwnItem>();
         if (offerItemType == ITEMTYPE.CONSUMABLE)
         {
-            tempList = new List<OwnItem>(IM.consumableItem);
-            tempList.AddRange(IM.materialItem);
+            offerableItems = new List<OwnItem>(IM.consumableItem);
+            offerableItems.AddRange(IM.materialItem);
         }
         else
         {
-            tempList = new List<OwnItem>(IM.weaponItem);
-            tempList.AddRange(IM.offhandItem);
-            tempList.AddRange(IM.clothesItem);
-            tempList.AddRange(IM.accessoryItem);
+            offerableItems = new List<OwnItem>(IM.weaponItem);
+            offerableItems.AddRange(IM.offhandItem);
+            offerableItems.AddRange(IM.clothesItem);
+            offerableItems.AddRange(IM.accessoryItem);
         }
 
-        for (int i = tempList.Count - 1; i >= 0; i--)
+        for (int i = offerableItems.Count - 1; i >= 0; i--)
         {
-            if (tempList[i].equipedCha != null || tempList[i].data.itemCost == 0 || tempList[i].isLocked)
+            if (offerableItems[i].equipedCha != null || offerableItems[i].data.itemCost == 0 || offerableItems[i].isLocked)
             {
-                tempList.Remove(tempList[i]);
+                offerableItems.Remove(offerableItems[i]);
             }
         }
 
         itemList = new List<ShopItem>();
-        for (int i = 0; i < tempList.Count; i++)
+        for (int i = 0; i < offerableItems.Count; i++)
         {
-            var check = itemList.Find(x => x.item == tempList[i].data);
-            if (check == null)
+            var shopItem = itemList.Find(x => x.item == offerableItems[i].data);
+            if (shopItem == null)
             {
-                check = new ShopItem();
-                check.item = tempList[i].data;
-                check.maxStock += tempList[i].quantity;
-                check.stock += tempList[i].quantity;
-                itemList.Add(check);
+                shopItem = new ShopItem();
+                shopItem.item = offerableItems[i].data;
+                shopItem.maxStock += offerableItems[i].quantity;
+                shopItem.stock += offerableItems[i].quantity;
+                itemList.Add(shopItem);
             }
             else
             {
-                check.maxStock += tempList[i].quantity;
-                check.stock += tempList[i].quantity;
+                shopItem.maxStock += offerableItems[i].quantity;
+                shopItem.stock += offerableItems[i].quantity;
             }
         }
 
@@ -147,10 +147,10 @@ public class ItemOffer : MonoBehaviour
         {
             if (offerIcons[i].item.item != null)
             {
-                OwnItem tempOwnItem = new OwnItem();
-                tempOwnItem.data = offerIcons[i].item.item;
-                tempOwnItem.quantity = offerIcons[i].item.stock;
-                newOfferList.Add(tempOwnItem);
+                OwnItem offeredItem = new OwnItem();
+                offeredItem.data = offerIcons[i].item.item;
+                offeredItem.quantity = offerIcons[i].item.stock;
+                newOfferList.Add(offeredItem);
             }
         }
 
