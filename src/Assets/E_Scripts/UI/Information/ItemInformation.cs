@@ -206,76 +206,76 @@ public class ItemInformation : MonoBehaviour
 
         decription.text = Localization.Get("UnfoundItem_HowToGet") + " : ";
 
-        string itemInfo = string.Empty;
+        string howToGet = string.Empty;
 
         if (itemData.itemType == ITEMTYPE.QUEST || itemData.itemCost == 0)
         {
             if (itemData.itemName.Contains("Token_"))
             {
-                itemInfo = Localization.Get("BossKill");
+                howToGet = Localization.Get("BossKill");
             }
             else
             {
-                itemInfo = Localization.Get("FromEvent");
+                howToGet = Localization.Get("FromEvent");
             }
         }
         if (itemData.drop.chance != 0f)
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("RandomDrop");
+            howToGet += Localization.Get("RandomDrop");
         }
 
         if (ItemManager.Instance.marketCraftDB.CheckItemInCraftList(itemData))
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("CraftMarket");
+            howToGet += Localization.Get("CraftMarket");
         }else if (ItemManager.Instance.equipCraftDB.CheckItemInCraftList(itemData))
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("CraftSmithy");
+            howToGet += Localization.Get("CraftSmithy");
         }
         else if(ItemManager.Instance.itemCraftDB.CheckItemInCraftList(itemData))
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("CraftAlchemyLab");
+            howToGet += Localization.Get("CraftAlchemyLab");
         }
 
         if (ItemManager.Instance.equipShopDB.CheckItemInCraftList(itemData))
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("BuySmithy");
+            howToGet += Localization.Get("BuySmithy");
         }
         else if (ItemManager.Instance.itemShopDB.CheckItemInCraftList(itemData))
         {
-            if (itemInfo.Length > 2)
+            if (howToGet.Length > 2)
             {
-                itemInfo += ", ";
+                howToGet += ", ";
             }
 
-            itemInfo += Localization.Get("BuyAlchemyLab");
+            howToGet += Localization.Get("BuyAlchemyLab");
         }
 
-        decription.text += itemInfo;
+        decription.text += howToGet;
 
         type.text = Localization.Get(itemData.itemType.ToString());
         subType.text = string.Empty;
