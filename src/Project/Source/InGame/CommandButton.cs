@@ -17,8 +17,7 @@ public class CommandButton : MonoBehaviour
 	public UIKeyNavigation keyNav;
 	private void Awake()
 	{
-		bool flag = GameManager.Instance.gameFlow == GameFlow.Battle;
-		if (flag)
+		if (GameManager.Instance.gameFlow == GameFlow.Battle)
 		{
 			this.BM = GameObject.Find("BattleManager").GetComponent<BattleManager>();
 		}
@@ -29,8 +28,7 @@ public class CommandButton : MonoBehaviour
 		this.skill = chaSkill;
 		this.icon.spriteName = this.skill.skillName;
 		this.skillName.text = Localization.Get(this.skill.skillName, true);
-		bool flag = this.label_resource != null;
-		if (flag) {
+		if (this.label_resource != null) {
 			if (this.skill.costHP > 0) {
 				this.label_resource.text = "[FF0000]" + this.skill.GetCostHP(cha) + " " + Localization.Get("HP", true);
 			} else if (this.skill.costMP > 0) {
@@ -48,8 +46,7 @@ public class CommandButton : MonoBehaviour
 	}
 	public virtual void OnEnable()
 	{
-		bool flag = GameManager.Instance.gameFlow == GameFlow.Battle;
-		if (flag)
+		if (GameManager.Instance.gameFlow == GameFlow.Battle)
 		{
 			this.RenewCostText();
 		}
@@ -92,8 +89,7 @@ public class CommandButton : MonoBehaviour
 		}
 		else
 		{
-			bool flag = GameManager.Instance.gameFlow == GameFlow.Dungeon;
-			if (flag)
+			if (GameManager.Instance.gameFlow == GameFlow.Dungeon)
 			{
 				GameManager.Instance.CmC = this.skill.SetCommand(this.owner);
 				if (this.skill.CalculateCost(this.owner, this))
@@ -115,11 +111,9 @@ public class CommandButton : MonoBehaviour
 	}
 	public virtual void OnHover(bool isOver)
 	{
-		bool flag = isOver;
-		if (flag)
+		if (isOver)
 		{
-			bool flag2 = this.skill != null;
-			if (flag2)
+			if (this.skill != null)
 			{
 				UIManager.Instance.OpenSkillInfo(this.skill, false, this.icon.transform, base.gameObject, this.owner, true);
 			}
@@ -136,12 +130,10 @@ public class CommandButton : MonoBehaviour
 	}
 	public void RenewCostText()
 	{
-		bool flag = this.BM != null && this.BM.playerPhase == PLAYERPHASE.WAIT;
-		if (flag)
+		if (this.BM != null && this.BM.playerPhase == PLAYERPHASE.WAIT)
 		{
 			this.BM.CmC = this.skill.SetCommand(this.BM.playableStats);
-			bool flag2 = !this.BM.CalculateSkillCondition(this.skill, this);
-			if (flag2)
+			if (!this.BM.CalculateSkillCondition(this.skill, this))
 			{
 				this.ShowCostTextOnIcon();
 			}

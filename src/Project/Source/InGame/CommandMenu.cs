@@ -11,8 +11,7 @@ public class CommandMenu : CommandButton
 	public override void OnHover(bool isOver)
 	{
 		base.OnHover(isOver);
-		bool flag = isOver;
-		if (flag)
+		if (isOver)
 		{
 			BattleManager.Instance.BUI.lastMenu = this;
 			this.text.color = Color.black;
@@ -27,15 +26,13 @@ public class CommandMenu : CommandButton
 		switch (this.command)
 		{
 		case COMMAND.ATTACK:
-			bool flag = this.BM.playableStats != null;
-			if (flag)
+			if (this.BM.playableStats != null)
 			{
 				this.skill = this.BM.playableStats.skills[0];
 			}
 			break;
 		case COMMAND.DEFENSE:
-			bool flag2 = this.BM.playableStats != null;
-			if (flag2)
+			if (this.BM.playableStats != null)
 			{
 				this.skill = this.commandWindow.defenses[0];
 				for (int i = 0; i < BM.playableStats.passives.Count; i++)
@@ -51,8 +48,7 @@ public class CommandMenu : CommandButton
 			}
 			break;
 		case COMMAND.ULTIMATE:
-			bool flag3 = this.BM.playerList.Count > 0;
-			if (flag3)
+			if (this.BM.playerList.Count > 0)
 			{
 				if (BM.CheckHeroLevel(4))
 				{
@@ -67,12 +63,10 @@ public class CommandMenu : CommandButton
 			break;
 		}
 		this.owner = this.BM.playableStats;
-		bool flag4 = this.ultGauge != null;
-		if (flag4)
+		if (this.ultGauge != null)
 		{
 			this.ultGauge.value = (float)GameManager.Instance.ultimate / 100f;
-			bool flag5 = this.ultGauge.value == 1f;
-			if (flag5)
+			if (this.ultGauge.value == 1f)
 			{
 				this.icon.color = Color.white;
 				this.skillName.color = Color.white;

@@ -24,19 +24,15 @@ public class CommandWindow : MonoBehaviour
 			this.openText.text = Localization.Get("Skill", true);
 			for (int i = 1; i < bestStats.skills.Count; i++)
 			{
-				bool flag = num <= bestStats.skills.Count;
-				if (!flag)
+				if (num > bestStats.skills.Count)
 				{
 					break;
 				}
-				bool flag2 = bestStats.skills[i].costUlt == 0;
-				if (flag2)
+				if (bestStats.skills[i].costUlt == 0)
 				{
-					bool flag3 = rootSkill != null;
-					if (flag3)
+					if (rootSkill != null)
 					{
-						bool flag4 = bestStats.skills[i].rootSkill != null && rootSkill.skillName == bestStats.skills[i].rootSkill.skillName;
-						if (flag4)
+						if (bestStats.skills[i].rootSkill != null && rootSkill.skillName == bestStats.skills[i].rootSkill.skillName)
 						{
 							this.buttons[num].Initialize(bestStats, bestStats.skills[i]);
 							num++;
@@ -46,8 +42,7 @@ public class CommandWindow : MonoBehaviour
 					}
 					else
 					{
-						bool flag5 = bestStats.skills[i].rootSkill == null;
-						if (flag5)
+						if (bestStats.skills[i].rootSkill == null)
 						{
 							this.buttons[num].Initialize(bestStats, bestStats.skills[i]);
 							num++;
@@ -59,8 +54,7 @@ public class CommandWindow : MonoBehaviour
 		case COMMAND.ULTIMATE:
 			for (int j = 0; j < bestStats.skills.Count; j++)
 			{
-				bool flag6 = bestStats.skills[j].costUlt > 0;
-				if (flag6)
+				if (bestStats.skills[j].costUlt > 0)
 				{
 					this.buttons[num].Initialize(bestStats, bestStats.skills[j]);
 					num++;

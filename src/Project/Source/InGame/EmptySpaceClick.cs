@@ -6,8 +6,7 @@ public class EmptySpaceClick : MonoBehaviour
 	public BattleManager BM;
 	public void OnMouseDown()
 	{
-		bool flag = !UICamera.Raycast(Input.mousePosition) && BM.playerPhase != PLAYERPHASE.TARGET && this.BM.battlePhase == BATTLEPHASE.PLAYERTURN;
-		if (flag)
+		if (!UICamera.Raycast(Input.mousePosition) && BM.playerPhase != PLAYERPHASE.TARGET && this.BM.battlePhase == BATTLEPHASE.PLAYERTURN)
 		{
 			this.BUI.NGUI_Cancel();
 		}

@@ -17,8 +17,7 @@ public class CharacterBattleUI : MonoBehaviour
 	private CharacterStats stats;
 	private void Awake()
 	{
-		bool flag = GameManager.Instance != null && GameManager.Instance.gameFlow == GameFlow.Battle;
-		if (flag)
+		if (GameManager.Instance != null && GameManager.Instance.gameFlow == GameFlow.Battle)
 		{
 			this.BUI = GameObject.Find("BattleManager").GetComponent<BattleUI>();
 			this.BM = GameObject.Find("BattleManager").GetComponent<BattleManager>();
@@ -31,8 +30,7 @@ public class CharacterBattleUI : MonoBehaviour
 	}
 	public void OnMouseDown()
 	{
-		bool flag = !UICamera.Raycast(Input.mousePosition);
-		if (flag)
+		if (!UICamera.Raycast(Input.mousePosition))
 		{
 			this.ClickExecute();
 		}
@@ -84,19 +82,15 @@ public class CharacterBattleUI : MonoBehaviour
 	}
 	public void OnMouseEnter()
 	{
-		bool flag = BM.playerPhase == PLAYERPHASE.TARGET && BM.CmC.CheckClickable(stats, BM.playableStats);
-		if (flag)
+		if (BM.playerPhase == PLAYERPHASE.TARGET && BM.CmC.CheckClickable(stats, BM.playableStats))
 		{
 			BUI.GetCharacterData(stats);
 		}
 		else
 		{
-			bool flag2 = BM.playerPhase == PLAYERPHASE.TARGET || BM.playerPhase == PLAYERPHASE.WAIT;
-			bool flag3 = flag2;
-			if (flag3)
+			if (BM.playerPhase == PLAYERPHASE.TARGET || BM.playerPhase == PLAYERPHASE.WAIT)
 			{
-				bool flag4 = UIManager.Instance.controllerID != 0;
-				if (flag4)
+				if (UIManager.Instance.controllerID != 0)
 				{
 					BUI.GetCharacterData(stats);
 				}
@@ -105,18 +99,14 @@ public class CharacterBattleUI : MonoBehaviour
 	}
 	public void OnMouseExit()
 	{
-		bool flag = BM != null && GameManager.Instance.gameFlow == GameFlow.Battle;
-		if (flag)
+		if (BM != null && GameManager.Instance.gameFlow == GameFlow.Battle)
 		{
-			bool flag2 = BM.playerPhase == PLAYERPHASE.TARGET || UIManager.Instance.controllerID != 0;
-			bool flag3 = flag2;
-			if (flag3)
+			if (BM.playerPhase == PLAYERPHASE.TARGET || UIManager.Instance.controllerID != 0)
 			{
 				List<CharacterStats> chaList = BM.chaList;
 				for (int i = 0; i < chaList.Count; i++)
 				{
-					bool flag4 = chaList[i].ChaBUI.targetBracket != null;
-					if (flag4)
+					if (chaList[i].ChaBUI.targetBracket != null)
 					{
 						chaList[i].ChaBUI.targetBracket.SetActive(false);
 					}

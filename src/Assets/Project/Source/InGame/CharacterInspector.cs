@@ -67,8 +67,7 @@ public class CharacterInspector : MonoBehaviour
 			this.icon.spriteName = "Portrait_" + cha.characterName;
 		}
 		this.chaName.text = Localization.Get(this.cha.characterName, true);
-		bool flag = this.cha.race == RACE.HUMAN;
-		if (flag)
+		if (this.cha.race == RACE.HUMAN)
 		{
 			this.job.text = Localization.Get(this.cha.job.ToString(), true);
 		}
@@ -100,16 +99,14 @@ public class CharacterInspector : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = this.cha != null && this.cha.cha_State == CHA_STATE.DEAD;
-		if (flag)
+		if (this.cha != null && this.cha.cha_State == CHA_STATE.DEAD)
 		{
 			base.gameObject.SetActive(false);
 		}
 		else
 		{
 			this.level.text = this.cha.level.ToString();
-			bool flag2 = (float)this.cha.HP / (float)this.cha.maxHP <= 0.2f;
-			if (flag2)
+			if ((float)this.cha.HP / (float)this.cha.maxHP <= 0.2f)
 			{
 				this.HP.text = string.Concat(new object[]
 				{
@@ -121,8 +118,7 @@ public class CharacterInspector : MonoBehaviour
 			}
 			else
 			{
-				bool flag3 = this.cha.HP < this.cha.maxHP;
-				if (flag3)
+				if (this.cha.HP < this.cha.maxHP)
 				{
 					this.HP.text = string.Concat(new object[]
 					{
@@ -143,8 +139,7 @@ public class CharacterInspector : MonoBehaviour
 					});
 				}
 			}
-			bool flag4 = (float)this.cha.MP / (float)this.cha.maxMP <= 0.2f;
-			if (flag4)
+			if ((float)this.cha.MP / (float)this.cha.maxMP <= 0.2f)
 			{
 				this.MP.text = string.Concat(new object[]
 				{
@@ -156,8 +151,7 @@ public class CharacterInspector : MonoBehaviour
 			}
 			else
 			{
-				bool flag5 = this.cha.MP < this.cha.maxMP;
-				if (flag5)
+				if (this.cha.MP < this.cha.maxMP)
 				{
 					this.MP.text = string.Concat(new object[]
 					{
@@ -179,21 +173,18 @@ public class CharacterInspector : MonoBehaviour
 				}
 			}
 			string text = string.Empty;
-			bool flag6 = this.cha.additionalArmor > 0;
-			if (flag6)
+			if (this.cha.additionalArmor > 0)
 			{
 				text = "[00FF00] (+" + this.cha.additionalArmor.ToString() + ")";
 			}
 			else
 			{
-				bool flag7 = this.cha.additionalArmor < 0;
-				if (flag7)
+				if (this.cha.additionalArmor < 0)
 				{
 					text = "[FF0000] (" + this.cha.additionalArmor.ToString() + ")";
 				}
 			}
-			bool flag8 = this.cha.armor + this.cha.additionalArmor < 0 && this.cha.maxArmor != 0;
-			if (flag8)
+			if (this.cha.armor + this.cha.additionalArmor < 0 && this.cha.maxArmor != 0)
 			{
 				this.armor.text = string.Concat(new object[]
 				{
@@ -206,8 +197,7 @@ public class CharacterInspector : MonoBehaviour
 			}
 			else
 			{
-				bool flag9 = this.cha.armor + this.cha.additionalArmor < this.cha.maxArmor;
-				if (flag9)
+				if (this.cha.armor + this.cha.additionalArmor < this.cha.maxArmor)
 				{
 					this.armor.text = string.Concat(new object[]
 					{
