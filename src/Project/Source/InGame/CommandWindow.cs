@@ -11,53 +11,53 @@ public class CommandWindow : MonoBehaviour
 	public UILabel openText;
 	public void Initialize(COMMAND command, SkillParameter rootSkill = null)
 	{
-		foreach (CommandButton current in this.buttons)
+		foreach (CommandButton button in this.buttons)
 		{
-			current.gameObject.SetActive(false);
+			button.gameObject.SetActive(false);
 		}
-		CharacterStats bestStats = BattleManager.Instance.playableStats;
-		int num = 0;
+		CharacterStats playableStats = BattleManager.Instance.playableStats;
+		int shownCount = 0;
 		switch (command)
 		{
 		case COMMAND.SKILL:
 			this.openIcon.spriteName = "Skill";
 			this.openText.text = Localization.Get("Skill", true);
-			for (int i = 1; i < bestStats.skills.Count; i++)
+			for (int i = 1; i < playableStats.skills.Count; i++)
 			{
-				if (num > bestStats.skills.Count)
+				if (shownCount > playableStats.skills.Count)
 				{
 					break;
 				}
-				if (bestStats.skills[i].costUlt == 0)
+				if (playableStats.skills[i].costUlt == 0)
 				{
 					if (rootSkill != null)
 					{
-						if (bestStats.skills[i].rootSkill != null && rootSkill.skillName == bestStats.skills[i].rootSkill.skillName)
+						if (playableStats.skills[i].rootSkill != null && rootSkill.skillName == playableStats.skills[i].rootSkill.skillName)
 						{
-							this.buttons[num].Initialize(bestStats, bestStats.skills[i]);
-							num++;
-							this.openIcon.spriteName = bestStats.skills[i].rootSkill.skillName;
-							this.openText.text = Localization.Get(bestStats.skills[i].rootSkill.skillName, true);
+							this.buttons[shownCount].Initialize(playableStats, playableStats.skills[i]);
+							shownCount++;
+							this.openIcon.spriteName = playableStats.skills[i].rootSkill.skillName;
+							this.openText.text = Localization.Get(playableStats.skills[i].rootSkill.skillName, true);
 						}
 					}
 					else
 					{
-						if (bestStats.skills[i].rootSkill == null)
+						if (playableStats.skills[i].rootSkill == null)
 						{
-							this.buttons[num].Initialize(bestStats, bestStats.skills[i]);
-							num++;
+							this.buttons[shownCount].Initialize(playableStats, playableStats.skills[i]);
+							shownCount++;
 						}
 					}
 				}
 			}
 			break;
 		case COMMAND.ULTIMATE:
-			for (int j = 0; j < bestStats.skills.Count; j++)
+			for (int j = 0; j < playableStats.skills.Count; j++)
 			{
-				if (bestStats.skills[j].costUlt > 0)
+				if (playableStats.skills[j].costUlt > 0)
 				{
-					this.buttons[num].Initialize(bestStats, bestStats.skills[j]);
-					num++;
+					this.buttons[shownCount].Initialize(playableStats, playableStats.skills[j]);
+					shownCount++;
 				}
 			}
 			this.openIcon.spriteName = "Ultimate";
@@ -67,7 +67,7 @@ public class CommandWindow : MonoBehaviour
 		base.gameObject.SetActive(true);
 		this.grid.Reposition();
 		this.scrollView.ResetPosition();
-		GameManager.Instance.SetCommandPhase(null, bestStats);
+		GameManager.Instance.SetCommandPhase(null, playableStats);
 		UIManager.Instance.SetNavigation(buttons[0].gameObject);
 	}
 }

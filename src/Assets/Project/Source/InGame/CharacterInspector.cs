@@ -172,16 +172,16 @@ public class CharacterInspector : MonoBehaviour
 					});
 				}
 			}
-			string text = string.Empty;
+			string armorBonusText = string.Empty;
 			if (this.cha.additionalArmor > 0)
 			{
-				text = "[00FF00] (+" + this.cha.additionalArmor.ToString() + ")";
+				armorBonusText = "[00FF00] (+" + this.cha.additionalArmor.ToString() + ")";
 			}
 			else
 			{
 				if (this.cha.additionalArmor < 0)
 				{
-					text = "[FF0000] (" + this.cha.additionalArmor.ToString() + ")";
+					armorBonusText = "[FF0000] (" + this.cha.additionalArmor.ToString() + ")";
 				}
 			}
 			if (this.cha.armor + this.cha.additionalArmor < 0 && this.cha.maxArmor != 0)
@@ -190,7 +190,7 @@ public class CharacterInspector : MonoBehaviour
 				{
 					"[FF0000]",
 					this.cha.armor + this.cha.additionalArmor,
-					text,
+					armorBonusText,
 					"[FFFFFF]/",
 					this.cha.maxArmor
 				});
@@ -203,7 +203,7 @@ public class CharacterInspector : MonoBehaviour
 					{
 						"[FFC800]",
 						this.cha.armor + this.cha.additionalArmor,
-						text,
+						armorBonusText,
 						"[FFFFFF]/",
 						this.cha.maxArmor
 					});
@@ -214,7 +214,7 @@ public class CharacterInspector : MonoBehaviour
 					{
 						"[FFFFFF]",
 						this.cha.armor + this.cha.additionalArmor,
-						text,
+						armorBonusText,
 						"[FFFFFF]/",
 						this.cha.maxArmor
 					});
