@@ -1235,30 +1235,30 @@ public partial class BattleManager : MonoBehaviour
         }
         else
         {
-            int i_first = 0;
+            int downHeroes = 0;
             for (int i = 0; i < playerList.Count; i++)
             {
                 if (playerList[i].cha_State == CHA_STATE.DEAD || playerList[i].CheckComa())
                 {
-                    i_first++;
+                    downHeroes++;
                 }
             }
-            if (i_first >= playerList.Count)
+            if (downHeroes >= playerList.Count)
             {
                 SortBattleLine(1);
                 Invoke("BattleLost", 1.5f);
                 return true;
             }
 
-            int i_sec = 0;
+            int deadEnemies = 0;
             for (int i = 0; i < enemyList.Count; i++)
             {
                 if (enemyList[i].cha_State == CHA_STATE.DEAD)
                 {
-                    i_sec++;
+                    deadEnemies++;
                 }
             }
-            if (i_sec >= enemyList.Count)
+            if (deadEnemies >= enemyList.Count)
             {
                 SortBattleLine(1);
                 StartCoroutine(IE_Victory());
@@ -1731,8 +1731,8 @@ public partial class BattleManager : MonoBehaviour
 
         if (CmC.targetNumber == TARGETNUMBER.RANDOMONE)
         {
-            int num = Random.Range(0, targetedStatsList.Count);
-            CharacterStats tar = targetedStatsList[num];
+            int randomIndex = Random.Range(0, targetedStatsList.Count);
+            CharacterStats tar = targetedStatsList[randomIndex];
             targetedStatsList.Clear();
             targetedStatsList.Add(tar);
         }
@@ -1872,8 +1872,7 @@ public partial class BattleManager : MonoBehaviour
         {
             if (CmC.targetNumber == TARGETNUMBER.RANDOM)
             {
-                int num = Random.Range(0, list.Count);
-                i = num;
+                i = Random.Range(0, list.Count);
             }
             list[i].CalculateImpact(CmC, i);
 
@@ -1895,9 +1894,9 @@ public partial class BattleManager : MonoBehaviour
                 var half = Mathf.FloorToInt(aliveHeroes.Count * 0.5f);
                 for (int i = 0; i < half; i++)
                 {
-                    int num = Random.Range(0, aliveHeroes.Count);
-                    aliveHeroes[num].cha_Position = CHA_POSITION.BACKLINE;
-                    aliveHeroes.Remove(aliveHeroes[num]);
+                    int randomIndex = Random.Range(0, aliveHeroes.Count);
+                    aliveHeroes[randomIndex].cha_Position = CHA_POSITION.BACKLINE;
+                    aliveHeroes.Remove(aliveHeroes[randomIndex]);
                 }
             }
             else if (CmC.targetNumber == TARGETNUMBER.ONE || CmC.targetNumber == TARGETNUMBER.NOSELF)
@@ -2119,39 +2118,39 @@ public partial class BattleManager : MonoBehaviour
                         }
                         break;
                     case SUMMONTYPE.CHANGE:
-                        CharacterStats transform = SetMonster(CmC.summonItem.GetComponent<CharacterStats>().statsDB, CmC.commandExecuter.cha_Position, 1000 + CmC.commandExecuter.ID);
-                        transform.ChaAni.originalScale = transform.transform.localScale;
-                        transform.transform.localScale = CmC.commandExecuter.transform.localScale;
-                        transform.ChaAni.originalPosition = CmC.commandExecuter.ChaAni.originalPosition;
-                        transform.transform.position = new Vector3(-10000, 0, 0); //As is activeSelf
-                        BUI.CreateCharacterUI(transform);
-                        InstantSkillList(transform);
+                        CharacterStats newForm = SetMonster(CmC.summonItem.GetComponent<CharacterStats>().statsDB, CmC.commandExecuter.cha_Position, 1000 + CmC.commandExecuter.ID);
+                        newForm.ChaAni.originalScale = newForm.transform.localScale;
+                        newForm.transform.localScale = CmC.commandExecuter.transform.localScale;
+                        newForm.ChaAni.originalPosition = CmC.commandExecuter.ChaAni.originalPosition;
+                        newForm.transform.position = new Vector3(-10000, 0, 0); //As is activeSelf
+                        BUI.CreateCharacterUI(newForm);
+                        InstantSkillList(newForm);
 
-                        transform.level = CmC.commandExecuter.level;
-                        transform.actionPoint = CmC.commandExecuter.actionPoint;
-                        transform.cha_State = CmC.commandExecuter.cha_State;
-                        if (transform.actionPoint == 0)
+                        newForm.level = CmC.commandExecuter.level;
+                        newForm.actionPoint = CmC.commandExecuter.actionPoint;
+                        newForm.cha_State = CmC.commandExecuter.cha_State;
+                        if (newForm.actionPoint == 0)
                         {
-                            transform.cha_State = CHA_STATE.PLAYDONE;
+                            newForm.cha_State = CHA_STATE.PLAYDONE;
                         }
 
-                        transform.HP = Mathf.RoundToInt(transform.HP * ((float)CmC.commandExecuter.HP / CmC.commandExecuter.maxHP));
+                        newForm.HP = Mathf.RoundToInt(newForm.HP * ((float)CmC.commandExecuter.HP / CmC.commandExecuter.maxHP));
                         for (int b = 0; b < CmC.commandExecuter.buffs.Count; b++)
                         {
-                            CmC.commandExecuter.buffs[b].cha = transform;
+                            CmC.commandExecuter.buffs[b].cha = newForm;
                             CharacterStats maker = CmC.commandExecuter.buffs[b].maker;
                             CmC.commandExecuter.buffs[b].maker = maker;
                             if (maker == CmC.commandExecuter)
                             {
-                                CmC.commandExecuter.buffs[b].maker = transform;
+                                CmC.commandExecuter.buffs[b].maker = newForm;
                             }
 
-                            CmC.commandExecuter.buffs[b].transform.SetParent(transform.ChaBUI.HPbar.buffGrid.transform);
-                            transform.buffs.Add(CmC.commandExecuter.buffs[b]);
+                            CmC.commandExecuter.buffs[b].transform.SetParent(newForm.ChaBUI.HPbar.buffGrid.transform);
+                            newForm.buffs.Add(CmC.commandExecuter.buffs[b]);
                         }
                         CmC.commandExecuter.buffs.Clear();
 
-                        transform.ChaAni.animator.SetTrigger("Awake");
+                        newForm.ChaAni.animator.SetTrigger("Awake");
                         break;
                     case SUMMONTYPE.REVIVE:
                         for (int i2 = 0; i2 < enemyList.Count; i2++)
@@ -2685,7 +2684,7 @@ public partial class BattleManager : MonoBehaviour
                 RemoveUndesiredTarget();
                 if (possibleTarget.Count > 0)
                 {
-                    List<float> count = new List<float>();
+                    List<float> cumulativeAggro = new List<float>();
                     for (int c = 0; c < possibleTarget.Count; c++)
                     {
                         float aggro = possibleTarget[c].status.aggro;
@@ -2695,18 +2694,18 @@ public partial class BattleManager : MonoBehaviour
                         }
                         if (c == 0)
                         {
-                            count.Add(aggro);
+                            cumulativeAggro.Add(aggro);
                         }
                         else
                         {
-                            count.Add(aggro + count[c - 1]);
+                            cumulativeAggro.Add(aggro + cumulativeAggro[c - 1]);
                         }
                     }
 
-                    float ransu = Random.Range(0, count[count.Count - 1]);
-                    for (int k = 0; k < count.Count; k++)
+                    float roll = Random.Range(0, cumulativeAggro[cumulativeAggro.Count - 1]);
+                    for (int k = 0; k < cumulativeAggro.Count; k++)
                     {
-                        if (ransu <= count[k])
+                        if (roll <= cumulativeAggro[k])
                         {
                             targetedStats = possibleTarget[k];
                             break;
@@ -2771,8 +2770,8 @@ public partial class BattleManager : MonoBehaviour
                         return;
                     }
                 }
-                int num = Random.Range(0, possibleTarget.Count);
-                targetedStats = possibleTarget[num];
+                int randomIndex = Random.Range(0, possibleTarget.Count);
+                targetedStats = possibleTarget[randomIndex];
             }
         }
 
@@ -3056,7 +3055,7 @@ public partial class BattleManager : MonoBehaviour
 
     public int CheckTargetNumber(List<CharacterStats> list, bool dispelComa)
     {
-        int num = 0;
+        int targetCount = 0;
         for (int i = 0; i < list.Count; i++)
         {
             if (list[i].cha_State != CHA_STATE.DEAD)
@@ -3067,11 +3066,11 @@ public partial class BattleManager : MonoBehaviour
                 }
                 else
                 {
-                    num++;
+                    targetCount++;
                 }
             }
         }
-        return num;
+        return targetCount;
     }
 
     public void CastEventSkill(string skillName)
@@ -3842,7 +3841,7 @@ public partial class BattleManager : MonoBehaviour
 
             BuffDebuff loadedBuff;
             BuffDebuff makerBuff;
-            List<BuffDebuff> listC = new List<BuffDebuff>();
+            List<BuffDebuff> loadedBuffs = new List<BuffDebuff>();
             List<int> buffLinkedIDList = new List<int>();
             //Buffs
             for (int i = 0; i < chaCount; i++)
@@ -3857,7 +3856,7 @@ public partial class BattleManager : MonoBehaviour
                     if (makerBuff == null)
                     {
                         GameManager.DebugLog("Cannot find buff be loaded in buffDB", true);
-                        listC.Add(null);
+                        loadedBuffs.Add(null);
                         buffLinkedIDList.Add(0);
                         continue;
                     }
@@ -3872,16 +3871,16 @@ public partial class BattleManager : MonoBehaviour
                     makerBuff.LoadBuff(loadedBuff);
                     buffLinkedIDList.Add(reader.Read<int>(tag + "buffLinkedID_" + n + "_" + i));
                     Destroy(loadedBuff.gameObject);
-                    listC.Add(makerBuff);
+                    loadedBuffs.Add(makerBuff);
                     makerBuff = null;
                 }
             }
             for (int n = 0; n < buffLinkedIDList.Count; n++)
             {
-                makerBuff = listC.Find(x => x != null && x.ID == buffLinkedIDList[n]);
+                makerBuff = loadedBuffs.Find(x => x != null && x.ID == buffLinkedIDList[n]);
                 if (makerBuff != null)
                 {
-                    listC[n].linkedBuff = makerBuff;
+                    loadedBuffs[n].linkedBuff = makerBuff;
                 }
             }
 
@@ -3922,7 +3921,7 @@ public partial class BattleManager : MonoBehaviour
                 for (int n = 0; n < container.buffs.Count; n++)
                 {
                     int linkedID = reader.Read<int>(tag + "reversalContainer_buffLinkedID_" + n + "_" + i);
-                    makerBuff = listC.Find(x => x != null && x.ID == linkedID);
+                    makerBuff = loadedBuffs.Find(x => x != null && x.ID == linkedID);
                     if (makerBuff != null)
                     {
                         container.buffs[n].linkedBuff = makerBuff;
