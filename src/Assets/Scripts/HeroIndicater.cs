@@ -190,22 +190,22 @@ public class HeroIndicater : MonoBehaviour
             }
 
             GM.targetList.Clear();
-            var commandExecuter = GM.CmC;
+            var command = GM.CmC;
             List<CharacterStats> commandTargets = GM.targetList;
 
-            if ((commandExecuter.targetNumber == TARGETNUMBER.NOSELF && commandExecuter.commandExecuter == hero.stats) || UICamera.currentTouchID == -2)
+            if ((command.targetNumber == TARGETNUMBER.NOSELF && command.commandExecuter == hero.stats) || UICamera.currentTouchID == -2)
             {
                 UM.PreventInput(false);
                 return;
             }
 
-            if (commandExecuter.targetNumber == TARGETNUMBER.SELF || commandExecuter.targetNumber == TARGETNUMBER.ONE || commandExecuter.targetNumber == TARGETNUMBER.NOSELF)
+            if (command.targetNumber == TARGETNUMBER.SELF || command.targetNumber == TARGETNUMBER.ONE || command.targetNumber == TARGETNUMBER.NOSELF)
             {
                 commandTargets.Add(hero.stats);
             }
             for (int i = 0; i < GM.entryHero.Count; i++)
             {
-                if (commandExecuter.targetNumber == TARGETNUMBER.ONELINE || commandExecuter.targetNumber == TARGETNUMBER.FRONTLINE || commandExecuter.targetNumber == TARGETNUMBER.BACKLINE)
+                if (command.targetNumber == TARGETNUMBER.ONELINE || command.targetNumber == TARGETNUMBER.FRONTLINE || command.targetNumber == TARGETNUMBER.BACKLINE)
                 {
                     if (hero.stats.cha_Position == GM.entryHero[i].stats.cha_Position)
                     {
@@ -213,18 +213,18 @@ public class HeroIndicater : MonoBehaviour
                     }
                 }
 
-                if (commandExecuter.targetNumber == TARGETNUMBER.ALL)
+                if (command.targetNumber == TARGETNUMBER.ALL)
                 {
                     commandTargets.Add(GM.entryHero[i].stats);
                 }
             }
 
-            commandExecuter.commandExecuter.ChaAni.animator.SetTrigger(commandExecuter.aniTrigger);
-            if (commandExecuter.attackType == ATTACKTYPE.HEAL || commandExecuter.attackType == ATTACKTYPE.HEALBUFF)
+            command.commandExecuter.ChaAni.animator.SetTrigger(command.aniTrigger);
+            if (command.attackType == ATTACKTYPE.HEAL || command.attackType == ATTACKTYPE.HEALBUFF)
             {                
-                if (!(GM.targetList.Count == 1 && GM.targetList[0] == commandExecuter.commandExecuter))
+                if (!(GM.targetList.Count == 1 && GM.targetList[0] == command.commandExecuter))
                 {
-                    UM.PopupAidSpeech(commandExecuter.commandExecuter, commandExecuter.commandExecuter.ChaBUI.barPosition.transform, false);
+                    UM.PopupAidSpeech(command.commandExecuter, command.commandExecuter.ChaBUI.barPosition.transform, false);
                 }
             }
         }
