@@ -9,16 +9,16 @@ public class HeroControl : MonoBehaviour
     public GameObject previewCharacter;
     public UIGrid buffGrid;
 
-    public void SetPreviewCharacterToDungeon(Transform transform)
+    public void SetPreviewCharacterToDungeon(Transform parent)
     {
         if (previewCharacter == null)
         {
-            previewCharacter = stats.CreatePreviewCharacter(transform, 0.34f, 0);
+            previewCharacter = stats.CreatePreviewCharacter(parent, 0.34f, 0);
         }
 
         stats.ChaAni = previewCharacter.GetComponent<CharacterAnimation>();
         stats.ChaBUI = previewCharacter.GetComponent<CharacterBattleUI>();
-        previewCharacter.transform.SetParent(transform);
+        previewCharacter.transform.SetParent(parent);
         previewCharacter.transform.localScale = new Vector3(.34f, .34f, .34f);
         previewCharacter.transform.localPosition = Vector3.zero;
         previewCharacter.transform.localEulerAngles = Vector3.zero;
