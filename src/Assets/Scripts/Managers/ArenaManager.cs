@@ -190,7 +190,7 @@ public class ArenaManager : MonoBehaviour
         }
     }
 
-    public void OpenMenu(GameObject obj)
+    public void OpenMenu(GameObject menu)
     {
         foreach (var m in menus)
         {
@@ -198,9 +198,9 @@ public class ArenaManager : MonoBehaviour
         }
 
         ResetChallengeMode();
-        obj.SetActive(true);
-        obj.GetComponent<TweenPosition>().ResetToBeginning();
-        obj.GetComponent<TweenPosition>().PlayForward();
+        menu.SetActive(true);
+        menu.GetComponent<TweenPosition>().ResetToBeginning();
+        menu.GetComponent<TweenPosition>().PlayForward();
 
         for (int i = 0; i < challengeSlots.Count; i++)
         {
@@ -212,9 +212,9 @@ public class ArenaManager : MonoBehaviour
         }
     }
 
-    public void NGUI_OpenMenu(GameObject obj)
+    public void NGUI_OpenMenu(GameObject menu)
     {
-        OpenMenu(obj);
+        OpenMenu(menu);
     }
 
     public void NGUI_ReturnToTown()
