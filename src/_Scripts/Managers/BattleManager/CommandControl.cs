@@ -130,16 +130,16 @@ public class CommandControl
         {
             if (commandExecuter.race == RACE.HUMAN)
             {
-                float adj = 0;
+                float ultimateRateSum = 0;
                 foreach (CharacterStats cha in BattleManager.Instance.playerList)
                 {
                     if (cha.cha_State != CHA_STATE.DEAD)
                     {
-                        adj += cha.status.ultimateRate;
+                        ultimateRateSum += cha.status.ultimateRate;
                     }
                 }
 
-                float add = Mathf.RoundToInt(powAddUltimate + (powAddUltimate * adj));
+                float add = Mathf.RoundToInt(powAddUltimate + (powAddUltimate * ultimateRateSum));
                 if (add < 0)
                 {
                     add = 1;
@@ -250,16 +250,16 @@ public class CommandControl
         return true;
     }
 
-    public void AdjustPower(float f)
+    public void AdjustPower(float ratio)
     {
-        powPhysical += Mathf.RoundToInt(powPhysical * f);
-        powFire += Mathf.RoundToInt(powFire * f);
-        powIce += Mathf.RoundToInt(powIce * f);
-        powLightning += Mathf.RoundToInt(powLightning * f);
-        powLight += Mathf.RoundToInt(powLight * f);
-        powDark += Mathf.RoundToInt(powDark * f);
-        powNone += Mathf.RoundToInt(powNone * f);
-        powRadiation += Mathf.RoundToInt(powRadiation * f);
+        powPhysical += Mathf.RoundToInt(powPhysical * ratio);
+        powFire += Mathf.RoundToInt(powFire * ratio);
+        powIce += Mathf.RoundToInt(powIce * ratio);
+        powLightning += Mathf.RoundToInt(powLightning * ratio);
+        powLight += Mathf.RoundToInt(powLight * ratio);
+        powDark += Mathf.RoundToInt(powDark * ratio);
+        powNone += Mathf.RoundToInt(powNone * ratio);
+        powRadiation += Mathf.RoundToInt(powRadiation * ratio);
 
         if(powPhysical < 0) {powPhysical = 0; }
         if(powFire < 0) { powFire = 0; }
