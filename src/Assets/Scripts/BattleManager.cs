@@ -191,7 +191,7 @@ public partial class BattleManager : MonoBehaviour
 
     public CharacterStats SetMonster(CharacterData data, CHA_POSITION chaPosition, int i)
     {
-        GameObject monster = Instantiate(data.chaPrefab) as GameObject;
+        GameObject monster = Instantiate(data.chaPrefab);
         monster.tag = "Monster";
         monster.transform.localScale = new Vector3(characterSize, -characterSize, characterSize);
         monster.transform.Rotate(0, 0, 180);

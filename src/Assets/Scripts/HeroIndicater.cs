@@ -312,7 +312,7 @@ public class HeroIndicater : MonoBehaviour
                 //add BuffIcon
                 if (i + 1 > buffs.Count)
                 {
-                    GameObject _buffIcon_object = Instantiate(buffIconPrefab, buffGrid.transform) as GameObject;
+                    GameObject _buffIcon_object = Instantiate(buffIconPrefab, buffGrid.transform);
                     BuffIcon _buffIcon = _buffIcon_object.GetComponent<BuffIcon>();
                     buffs.Add(_buffIcon);
                 }

@@ -113,7 +113,7 @@ public class BattleUI : MonoBehaviour {
     {
         if (!cha.statsDB.isBoss)
         {
-            GameObject instance = Instantiate(HPBar, HPMPPanel.transform) as GameObject;
+            GameObject instance = Instantiate(HPBar, HPMPPanel.transform);
             cha.ChaBUI.HPbar = instance.GetComponent<HP_Bar>();
             cha.ChaBUI.HPbar.transform.position = new Vector3(cha.ChaBUI.barPosition.transform.position.x, cha.ChaBUI.barPosition.transform.position.y, 0f);
         }
@@ -134,7 +134,7 @@ public class BattleUI : MonoBehaviour {
         cha.ChaBUI.HPbar.turnIcon = new GameObject[5];
         for (int i = 0; i < 5; i++)
         {
-            cha.ChaBUI.HPbar.turnIcon[i] = Instantiate(turnIcon, cha.ChaBUI.HPbar.turnGrid.transform) as GameObject;
+            cha.ChaBUI.HPbar.turnIcon[i] = Instantiate(turnIcon, cha.ChaBUI.HPbar.turnGrid.transform);
         }
 
         if (cha.race != RACE.HUMAN)
@@ -154,14 +154,14 @@ public class BattleUI : MonoBehaviour {
         }
 
         //インスタンスを身体の上に作り、CharacterStatに入れておく
-        GameObject Selectbracket = Instantiate(selectBracket) as GameObject;
+        GameObject Selectbracket = Instantiate(selectBracket);
         Selectbracket.transform.parent = cha.ChaAni.hitPosition;
         cha.ChaBUI.selectBracket = Selectbracket;
         cha.ChaBUI.selectBracket.transform.localPosition = new Vector3(0f, 0f, -10f);
 
         cha.ChaBUI.selectBracket.SetActive(false);
 
-        GameObject targetbracket = Instantiate(targetBracket) as GameObject;
+        GameObject targetbracket = Instantiate(targetBracket);
         targetbracket.transform.parent = cha.ChaAni.hitPosition;
         cha.ChaBUI.targetBracket = targetbracket;
         cha.ChaBUI.targetBracket.transform.localPosition = new Vector3(0f, 0f, -10f);
@@ -643,7 +643,7 @@ public class BattleUI : MonoBehaviour {
                     {
                         if (o.cha.actionPoint - j < o.cha.maxActionPoint)
                         {
-                            o.speed = Mathf.RoundToInt((o.cha.status.speed * ((float)(o.cha.actionPoint - j) / (float)o.cha.maxActionPoint)));
+                            o.speed = Mathf.RoundToInt((o.cha.status.speed * ((float)(o.cha.actionPoint - j) / o.cha.maxActionPoint)));
                         }
                     }
                     order.Add(o);
@@ -798,9 +798,9 @@ public class BattleUI : MonoBehaviour {
         HP_Bar hpBar = cha.ChaBUI.HPbar;
         while (cha.cha_State != CHA_STATE.DEAD)
         {
-            if((float)cha.HP / (float)cha.maxHP < hpBar.hpSlider.fillAmount && HPMPPanel.isActiveAndEnabled)
+            if((float)cha.HP / cha.maxHP < hpBar.hpSlider.fillAmount && HPMPPanel.isActiveAndEnabled)
             {
-                hpBar.hpSlider.fillAmount = (float)cha.HP / (float)cha.maxHP;
+                hpBar.hpSlider.fillAmount = (float)cha.HP / cha.maxHP;
                 hpBar.healSlider.fillAmount = hpBar.hpSlider.fillAmount;
                 float barGap = hpBar.damageSlider.fillAmount - hpBar.hpSlider.fillAmount;
                 yield return new WaitForSeconds(0.5f);
@@ -821,9 +821,9 @@ public class BattleUI : MonoBehaviour {
         {
             if (cha.race != RACE.SUMMON && hpBar.hpSlider != null)
             {
-                if ((float)cha.HP / (float)cha.maxHP > hpBar.hpSlider.fillAmount && HPMPPanel.isActiveAndEnabled)
+                if ((float)cha.HP / cha.maxHP > hpBar.hpSlider.fillAmount && HPMPPanel.isActiveAndEnabled)
                 {
-                    hpBar.healSlider.fillAmount = (float)cha.HP / (float)cha.maxHP;
+                    hpBar.healSlider.fillAmount = (float)cha.HP / cha.maxHP;
                     float barGap = hpBar.healSlider.fillAmount - hpBar.hpSlider.fillAmount;
                     yield return new WaitForSeconds(0.5f);
                     while (hpBar.hpSlider.fillAmount < hpBar.healSlider.fillAmount)

@@ -75,7 +75,7 @@ public class HP_Bar : MonoBehaviour
 
     public void Initialize()
     {
-        hpSlider.fillAmount     = (float)cha.HP / (float)cha.maxHP;
+        hpSlider.fillAmount     = (float)cha.HP / cha.maxHP;
         healSlider.fillAmount   = hpSlider.fillAmount;
         damageSlider.fillAmount = hpSlider.fillAmount;
         if (nameLabel != null)
@@ -87,9 +87,9 @@ public class HP_Bar : MonoBehaviour
 
     IEnumerator AdjustDamageBar()
     {
-        if ((float)cha.HP / (float)cha.maxHP < hpSlider.fillAmount && BUI.HPMPPanel.isActiveAndEnabled)
+        if ((float)cha.HP / cha.maxHP < hpSlider.fillAmount && BUI.HPMPPanel.isActiveAndEnabled)
         {
-            hpSlider.fillAmount = (float)cha.HP / (float)cha.maxHP;
+            hpSlider.fillAmount = (float)cha.HP / cha.maxHP;
             healSlider.fillAmount = hpSlider.fillAmount;
             float barGap = damageSlider.fillAmount - hpSlider.fillAmount;
             yield return new WaitForSeconds(0.5f);
@@ -106,9 +106,9 @@ public class HP_Bar : MonoBehaviour
     {
         while (cha.race != RACE.SUMMON && hpSlider != null)
         {
-            if ((float)cha.HP / (float)cha.maxHP > hpSlider.fillAmount && BUI.HPMPPanel.isActiveAndEnabled)
+            if ((float)cha.HP / cha.maxHP > hpSlider.fillAmount && BUI.HPMPPanel.isActiveAndEnabled)
             {
-                healSlider.fillAmount = (float)cha.HP / (float)cha.maxHP;
+                healSlider.fillAmount = (float)cha.HP / cha.maxHP;
                 float barGap = healSlider.fillAmount - hpSlider.fillAmount;
                 yield return new WaitForSeconds(0.5f);
                 while (hpSlider.fillAmount < healSlider.fillAmount)
@@ -147,7 +147,7 @@ public class HP_Bar : MonoBehaviour
             }
             if (mpSlider != null)
             {
-                mpSlider.fillAmount = (float)cha.MP / (float)cha.maxMP;
+                mpSlider.fillAmount = (float)cha.MP / cha.maxMP;
             }
 
             for(int i = 0; i < 5; i++)

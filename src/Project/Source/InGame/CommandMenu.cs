@@ -65,7 +65,7 @@ public class CommandMenu : CommandButton
 		this.owner = this.BM.playableStats;
 		if (this.ultGauge != null)
 		{
-			this.ultGauge.value = (float)GameManager.Instance.ultimate / 100f;
+			this.ultGauge.value = GameManager.Instance.ultimate / 100f;
 			if (this.ultGauge.value == 1f)
 			{
 				this.icon.color = Color.white;

@@ -106,7 +106,7 @@ public class CharacterInspector : MonoBehaviour
 		else
 		{
 			this.level.text = this.cha.level.ToString();
-			if ((float)this.cha.HP / (float)this.cha.maxHP <= 0.2f)
+			if ((float)this.cha.HP / this.cha.maxHP <= 0.2f)
 			{
 				this.HP.text = string.Concat(new object[]
 				{
@@ -139,7 +139,7 @@ public class CharacterInspector : MonoBehaviour
 					});
 				}
 			}
-			if ((float)this.cha.MP / (float)this.cha.maxMP <= 0.2f)
+			if ((float)this.cha.MP / this.cha.maxMP <= 0.2f)
 			{
 				this.MP.text = string.Concat(new object[]
 				{
@@ -220,9 +220,9 @@ public class CharacterInspector : MonoBehaviour
 					});
 				}
 			}
-			this.slider_HP.value = (float)this.cha.HP / (float)this.cha.maxHP;
-			this.slider_MP.value = (float)this.cha.MP / (float)this.cha.maxMP;
-			this.slider_armor.value = (float)this.cha.armor / (float)this.cha.maxArmor;
+			this.slider_HP.value = (float)this.cha.HP / this.cha.maxHP;
+			this.slider_MP.value = (float)this.cha.MP / this.cha.maxMP;
+			this.slider_armor.value = (float)this.cha.armor / this.cha.maxArmor;
 			if (this.cha.race == RACE.HUMAN)
 			{
 				UM.ShowStatBonus(this.damagePhysical, Mathf.RoundToInt((cha.status.damage + cha.adjust.physical) * cha.adjust.damageMultiplier), Mathf.RoundToInt((cha.heroSlotStats.status.damage + cha.heroSlotStats.adjust.physical) * cha.heroSlotStats.adjust.damageMultiplier));
