@@ -118,11 +118,11 @@ public class AnimationControl : MonoBehaviour
 
         switch (cha.race)
         {
-            case global::RACE.UNDEAD:
+            case RACE.UNDEAD:
                 effect = bossDeadEffects[1];
                 break;
-            case global::RACE.ELEMENTAL:
-            case global::RACE.CRYPTID:
+            case RACE.ELEMENTAL:
+            case RACE.CRYPTID:
                 effect = bossDeadEffects[2];
                 break;
         }
@@ -196,7 +196,7 @@ public class AnimationControl : MonoBehaviour
             //attack speeches
             if (BM.CmC.hasExtraSpeech)
             {
-                if (BM.CmC.commandExecuter.race != global::RACE.HUMAN || BM.CmC.commandExecuter.passives.Contains(GameManager.Instance.ariaPassives[0]))
+                if (BM.CmC.commandExecuter.race != RACE.HUMAN || BM.CmC.commandExecuter.passives.Contains(GameManager.Instance.ariaPassives[0]))
                     UIManager.Instance.PopupAttackSpeech(BM.playableStats, BM.playableStats.ChaBUI.barPosition, BM.CmC.commandExecuter.characterName + "_Speech_Skill_" + BM.CmC.skill.skillName);
                 else
                     UIManager.Instance.PopupAttackSpeech(BM.playableStats, BM.playableStats.ChaBUI.barPosition, BM.CmC.commandExecuter.job + "_Speech_Skill_" + BM.CmC.skill.skillName);
