@@ -180,16 +180,16 @@ public class BattleUI : MonoBehaviour {
         clickedCharacterPosition = cha.transform;//ここから下はクリックされたものを取る。
         clickedStats = cha;
 
-        CharacterInspector chaInspector;
+        CharacterInspector inspector;
         if (cha.race == RACE.HUMAN)
         {
-            chaInspector = this.chaInspector;
+            inspector = this.chaInspector;
         }
         else
         {
-            chaInspector = this.enemyInspector;
+            inspector = this.enemyInspector;
         }
-        chaInspector.SetInspector(cha);
+        inspector.SetInspector(cha);
 
         if (BM.playerPhase != PLAYERPHASE.TARGET)
         {
@@ -659,7 +659,7 @@ public class BattleUI : MonoBehaviour {
                 break;
             }
             turnOrderIcons[i].gameObject.SetActive(true);
-            turnOrderIcons[i].SetIcon(order[i].cha, (i == 0) ? true : false);
+            turnOrderIcons[i].SetIcon(order[i].cha, i == 0);
         }
         turnOrderGrid.Reposition();
     }
