@@ -326,8 +326,8 @@ public partial class BattleManager : MonoBehaviour
         int comp = rhs.status.speed.CompareTo(lhs.status.speed);
         if (comp == 0)
         {
-            int lins = lhs.GetInstanceID();
-            return rhs.GetInstanceID().CompareTo(lins);
+            int lhsID = lhs.GetInstanceID();
+            return rhs.GetInstanceID().CompareTo(lhsID);
         }
         return comp;
     }
@@ -3621,8 +3621,7 @@ public partial class BattleManager : MonoBehaviour
                 }
             }
         }
-        helpString = helpString.Distinct().ToList();
-        return helpString;
+        return helpString.Distinct().ToList();
     }
 
     #region Save & Load
