@@ -108,68 +108,32 @@ public class CharacterInspector : MonoBehaviour
 			this.level.text = this.cha.level.ToString();
 			if ((float)this.cha.HP / this.cha.maxHP <= 0.2f)
 			{
-				this.HP.text = string.Concat(new object[]
-				{
-					"[FF0000]",
-					this.cha.HP,
-					"[-]/",
-					this.cha.maxHP
-				});
+				this.HP.text = "[FF0000]" + this.cha.HP + "[-]/" + this.cha.maxHP;
 			}
 			else
 			{
 				if (this.cha.HP < this.cha.maxHP)
 				{
-					this.HP.text = string.Concat(new object[]
-					{
-						"[FFC800]",
-						this.cha.HP,
-						"[-]/",
-						this.cha.maxHP
-					});
+					this.HP.text = "[FFC800]" + this.cha.HP + "[-]/" + this.cha.maxHP;
 				}
 				else
 				{
-					this.HP.text = string.Concat(new object[]
-					{
-						"[FFFFFF]",
-						this.cha.HP,
-						"[-]/",
-						this.cha.maxHP
-					});
+					this.HP.text = "[FFFFFF]" + this.cha.HP + "[-]/" + this.cha.maxHP;
 				}
 			}
 			if ((float)this.cha.MP / this.cha.maxMP <= 0.2f)
 			{
-				this.MP.text = string.Concat(new object[]
-				{
-					"[FF0000]",
-					this.cha.MP,
-					"[-]/",
-					this.cha.maxMP
-				});
+				this.MP.text = "[FF0000]" + this.cha.MP + "[-]/" + this.cha.maxMP;
 			}
 			else
 			{
 				if (this.cha.MP < this.cha.maxMP)
 				{
-					this.MP.text = string.Concat(new object[]
-					{
-						"[FFC800]",
-						this.cha.MP,
-						"[-]/",
-						this.cha.maxMP
-					});
+					this.MP.text = "[FFC800]" + this.cha.MP + "[-]/" + this.cha.maxMP;
 				}
 				else
 				{
-					this.MP.text = string.Concat(new object[]
-					{
-						"[FFFFFF]",
-						this.cha.MP,
-						"[-]/",
-						this.cha.maxMP
-					});
+					this.MP.text = "[FFFFFF]" + this.cha.MP + "[-]/" + this.cha.maxMP;
 				}
 			}
 			string armorBonusText = string.Empty;
@@ -186,38 +150,17 @@ public class CharacterInspector : MonoBehaviour
 			}
 			if (this.cha.armor + this.cha.additionalArmor < 0 && this.cha.maxArmor != 0)
 			{
-				this.armor.text = string.Concat(new object[]
-				{
-					"[FF0000]",
-					this.cha.armor + this.cha.additionalArmor,
-					armorBonusText,
-					"[FFFFFF]/",
-					this.cha.maxArmor
-				});
+				this.armor.text = "[FF0000]" + (this.cha.armor + this.cha.additionalArmor) + armorBonusText + "[FFFFFF]/" + this.cha.maxArmor;
 			}
 			else
 			{
 				if (this.cha.armor + this.cha.additionalArmor < this.cha.maxArmor)
 				{
-					this.armor.text = string.Concat(new object[]
-					{
-						"[FFC800]",
-						this.cha.armor + this.cha.additionalArmor,
-						armorBonusText,
-						"[FFFFFF]/",
-						this.cha.maxArmor
-					});
+					this.armor.text = "[FFC800]" + (this.cha.armor + this.cha.additionalArmor) + armorBonusText + "[FFFFFF]/" + this.cha.maxArmor;
 				}
 				else
 				{
-					this.armor.text = string.Concat(new object[]
-					{
-						"[FFFFFF]",
-						this.cha.armor + this.cha.additionalArmor,
-						armorBonusText,
-						"[FFFFFF]/",
-						this.cha.maxArmor
-					});
+					this.armor.text = "[FFFFFF]" + (this.cha.armor + this.cha.additionalArmor) + armorBonusText + "[FFFFFF]/" + this.cha.maxArmor;
 				}
 			}
 			this.slider_HP.value = (float)this.cha.HP / this.cha.maxHP;
