@@ -57,15 +57,15 @@ public class CharacterAnimation : MonoBehaviour
         }
     }
 
-    public void RandomAniTrigger(int i)
+    public void RandomAniTrigger(int threshold)
     {
-        if (i == 0)
+        if (threshold == 0)
         {
-            i = 90;
+            threshold = 90;
         }
 
-        int num = Random.Range(0, 100);
-        if (num >= i)
+        int roll = Random.Range(0, 100);
+        if (roll >= threshold)
         {
             animator.SetTrigger("Idle2");
         }
@@ -253,9 +253,9 @@ public class CharacterAnimation : MonoBehaviour
     {
         if (GameManager.Instance.gameFlow == GameFlow.Battle)
         {
-            foreach (var x in stats.buffs)
+            foreach (var buff in stats.buffs)
             {
-                if (x.debuffType == DEBUFFTYPE.FREEZE || (x.buffType == BUFFTYPE.CHANNELING && !x.isCounter))
+                if (buff.debuffType == DEBUFFTYPE.FREEZE || (buff.buffType == BUFFTYPE.CHANNELING && !buff.isCounter))
                 {
                     return;
                 }
@@ -382,31 +382,31 @@ public class CharacterAnimation : MonoBehaviour
         return popedEffect;
     }
 
-    public void ActivateGainerEffect(int i = 0)
+    public void ActivateGainerEffect(int pointIndex = 0)
     {
         if (GameManager.Instance.gameFlow == GameFlow.Battle)
         {
-            ActivateEffect(i, BM.CmC.gainerEffect);
+            ActivateEffect(pointIndex, BM.CmC.gainerEffect);
         }
         else
         {
-            ActivateEffect(i, GameManager.Instance.CmC.gainerEffect);
+            ActivateEffect(pointIndex, GameManager.Instance.CmC.gainerEffect);
         }
     }
 
-    public void ActivateFireEffect(int i = 0)
+    public void ActivateFireEffect(int pointIndex = 0)
     {
         if (GameManager.Instance.gameFlow == GameFlow.Battle)
         {
-            ActivateEffect(i, BM.CmC.fireEffect);
+            ActivateEffect(pointIndex, BM.CmC.fireEffect);
         }
         else
         {
-            ActivateEffect(i, GameManager.Instance.CmC.fireEffect);
+            ActivateEffect(pointIndex, GameManager.Instance.CmC.fireEffect);
         }
     }
 
-    public void ActivateEffect(int i, GameObject effect)
+    public void ActivateEffect(int pointIndex, GameObject effect)
     {
         if (effect == null)
         {
@@ -415,11 +415,11 @@ public class CharacterAnimation : MonoBehaviour
 
         Transform effectPoint = null;
 
-        if (i == 0)
+        if (pointIndex == 0)
         {
             effectPoint = firePoint;
         }
-        else if (i == 1)
+        else if (pointIndex == 1)
         {
             if (stats.characterName == "Aria")
             {
@@ -487,9 +487,9 @@ public class CharacterAnimation : MonoBehaviour
 
         GameObject popedEffect = InstantEffect(effect, effectPoint);
 
-        if (i > 0)
+        if (pointIndex > 0)
         {
-            SetEffectPosition(stats, popedEffect, i - 1);
+            SetEffectPosition(stats, popedEffect, pointIndex - 1);
         }
     }
 
@@ -528,7 +528,7 @@ public class CharacterAnimation : MonoBehaviour
         stats.ChaAni.animator.ResetTrigger("Guard");
     }
 
-    public void ChangeAnimator(int i)
+    public void ChangeAnimator(int animatorIndex)
     {
         bool changed = false;
 
@@ -541,9 +541,9 @@ public class CharacterAnimation : MonoBehaviour
 
         if (animators.Length > 0)
         {
-            if (animators[i] != null)
+            if (animators[animatorIndex] != null)
             {
-                animator.runtimeAnimatorController = animators[i];
+                animator.runtimeAnimatorController = animators[animatorIndex];
             }
         }
 
@@ -556,9 +556,9 @@ public class CharacterAnimation : MonoBehaviour
 
     public void ResetAnimatorWhenGainerBuffDispelled(BuffDebuff buff)
     {
-        foreach (var x in stats.buffs)
+        foreach (var held in stats.buffs)
         {
-            if (x.buffName == buff.buffName)
+            if (held.buffName == buff.buffName)
             {
                 return;
             }
@@ -613,9 +613,9 @@ public class CharacterAnimation : MonoBehaviour
 
         while (passedTime < time)
         {
-            foreach (var x in springManager.springBones)
+            foreach (var bone in springManager.springBones)
             {
-                x.isReset = true;
+                bone.isReset = true;
             }
 
             passedTime += Time.deltaTime;
