@@ -81,14 +81,14 @@ public class CharacterAnimation : MonoBehaviour
 
                 if (BM.CmC.commandExecuter.race == RACE.HUMAN)
                 {
-                    if ((bool)BM.CmC.commandExecuter.equippedItem[0].data && BM.CmC.commandExecuter.equippedItem[0].data.itemType == ITEMTYPE.WEAPON)
+                    if (BM.CmC.commandExecuter.equippedItem[0].data && BM.CmC.commandExecuter.equippedItem[0].data.itemType == ITEMTYPE.WEAPON)
                     {
                         BM.CmC.effect = AC.attackElementEffects[BM.CmC.commandExecuter.equippedItem[0].data.attackElement.GetHashCode()].gameObject;
                     }
 
                     if (BM.CmC.commandExecuter.job == JOB.ROGUE && nextAttackDelay == 0f)
                     {
-                        if ((bool)BM.CmC.commandExecuter.equippedItem[1].data)
+                        if (BM.CmC.commandExecuter.equippedItem[1].data)
                         {
                             BM.CmC.effect = AC.attackElementEffects[BM.CmC.commandExecuter.equippedItem[1].data.attackElement.GetHashCode()].gameObject;
                         }
@@ -161,7 +161,7 @@ public class CharacterAnimation : MonoBehaviour
 
         if (BM.CmC.commandExecuter.race == RACE.HUMAN)
         {
-            if ((bool)BM.CmC.commandExecuter.equippedItem[0].data && BM.CmC.commandExecuter.equippedItem[0].data.itemType == ITEMTYPE.WEAPON)
+            if (BM.CmC.commandExecuter.equippedItem[0].data && BM.CmC.commandExecuter.equippedItem[0].data.itemType == ITEMTYPE.WEAPON)
             {
                 BM.CmC.effect = AC.attackElementEffects[BM.CmC.commandExecuter.equippedItem[0].data.attackElement.GetHashCode()].gameObject;
             }
@@ -362,16 +362,12 @@ public class CharacterAnimation : MonoBehaviour
 
     public GameObject InstantEffect(GameObject effect)
     {
-        GameObject popedEffect = GameManager.Instance.PopEffect(effect, firePoint, transform.localScale, true);
-
-        return popedEffect;
+        return GameManager.Instance.PopEffect(effect, firePoint, transform.localScale, true);
     }
 
     public GameObject InstantEffect(GameObject effect, Transform trans)
     {
-        GameObject popedEffect = GameManager.Instance.PopEffect(effect, trans, transform.localScale, true);
-
-        return popedEffect;
+        return GameManager.Instance.PopEffect(effect, trans, transform.localScale, true);
     }
 
     public GameObject InstantGlobalEffect(GameObject effect)
