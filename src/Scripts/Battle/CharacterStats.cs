@@ -137,7 +137,7 @@ public class CharacterStats : MonoBehaviour
 				m_maxHP = 1;
 			}
 
-			HP = Mathf.RoundToInt((float)beforeHP / (float)beforeMaxHP * m_maxHP);
+			HP = Mathf.RoundToInt((float)beforeHP / beforeMaxHP * m_maxHP);
 			if (HP < beforeHP)
 			{
 				HP = beforeHP;
@@ -173,7 +173,7 @@ public class CharacterStats : MonoBehaviour
 				m_maxMP = 0;
 			}
 
-			MP = Mathf.RoundToInt((float)beforeMP / (float)beforeMaxMP * m_maxMP);
+			MP = Mathf.RoundToInt((float)beforeMP / beforeMaxMP * m_maxMP);
 			if (MP < beforeMP)
 			{
 				MP = beforeMP;
@@ -725,8 +725,7 @@ public class CharacterStats : MonoBehaviour
 	// 커맨드가 이 캐릭터에게 적중했을 때의 효과를 계산
 	public void CalculateImpact(CommandControl CmC, int targetIndex)
 	{
-		Transform barTrans = null;
-		barTrans = ChaBUI.barPosition.transform;
+		Transform barTrans = ChaBUI.barPosition.transform;
 		bool isCritical = false;
 		bool isPenetrated = false;
 		CharacterStats executer = CmC.commandExecuter;
@@ -1027,7 +1026,7 @@ public class CharacterStats : MonoBehaviour
 		{
 			if (CmC.exeHPRatio != 0f)
 			{
-				float hpRatio = (float)HP / (float)maxHP;
+				float hpRatio = (float)HP / maxHP;
 				if ((hpRatio <= CmC.exeHPRatio && !CmC.exeHPOver) || (hpRatio >= CmC.exeHPRatio && CmC.exeHPOver))
 				{
 					damageMultiplier += CmC.exeDamageRatio;
@@ -1035,7 +1034,7 @@ public class CharacterStats : MonoBehaviour
 			}
 			else
 			{
-				float armorRatio = (float)(armor + additionalArmor) / (float)maxArmor;
+				float armorRatio = (float)(armor + additionalArmor) / maxArmor;
 				if ((armorRatio <= CmC.exeArmorRatio && !CmC.exeHPOver) || (armorRatio >= CmC.exeArmorRatio && CmC.exeHPOver))
 				{
 					damageMultiplier += CmC.exeDamageRatio;
@@ -2711,8 +2710,7 @@ public class CharacterStats : MonoBehaviour
 			}
 		}
 
-		Deal deal = new Deal(param, amount, dealMaker, blocked, wasCritical, wasPenetrated);
-		deals.Add(deal);
+		deals.Add(new Deal(param, amount, dealMaker, blocked, wasCritical, wasPenetrated));
 	}
 
 	public void SetDeal(Deal deal)
