@@ -2072,7 +2072,7 @@ public class CharacterStats : MonoBehaviour
 		}
 		else
 		{
-			UIManager.Instance.PopupSpeechBubble(true, 6, TEXTCOLOR.WHITE, "Tila_Speech_WithoutAria_Dungeon", ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
+			UIManager.Instance.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Tila_Speech_WithoutAria_Dungeon", ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
 		}
 
 		UIManager.Instance.PopupNumber(Localization.Get("Flee", true), ChaBUI.barPosition.transform, TEXTCOLOR.RED, 1, string.Empty, false);
