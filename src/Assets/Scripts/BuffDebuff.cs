@@ -269,9 +269,7 @@ public class BuffDebuff : MonoBehaviour
                 }
                 if (shieldNumber < 100)
                 {
-                    string shieldNumberText = description;
-                    shieldNumberText += "\n" + Localization.Get("BuffDescription_SHIELDnumber") + shieldNumber;
-                    description = shieldNumberText;
+                    description += "\n" + Localization.Get("BuffDescription_SHIELDnumber") + shieldNumber;
                 }
 
                 break;
@@ -713,7 +711,7 @@ public class BuffDebuff : MonoBehaviour
                         addBuff.stack += target.buffs[i].stack;
                         int powerSum = target.buffs[i].duration * target.buffs[i].power;
                         powerSum += addBuff.duration * addBuff.power;
-                        powerSum = Mathf.RoundToInt((float)powerSum / (float)(addBuff.duration));
+                        powerSum = Mathf.RoundToInt((float)powerSum / addBuff.duration);
                         addBuff.power = powerSum;
                         target.buffs[i].DestroyBuff();
                         buffInsertIndex = i;
