@@ -571,14 +571,14 @@ public class BuffDebuff : MonoBehaviour
 
         damage += Mathf.RoundToInt(damage * target.ApplyPassiveWhenCalHit(maker.passives));
 
-        int armor = 0;
+        int blocked = 0;
         if (penetrate == false)
         {
-            armor = target.armor + target.additionalArmor;
-            if (damage < armor)
-                armor = damage;
+            blocked = target.armor + target.additionalArmor;
+            if (damage < blocked)
+                blocked = damage;
 
-            damage -= armor;
+            damage -= blocked;
         }
 
         for (int i = 0; i < target.buffs.Count; i++)
@@ -598,7 +598,7 @@ public class BuffDebuff : MonoBehaviour
             target.SetWeakPointKey(element, damage, maker);
         }
 
-        return new Deal(PARAMETER.DAMAGE, damage, maker, armor, false, penetrate);
+        return new Deal(PARAMETER.DAMAGE, damage, maker, blocked, false, penetrate);
     }
 
     public void DestroyBuff()
