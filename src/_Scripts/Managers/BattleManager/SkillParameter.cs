@@ -221,62 +221,62 @@ public class SkillParameter : MonoBehaviour
         command.ratioNone = ratioNone;
         command.ratioHeal = ratioHeal;
 
-        int Edge = 0;
+        int attributeBonus = 0;
         switch (parameterBonus)
         {
             case PARAMETER.HP:
                 if(!inverseBonus)
                 {
-                    Edge = commander.HP;
+                    attributeBonus = commander.HP;
                 }
                 else
                 {
-                    Edge = commander.maxHP - commander.HP;
+                    attributeBonus = commander.maxHP - commander.HP;
                 }
-                Edge = Mathf.RoundToInt(Edge * attributeBonusRatio);
+                attributeBonus = Mathf.RoundToInt(attributeBonus * attributeBonusRatio);
                 break;
 
             case PARAMETER.MP:
                 if(!inverseBonus)
                 {
-                    Edge = commander.MP;
+                    attributeBonus = commander.MP;
                 }
                 else
                 {
-                    Edge = commander.maxMP - commander.MP;
+                    attributeBonus = commander.maxMP - commander.MP;
                 }
-                Edge = Mathf.RoundToInt(Edge * attributeBonusRatio);
+                attributeBonus = Mathf.RoundToInt(attributeBonus * attributeBonusRatio);
                 break;
 
             case PARAMETER.ARMOR:
                 if(!inverseBonus)
                 {
-                    Edge = commander.armor + commander.additionalArmor;
+                    attributeBonus = commander.armor + commander.additionalArmor;
                 }
                 else
                 {
-                    Edge = commander.maxArmor - (commander.armor + commander.additionalArmor);
+                    attributeBonus = commander.maxArmor - (commander.armor + commander.additionalArmor);
                 }
-                Edge = Mathf.RoundToInt(Edge * attributeBonusRatio);
+                attributeBonus = Mathf.RoundToInt(attributeBonus * attributeBonusRatio);
                 break;
 
             case PARAMETER.SPEED:
                 if(!inverseBonus)
                 {
-                    Edge = commander.status.speed;
+                    attributeBonus = commander.status.speed;
                 }
                 else
                 {
-                    Edge = commander.level + 4 - commander.status.speed;
+                    attributeBonus = commander.level + 4 - commander.status.speed;
                 }
-                Edge = Mathf.RoundToInt(Edge * attributeBonusRatio);
+                attributeBonus = Mathf.RoundToInt(attributeBonus * attributeBonusRatio);
                 break;
 
             case PARAMETER.GOLD:
-                Edge = Mathf.RoundToInt(GameManager.Instance.ownGold * attributeBonusRatio * .003f);
-                if(Edge > 300)
+                attributeBonus = Mathf.RoundToInt(GameManager.Instance.ownGold * attributeBonusRatio * .003f);
+                if(attributeBonus > 300)
                 {
-                    Edge = 300;
+                    attributeBonus = 300;
                 }
 
                 break;
@@ -286,15 +286,15 @@ public class SkillParameter : MonoBehaviour
 
         float ratio = UnityEngine.Random.Range(ratioRange, 1);
 
-        command.powPhysical = Mathf.RoundToInt(((commander.status.damage + commander.adjust.physical) + Edge) * ratioPhysical * ratio);
-        command.powFire = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.fire) * ratioFire * ratio);
-        command.powIce = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.ice) * ratioIce * ratio);
-        command.powLightning = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.lightning) * ratioLightning * ratio);
-        command.powLight = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.light) * ratioLight * ratio);
-        command.powDark = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.dark) * ratioDark * ratio);
-        command.powRadiation = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.radiation) * ratioRadiation * ratio);
-        command.powHeal = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + Edge + commander.adjust.heal) * ratioHeal * ratio);
-        command.powNone = Mathf.RoundToInt(((commander.status.damage + commander.adjust.physical) + Edge) * ratioNone * ratio);
+        command.powPhysical = Mathf.RoundToInt(((commander.status.damage + commander.adjust.physical) + attributeBonus) * ratioPhysical * ratio);
+        command.powFire = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.fire) * ratioFire * ratio);
+        command.powIce = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.ice) * ratioIce * ratio);
+        command.powLightning = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.lightning) * ratioLightning * ratio);
+        command.powLight = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.light) * ratioLight * ratio);
+        command.powDark = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.dark) * ratioDark * ratio);
+        command.powRadiation = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.radiation) * ratioRadiation * ratio);
+        command.powHeal = Mathf.RoundToInt(((commander.status.damage + commander.adjust.magical) + attributeBonus + commander.adjust.heal) * ratioHeal * ratio);
+        command.powNone = Mathf.RoundToInt(((commander.status.damage + commander.adjust.physical) + attributeBonus) * ratioNone * ratio);
         command.isRatioMaxHP = isRatioMaxHP;
         command.ratioMaxMP = ratioMaxMP;
         command.conditionAdjust = conditionAdjust;
