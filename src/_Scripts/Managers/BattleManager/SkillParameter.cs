@@ -476,10 +476,10 @@ public class SkillParameter : MonoBehaviour
         }
         if(HPcondition != 0)
         {
-            float hpRes = (float)cha.HP / (float)cha.maxHP;
+            float hpRatio = (float)cha.HP / cha.maxHP;
             if(HPcondition < 0)
             {
-                if(hpRes > Mathf.Abs(HPcondition))
+                if(hpRatio > Mathf.Abs(HPcondition))
                 {
                     if (button != null)
                     {
@@ -488,7 +488,7 @@ public class SkillParameter : MonoBehaviour
                     return false;
                 }
             }
-            else if(hpRes <= HPcondition)
+            else if(hpRatio <= HPcondition)
             {
                 if (button != null)
                 {
