@@ -23,10 +23,10 @@ public class Projectile : MonoBehaviour
 
         ChangeLayersRecursively(this.transform, "Effect");
         
-        Vector3 v = destination.position - this.transform.position;
-        missPoint = this.transform.position + v * 4;
+        Vector3 toDestination = destination.position - this.transform.position;
+        missPoint = this.transform.position + toDestination * 4;
 
-        float angle = Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;
+        float angle = Mathf.Atan2(toDestination.y, toDestination.x) * Mathf.Rad2Deg;
         this.transform.localEulerAngles = new Vector3(0f,0f, angle);
 
         iTween.MoveTo(this.gameObject, iTween.Hash("x", destination.position.x, "y", destination.position.y, "z", -26f,
