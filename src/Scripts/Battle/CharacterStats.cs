@@ -1553,23 +1553,23 @@ public class CharacterStats : MonoBehaviour
 	}
 
 	// 공격자의 패시브로 추가되는 대미지 배율과 치명타 보너스
-	public float ApplyPassiveWhenCalHit(List<PassiveData> list)
+	public float ApplyPassiveWhenCalHit(List<PassiveData> attackerPassives)
 	{
 		float bonus = 0f;
 		if (race != RACE.HUMAN)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < attackerPassives.Count; i++)
 			{
 				bool matched = false;
-				switch (list[i].passiveType)
+				switch (attackerPassives[i].passiveType)
 				{
 					case PASSIVETYPE.EXECUTION:
-						matched = list[i].JudgeParameterRatio(this);
+						matched = attackerPassives[i].JudgeParameterRatio(this);
 						break;
 					case PASSIVETYPE.OPPORTUNISM:
 						for (int j = 0; j < buffs.Count; j++)
 						{
-							if (buffs[j].category == list[i].targetCategory)
+							if (buffs[j].category == attackerPassives[i].targetCategory)
 							{
 								matched = true;
 								break;
@@ -1577,39 +1577,39 @@ public class CharacterStats : MonoBehaviour
 						}
 						break;
 					case PASSIVETYPE.HUNTER:
-						matched = list[i].race == race;
+						matched = attackerPassives[i].race == race;
 						break;
 					case PASSIVETYPE.SNIPER:
-						matched = list[i].targetPosition == cha_Position;
+						matched = attackerPassives[i].targetPosition == cha_Position;
 						break;
 					case PASSIVETYPE.SIZEMATTER:
-						matched = list[i].size == size;
+						matched = attackerPassives[i].size == size;
 						break;
 				}
 
 				if (matched)
 				{
-					bonus += list[i].damageMultiplier;
-					criticalBonus += list[i].criticalBonus;
+					bonus += attackerPassives[i].damageMultiplier;
+					criticalBonus += attackerPassives[i].criticalBonus;
 				}
-				else if (list[i].penaltyPassive != null)
+				else if (attackerPassives[i].penaltyPassive != null)
 				{
-					bonus += list[i].penaltyPassive.damageMultiplier;
-					criticalBonus += list[i].penaltyPassive.criticalBonus;
+					bonus += attackerPassives[i].penaltyPassive.damageMultiplier;
+					criticalBonus += attackerPassives[i].penaltyPassive.criticalBonus;
 				}
 			}
 		}
 		return bonus;
 	}
 
-	public int DispelBuff(List<CATEGORY> list, Transform trans)
+	public int DispelBuff(List<CATEGORY> categories, Transform trans)
 	{
 		int count = 0;
 
 		// 코마 해제 (부활)
 		for (int i = buffs.Count - 1; i >= 0; i--)
 		{
-			if (buffs[i].category == CATEGORY.COMA && list.Contains(buffs[i].category) && buffs[i].dispelable)
+			if (buffs[i].category == CATEGORY.COMA && categories.Contains(buffs[i].category) && buffs[i].dispelable)
 			{
 				Destroy(buffs[i].gameObject);
 				buffs.Remove(buffs[i]);
@@ -1627,7 +1627,7 @@ public class CharacterStats : MonoBehaviour
 
 		for (int i = buffs.Count - 1; i >= 0; i--)
 		{
-			if (list.Contains(buffs[i].category) && buffs[i].dispelable)
+			if (categories.Contains(buffs[i].category) && buffs[i].dispelable)
 			{
 				buffs[i].Dispel(this, this);
 				count++;
