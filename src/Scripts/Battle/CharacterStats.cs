@@ -2473,7 +2473,7 @@ public class CharacterStats : MonoBehaviour
 	}
 
 	// 미리보기용 캐릭터 생성
-	public GameObject CreatePreviewCharacter(Transform parent, float size, int zPos)
+	public GameObject CreatePreviewCharacter(Transform parent, float scale, int zPos)
 	{
 		GameObject preview = null;
 		for (int i = 0; i < GM.ariaTilaPrefab.Length; i++)
@@ -2490,7 +2490,7 @@ public class CharacterStats : MonoBehaviour
 		}
 
 		preview.SetActive(false);
-		preview.transform.localScale = new Vector3(size, size, size);
+		preview.transform.localScale = new Vector3(scale, scale, scale);
 		preview.transform.SetParent(parent);
 		preview.transform.position = new Vector3(0f, 0f, -zPos);
 
