@@ -269,9 +269,7 @@ public class BuffDebuff : MonoBehaviour
                 }
                 if (shieldNumber < 100)
                 {
-                    string shieldNumberText = description;
-                    shieldNumberText += "\n" + Localization.Get("BuffDescription_SHIELDnumber") + shieldNumber;
-                    description = shieldNumberText;
+                    description += "\n" + Localization.Get("BuffDescription_SHIELDnumber") + shieldNumber;
                 }
 
                 break;
@@ -573,14 +571,14 @@ public class BuffDebuff : MonoBehaviour
 
         damage += Mathf.RoundToInt(damage * target.ApplyPassiveWhenCalHit(maker.passives));
 
-        int armor = 0;
+        int blocked = 0;
         if (penetrate == false)
         {
-            armor = target.armor + target.additionalArmor;
-            if (damage < armor)
-                armor = damage;
+            blocked = target.armor + target.additionalArmor;
+            if (damage < blocked)
+                blocked = damage;
 
-            damage -= armor;
+            damage -= blocked;
         }
 
         for (int i = 0; i < target.buffs.Count; i++)
@@ -600,7 +598,7 @@ public class BuffDebuff : MonoBehaviour
             target.SetWeakPointKey(element, damage, maker);
         }
 
-        return new Deal(PARAMETER.DAMAGE, damage, maker, armor, false, penetrate);
+        return new Deal(PARAMETER.DAMAGE, damage, maker, blocked, false, penetrate);
     }
 
     public void DestroyBuff()
@@ -713,7 +711,7 @@ public class BuffDebuff : MonoBehaviour
                         addBuff.stack += target.buffs[i].stack;
                         int powerSum = target.buffs[i].duration * target.buffs[i].power;
                         powerSum += addBuff.duration * addBuff.power;
-                        powerSum = Mathf.RoundToInt((float)powerSum / (float)(addBuff.duration));
+                        powerSum = Mathf.RoundToInt((float)powerSum / addBuff.duration);
                         addBuff.power = powerSum;
                         target.buffs[i].DestroyBuff();
                         buffInsertIndex = i;

@@ -137,7 +137,7 @@ public class CharacterStats : MonoBehaviour
 				m_maxHP = 1;
 			}
 
-			HP = Mathf.RoundToInt((float)beforeHP / (float)beforeMaxHP * m_maxHP);
+			HP = Mathf.RoundToInt((float)beforeHP / beforeMaxHP * m_maxHP);
 			if (HP < beforeHP)
 			{
 				HP = beforeHP;
@@ -173,7 +173,7 @@ public class CharacterStats : MonoBehaviour
 				m_maxMP = 0;
 			}
 
-			MP = Mathf.RoundToInt((float)beforeMP / (float)beforeMaxMP * m_maxMP);
+			MP = Mathf.RoundToInt((float)beforeMP / beforeMaxMP * m_maxMP);
 			if (MP < beforeMP)
 			{
 				MP = beforeMP;
@@ -725,8 +725,7 @@ public class CharacterStats : MonoBehaviour
 	// 커맨드가 이 캐릭터에게 적중했을 때의 효과를 계산
 	public void CalculateImpact(CommandControl CmC, int targetIndex)
 	{
-		Transform barTrans = null;
-		barTrans = ChaBUI.barPosition.transform;
+		Transform barTrans = ChaBUI.barPosition.transform;
 		bool isCritical = false;
 		bool isPenetrated = false;
 		CharacterStats executer = CmC.commandExecuter;
@@ -1027,7 +1026,7 @@ public class CharacterStats : MonoBehaviour
 		{
 			if (CmC.exeHPRatio != 0f)
 			{
-				float hpRatio = (float)HP / (float)maxHP;
+				float hpRatio = (float)HP / maxHP;
 				if ((hpRatio <= CmC.exeHPRatio && !CmC.exeHPOver) || (hpRatio >= CmC.exeHPRatio && CmC.exeHPOver))
 				{
 					damageMultiplier += CmC.exeDamageRatio;
@@ -1035,7 +1034,7 @@ public class CharacterStats : MonoBehaviour
 			}
 			else
 			{
-				float armorRatio = (float)(armor + additionalArmor) / (float)maxArmor;
+				float armorRatio = (float)(armor + additionalArmor) / maxArmor;
 				if ((armorRatio <= CmC.exeArmorRatio && !CmC.exeHPOver) || (armorRatio >= CmC.exeArmorRatio && CmC.exeHPOver))
 				{
 					damageMultiplier += CmC.exeDamageRatio;
@@ -1554,23 +1553,23 @@ public class CharacterStats : MonoBehaviour
 	}
 
 	// 공격자의 패시브로 추가되는 대미지 배율과 치명타 보너스
-	public float ApplyPassiveWhenCalHit(List<PassiveData> list)
+	public float ApplyPassiveWhenCalHit(List<PassiveData> attackerPassives)
 	{
 		float bonus = 0f;
 		if (race != RACE.HUMAN)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < attackerPassives.Count; i++)
 			{
 				bool matched = false;
-				switch (list[i].passiveType)
+				switch (attackerPassives[i].passiveType)
 				{
 					case PASSIVETYPE.EXECUTION:
-						matched = list[i].JudgeParameterRatio(this);
+						matched = attackerPassives[i].JudgeParameterRatio(this);
 						break;
 					case PASSIVETYPE.OPPORTUNISM:
 						for (int j = 0; j < buffs.Count; j++)
 						{
-							if (buffs[j].category == list[i].targetCategory)
+							if (buffs[j].category == attackerPassives[i].targetCategory)
 							{
 								matched = true;
 								break;
@@ -1578,39 +1577,39 @@ public class CharacterStats : MonoBehaviour
 						}
 						break;
 					case PASSIVETYPE.HUNTER:
-						matched = list[i].race == race;
+						matched = attackerPassives[i].race == race;
 						break;
 					case PASSIVETYPE.SNIPER:
-						matched = list[i].targetPosition == cha_Position;
+						matched = attackerPassives[i].targetPosition == cha_Position;
 						break;
 					case PASSIVETYPE.SIZEMATTER:
-						matched = list[i].size == size;
+						matched = attackerPassives[i].size == size;
 						break;
 				}
 
 				if (matched)
 				{
-					bonus += list[i].damageMultiplier;
-					criticalBonus += list[i].criticalBonus;
+					bonus += attackerPassives[i].damageMultiplier;
+					criticalBonus += attackerPassives[i].criticalBonus;
 				}
-				else if (list[i].penaltyPassive != null)
+				else if (attackerPassives[i].penaltyPassive != null)
 				{
-					bonus += list[i].penaltyPassive.damageMultiplier;
-					criticalBonus += list[i].penaltyPassive.criticalBonus;
+					bonus += attackerPassives[i].penaltyPassive.damageMultiplier;
+					criticalBonus += attackerPassives[i].penaltyPassive.criticalBonus;
 				}
 			}
 		}
 		return bonus;
 	}
 
-	public int DispelBuff(List<CATEGORY> list, Transform trans)
+	public int DispelBuff(List<CATEGORY> categories, Transform trans)
 	{
 		int count = 0;
 
 		// 코마 해제 (부활)
 		for (int i = buffs.Count - 1; i >= 0; i--)
 		{
-			if (buffs[i].category == CATEGORY.COMA && list.Contains(buffs[i].category) && buffs[i].dispelable)
+			if (buffs[i].category == CATEGORY.COMA && categories.Contains(buffs[i].category) && buffs[i].dispelable)
 			{
 				Destroy(buffs[i].gameObject);
 				buffs.Remove(buffs[i]);
@@ -1628,7 +1627,7 @@ public class CharacterStats : MonoBehaviour
 
 		for (int i = buffs.Count - 1; i >= 0; i--)
 		{
-			if (list.Contains(buffs[i].category) && buffs[i].dispelable)
+			if (categories.Contains(buffs[i].category) && buffs[i].dispelable)
 			{
 				buffs[i].Dispel(this, this);
 				count++;
@@ -2073,7 +2072,7 @@ public class CharacterStats : MonoBehaviour
 		}
 		else
 		{
-			UIManager.Instance.PopupSpeechBubble(true, 6, TEXTCOLOR.WHITE, "Tila_Speech_WithoutAria_Dungeon", ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
+			UIManager.Instance.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Tila_Speech_WithoutAria_Dungeon", ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
 		}
 
 		UIManager.Instance.PopupNumber(Localization.Get("Flee", true), ChaBUI.barPosition.transform, TEXTCOLOR.RED, 1, string.Empty, false);
@@ -2474,7 +2473,7 @@ public class CharacterStats : MonoBehaviour
 	}
 
 	// 미리보기용 캐릭터 생성
-	public GameObject CreatePreviewCharacter(Transform parent, float size, int zPos)
+	public GameObject CreatePreviewCharacter(Transform parent, float scale, int zPos)
 	{
 		GameObject preview = null;
 		for (int i = 0; i < GM.ariaTilaPrefab.Length; i++)
@@ -2491,7 +2490,7 @@ public class CharacterStats : MonoBehaviour
 		}
 
 		preview.SetActive(false);
-		preview.transform.localScale = new Vector3(size, size, size);
+		preview.transform.localScale = new Vector3(scale, scale, scale);
 		preview.transform.SetParent(parent);
 		preview.transform.position = new Vector3(0f, 0f, -zPos);
 
@@ -2711,8 +2710,7 @@ public class CharacterStats : MonoBehaviour
 			}
 		}
 
-		Deal deal = new Deal(param, amount, dealMaker, blocked, wasCritical, wasPenetrated);
-		deals.Add(deal);
+		deals.Add(new Deal(param, amount, dealMaker, blocked, wasCritical, wasPenetrated));
 	}
 
 	public void SetDeal(Deal deal)
