@@ -945,7 +945,7 @@ public class UIManager : MonoBehaviour
 	// Pops the line above the character only when the localization has it
 	GameObject PopupSpeech(string key, Transform trans, bool isSpeech = true, TEXTCOLOR color = TEXTCOLOR.WHITE, float scale = 1f, float time = 1.5f)
 	{
-		return Localization.Get(key) == key ? null : PopupSpeechBubble(isSpeech, 6, color, key, trans, 0f, 0.3f, scale, time);
+		return Localization.Get(key) == key ? null : PopupSpeechBubble(isSpeech, EXTEND.POPUP, color, key, trans, 0f, 0.3f, scale, time);
 	}
 
 	public GameObject PopupBattleSpeech(CharacterStats cha, Transform trans, string situation, TEXTCOLOR color = TEXTCOLOR.WHITE, float scale = 1f, float time = 1.5f)
