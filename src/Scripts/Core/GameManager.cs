@@ -1019,7 +1019,7 @@ public class GameManager : MonoBehaviour
 
 	public bool RemoveDeadorFleeHero()
 	{
-		bool check = false;
+		bool hasDeadHero = false;
 		for (int i = entryHero.Count - 1; i >= 0; i--)
 		{
 			if (entryHero[i].stats.cha_State == CHA_STATE.DEAD)
@@ -1030,12 +1030,12 @@ public class GameManager : MonoBehaviour
 				}
 				else
 				{
-					check = true;
+					hasDeadHero = true;
 				}
 				RemoveHeroFromEntry(entryHero[i]);
 			}
 		}
-		return check;
+		return hasDeadHero;
 	}
 
 	public int GetLiveHeroCount()
@@ -1359,27 +1359,27 @@ public class GameManager : MonoBehaviour
 	{
 		using (ES2Reader reader = ES2Reader.Create(fileName))
 		{
-			GameManager GM = reader.Read<GameManager>("GM");
+			GameManager savedGM = reader.Read<GameManager>("GM");
 			if (cheatSave == true)
 			{
-				profileIndex = GM.profileIndex;
+				profileIndex = savedGM.profileIndex;
 			}
-			gameFlow = GM.gameFlow;
-			ownGold = GM.ownGold;
-			playedTime = GM.playedTime;
-			questStartTime = GM.questStartTime;
-			gameTime = GM.gameTime;
-			level = GM.level;
-			maxEntry = GM.maxEntry;
-			invenSlot = GM.invenSlot;
-			hasQuestCompleted = GM.hasQuestCompleted;
-			blessCount = GM.blessCount;
-			difficulty = GM.difficulty;
-			maxWinStreak = GM.maxWinStreak;
-			maxChallengeWin = GM.maxChallengeWin;
-			ultimate = GM.ultimate;
-			wasAnnihilated = GM.wasAnnihilated;
-			wasRetried = GM.wasRetried;
+			gameFlow = savedGM.gameFlow;
+			ownGold = savedGM.ownGold;
+			playedTime = savedGM.playedTime;
+			questStartTime = savedGM.questStartTime;
+			gameTime = savedGM.gameTime;
+			level = savedGM.level;
+			maxEntry = savedGM.maxEntry;
+			invenSlot = savedGM.invenSlot;
+			hasQuestCompleted = savedGM.hasQuestCompleted;
+			blessCount = savedGM.blessCount;
+			difficulty = savedGM.difficulty;
+			maxWinStreak = savedGM.maxWinStreak;
+			maxChallengeWin = savedGM.maxChallengeWin;
+			ultimate = savedGM.ultimate;
+			wasAnnihilated = savedGM.wasAnnihilated;
+			wasRetried = savedGM.wasRetried;
 			playingQuest = null;
 
 			eventMonster = monsterDB.Find(x => x.name == reader.Read<string>("eventMonster"));
@@ -1401,7 +1401,7 @@ public class GameManager : MonoBehaviour
 				}
 			}
 
-			if (GM.gameFlow == GameFlow.Battle || GM.gameFlow == GameFlow.Dungeon)
+			if (savedGM.gameFlow == GameFlow.Battle || savedGM.gameFlow == GameFlow.Dungeon)
 			{
 				if (playingQuest == null)
 				{
