@@ -1309,7 +1309,7 @@ public class GameManager : MonoBehaviour
 	void SaveGameInfo(string fileName, bool isBattle = false, ES2Writer writer = null)
 	{
 		writer.Write(this, "GM");
-		writer.Write(Convert.ToDateTime(System.DateTime.Now), "dateTime");
+		writer.Write(System.DateTime.Now, "dateTime");
 
 		string monsterName = eventMonster == null ? string.Empty : eventMonster.name;
 		writer.Write(monsterName, "eventMonster");
@@ -1642,17 +1642,15 @@ public class GameManager : MonoBehaviour
 					}
 				}
 
-				List<string> passiveNames = new List<string>();
+				List<string> passiveNames;
 				hero.stats.passives.Clear();
 				passiveNames = reader.ReadList<string>("passiveNames_" + i);
 				for (int j = 0; j < passiveNames.Count; j++)
 				{
-					PassiveData tempPassiveData = null;
-
-					tempPassiveData = passiveDB.Find(x => x.name == passiveNames[j]);
-					if (tempPassiveData != null)
+					PassiveData passive = passiveDB.Find(x => x.name == passiveNames[j]);
+					if (passive != null)
 					{
-						tempPassiveData.AddPassive(hero.stats);
+						passive.AddPassive(hero.stats);
 					}
 				}
 				hero.stats.condition.SetPassive(hero.stats);
@@ -1694,7 +1692,7 @@ public class GameManager : MonoBehaviour
 
 					HeroControl maker = ownHeroList.Find(x => x.stats.ID == reader.Read<int>("buffMakerID_" + j + "_" + i));
 
-					buffDebuffDB = buffDebuffDB.InstantBuff(ownHeroList[i].stats, maker == null ? GMstats : maker.stats, 0, ownHeroList[i].GetComponent<HeroControl>().buffGrid.transform, true, loadedBuff.stack, false);
+					buffDebuffDB = buffDebuffDB.InstantBuff(ownHeroList[i].stats, maker == null ? GMstats : maker.stats, 0, ownHeroList[i].buffGrid.transform, true, loadedBuff.stack, false);
 
 					buffDebuffDB.LoadBuff(loadedBuff);
 					Destroy(loadedBuff.gameObject);
@@ -1809,8 +1807,7 @@ public class GameManager : MonoBehaviour
 				arenaName += "_Hard";
 				AdjustSwitch(arenaName, true);
 			}
-			BattleManager _BM = BattleManager.Instance;
-			_BM.QuitArena(true);
+			BattleManager.Instance.QuitArena(true);
 		}
 		else
 		{
