@@ -224,10 +224,10 @@ public class RecordManager : MonoBehaviour {
         }
     }
 
-    public void AddStats(string key, int i = 1) {
-        Stats k = stats.Find(x => x.key == key);
-        if (k != null) {
-            k.value += i;
+    public void AddStats(string key, int amount = 1) {
+        Stats stat = stats.Find(x => x.key == key);
+        if (stat != null) {
+            stat.value += amount;
             storeStats = true;
         }
     }
