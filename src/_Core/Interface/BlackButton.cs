@@ -7,17 +7,17 @@ public class BlackButton : MonoBehaviour
 	public UILabel count;
 	public UISprite arrow;
 
-	public void SetEnable(bool forcedEnable, int i)
+	public void SetEnable(bool forcedEnable, int quantity)
 	{
-		if (i == 0)
+		if (quantity == 0)
 		{
 			count.text = string.Empty;
 		}
 		else
 		{
-			count.text = i.ToString();
+			count.text = quantity.ToString();
 		}
-		if (i > 0 || forcedEnable)
+		if (quantity > 0 || forcedEnable)
 		{
 			widget.alpha = 1;
 			count.color = Color.white;
