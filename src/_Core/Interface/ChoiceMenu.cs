@@ -17,12 +17,12 @@ public class ChoiceMenu : MonoBehaviour
 			cs.gameObject.SetActive(false);
         }
 		List<ChoiceSlot> newSlotList = new List<ChoiceSlot>();
-		List<ChoiceSlot> _tempList = new List<ChoiceSlot>(slotList);
+		List<ChoiceSlot> remaining = new List<ChoiceSlot>(slotList);
 		for (int i=0;i<slotCount;i++)
         {
-			int index = Random.Range(0, _tempList.Count);
-			newSlotList.Add(_tempList[index]);
-			_tempList.Remove(_tempList[index]);
+			int index = Random.Range(0, remaining.Count);
+			newSlotList.Add(remaining[index]);
+			remaining.Remove(remaining[index]);
 		}
 		for (int i=0;i<newSlotList.Count;i++)
         {
