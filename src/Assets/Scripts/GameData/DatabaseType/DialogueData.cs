@@ -23,9 +23,9 @@ public class DialogData : ScriptableObject
     [ContextMenu("ReadCSV")]
     public void ReadCSV()
     {
-        TextAsset testData = Resources.Load("Dialogue") as TextAsset;
+        TextAsset dialogueCsv = Resources.Load("Dialogue") as TextAsset;
 
-        string[][] grid = CsvParser2.Parse(testData.text);
+        string[][] grid = CsvParser2.Parse(dialogueCsv.text);
         int startLine=0;
         int index = 0;
 
