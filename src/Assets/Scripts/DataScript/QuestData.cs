@@ -41,8 +41,7 @@ public class QuestData : ScriptableObject
 
     public string ReturnGoalLabel()
     {
-        string labelText = null;
-        labelText = Localization.Get("Goal", true) + " : ";
+        string labelText = Localization.Get("Goal", true) + " : ";
         if (goalKey != string.Empty)
         {
             labelText += Localization.Get(goalKey, true);

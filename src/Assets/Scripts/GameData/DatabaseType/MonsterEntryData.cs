@@ -55,12 +55,9 @@ public class MonsterEntryData : ScriptableObject
 
     public CharacterData CheckDB(string dbName)
     {
-        CharacterData data = null;
-
-        data = frontLine.Find(x => x.name == dbName);
+        CharacterData data = frontLine.Find(x => x.name == dbName);
         if (data != null) return data;
 
-        data = backLine.Find(x => x.name == dbName);
-        return data;
+        return backLine.Find(x => x.name == dbName);
     }
 }
