@@ -117,13 +117,13 @@ public class PassiveData : ScriptableObject
         switch( parameter)
         {
             case PARAMETER.HP :
-                par = (float)cha.HP / (float)cha.maxHP;
+                par = (float)cha.HP / cha.maxHP;
                 break;
             case PARAMETER.MP :
-                par = (float)cha.MP / (float)cha.maxMP;
+                par = (float)cha.MP / cha.maxMP;
                 break;
             case PARAMETER.ARMOR :
-                par = (float)(cha.armor + cha.additionalArmor) / (float)cha.maxArmor;
+                par = (float)(cha.armor + cha.additionalArmor) / cha.maxArmor;
                 break;
             default :
                 break;
