@@ -1901,7 +1901,7 @@ public class GameManager : MonoBehaviour
 		ownHeroMax = 10;
 		staminaMax = 70;
 
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)ITEMTYPE.NONE; i++)
 		{
 			IM.ReturnItemList((ITEMTYPE)i).Clear();
 		}

@@ -217,7 +217,7 @@ public class AcceptedQuest
 		job = data.questJob;
 		if( bonus == QUESTBONUS.Random )
 		{
-			int rd = Random.Range( 2, 5 );
+			int rd = Random.Range( (int)QUESTBONUS.Hero, (int)QUESTBONUS.Greed + 1 );
 			bonus = (QUESTBONUS)rd;
             if (bonus == QUESTBONUS.Hero)
             {
