@@ -2729,12 +2729,12 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
-	public static void DebugLog(string key, bool onlyInUnityEditor = true)
+	public static void DebugLog(string message, bool onlyInUnityEditor = true)
 	{
 		if (onlyInUnityEditor)
 		{
 #if UNITY_EDITOR
-			Debug.Log(key);
+			Debug.Log(message);
 #endif
 		}
 	}
