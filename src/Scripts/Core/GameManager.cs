@@ -1019,7 +1019,7 @@ public class GameManager : MonoBehaviour
 
 	public bool RemoveDeadorFleeHero()
 	{
-		bool check = false;
+		bool hasDeadHero = false;
 		for (int i = entryHero.Count - 1; i >= 0; i--)
 		{
 			if (entryHero[i].stats.cha_State == CHA_STATE.DEAD)
@@ -1030,12 +1030,12 @@ public class GameManager : MonoBehaviour
 				}
 				else
 				{
-					check = true;
+					hasDeadHero = true;
 				}
 				RemoveHeroFromEntry(entryHero[i]);
 			}
 		}
-		return check;
+		return hasDeadHero;
 	}
 
 	public int GetLiveHeroCount()
@@ -1309,7 +1309,7 @@ public class GameManager : MonoBehaviour
 	void SaveGameInfo(string fileName, bool isBattle = false, ES2Writer writer = null)
 	{
 		writer.Write(this, "GM");
-		writer.Write(Convert.ToDateTime(System.DateTime.Now), "dateTime");
+		writer.Write(System.DateTime.Now, "dateTime");
 
 		string monsterName = eventMonster == null ? string.Empty : eventMonster.name;
 		writer.Write(monsterName, "eventMonster");
@@ -1359,27 +1359,27 @@ public class GameManager : MonoBehaviour
 	{
 		using (ES2Reader reader = ES2Reader.Create(fileName))
 		{
-			GameManager GM = reader.Read<GameManager>("GM");
+			GameManager savedGM = reader.Read<GameManager>("GM");
 			if (cheatSave == true)
 			{
-				profileIndex = GM.profileIndex;
+				profileIndex = savedGM.profileIndex;
 			}
-			gameFlow = GM.gameFlow;
-			ownGold = GM.ownGold;
-			playedTime = GM.playedTime;
-			questStartTime = GM.questStartTime;
-			gameTime = GM.gameTime;
-			level = GM.level;
-			maxEntry = GM.maxEntry;
-			invenSlot = GM.invenSlot;
-			hasQuestCompleted = GM.hasQuestCompleted;
-			blessCount = GM.blessCount;
-			difficulty = GM.difficulty;
-			maxWinStreak = GM.maxWinStreak;
-			maxChallengeWin = GM.maxChallengeWin;
-			ultimate = GM.ultimate;
-			wasAnnihilated = GM.wasAnnihilated;
-			wasRetried = GM.wasRetried;
+			gameFlow = savedGM.gameFlow;
+			ownGold = savedGM.ownGold;
+			playedTime = savedGM.playedTime;
+			questStartTime = savedGM.questStartTime;
+			gameTime = savedGM.gameTime;
+			level = savedGM.level;
+			maxEntry = savedGM.maxEntry;
+			invenSlot = savedGM.invenSlot;
+			hasQuestCompleted = savedGM.hasQuestCompleted;
+			blessCount = savedGM.blessCount;
+			difficulty = savedGM.difficulty;
+			maxWinStreak = savedGM.maxWinStreak;
+			maxChallengeWin = savedGM.maxChallengeWin;
+			ultimate = savedGM.ultimate;
+			wasAnnihilated = savedGM.wasAnnihilated;
+			wasRetried = savedGM.wasRetried;
 			playingQuest = null;
 
 			eventMonster = monsterDB.Find(x => x.name == reader.Read<string>("eventMonster"));
@@ -1401,7 +1401,7 @@ public class GameManager : MonoBehaviour
 				}
 			}
 
-			if (GM.gameFlow == GameFlow.Battle || GM.gameFlow == GameFlow.Dungeon)
+			if (savedGM.gameFlow == GameFlow.Battle || savedGM.gameFlow == GameFlow.Dungeon)
 			{
 				if (playingQuest == null)
 				{
@@ -1642,17 +1642,15 @@ public class GameManager : MonoBehaviour
 					}
 				}
 
-				List<string> passiveNames = new List<string>();
+				List<string> passiveNames;
 				hero.stats.passives.Clear();
 				passiveNames = reader.ReadList<string>("passiveNames_" + i);
 				for (int j = 0; j < passiveNames.Count; j++)
 				{
-					PassiveData tempPassiveData = null;
-
-					tempPassiveData = passiveDB.Find(x => x.name == passiveNames[j]);
-					if (tempPassiveData != null)
+					PassiveData passive = passiveDB.Find(x => x.name == passiveNames[j]);
+					if (passive != null)
 					{
-						tempPassiveData.AddPassive(hero.stats);
+						passive.AddPassive(hero.stats);
 					}
 				}
 				hero.stats.condition.SetPassive(hero.stats);
@@ -1694,7 +1692,7 @@ public class GameManager : MonoBehaviour
 
 					HeroControl maker = ownHeroList.Find(x => x.stats.ID == reader.Read<int>("buffMakerID_" + j + "_" + i));
 
-					buffDebuffDB = buffDebuffDB.InstantBuff(ownHeroList[i].stats, maker == null ? GMstats : maker.stats, 0, ownHeroList[i].GetComponent<HeroControl>().buffGrid.transform, true, loadedBuff.stack, false);
+					buffDebuffDB = buffDebuffDB.InstantBuff(ownHeroList[i].stats, maker == null ? GMstats : maker.stats, 0, ownHeroList[i].buffGrid.transform, true, loadedBuff.stack, false);
 
 					buffDebuffDB.LoadBuff(loadedBuff);
 					Destroy(loadedBuff.gameObject);
@@ -1809,8 +1807,7 @@ public class GameManager : MonoBehaviour
 				arenaName += "_Hard";
 				AdjustSwitch(arenaName, true);
 			}
-			BattleManager _BM = BattleManager.Instance;
-			_BM.QuitArena(true);
+			BattleManager.Instance.QuitArena(true);
 		}
 		else
 		{
@@ -1904,7 +1901,7 @@ public class GameManager : MonoBehaviour
 		ownHeroMax = 10;
 		staminaMax = 70;
 
-		for (int i = 0; i < 7; i++)
+		for (int i = 0; i < (int)ITEMTYPE.NONE; i++)
 		{
 			IM.ReturnItemList((ITEMTYPE)i).Clear();
 		}
@@ -2732,12 +2729,12 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
-	public static void DebugLog(string key, bool onlyInUnityEditor = true)
+	public static void DebugLog(string message, bool onlyInUnityEditor = true)
 	{
 		if (onlyInUnityEditor)
 		{
 #if UNITY_EDITOR
-			Debug.Log(key);
+			Debug.Log(message);
 #endif
 		}
 	}

@@ -41,8 +41,7 @@ public class QuestData : ScriptableObject
 
     public string ReturnGoalLabel()
     {
-        string labelText = null;
-        labelText = Localization.Get("Goal", true) + " : ";
+        string labelText = Localization.Get("Goal", true) + " : ";
         if (goalKey != string.Empty)
         {
             labelText += Localization.Get(goalKey, true);
@@ -218,7 +217,7 @@ public class AcceptedQuest
 		job = data.questJob;
 		if( bonus == QUESTBONUS.Random )
 		{
-			int rd = Random.Range( 2, 5 );
+			int rd = Random.Range( (int)QUESTBONUS.Hero, (int)QUESTBONUS.Greed + 1 );
 			bonus = (QUESTBONUS)rd;
             if (bonus == QUESTBONUS.Hero)
             {
