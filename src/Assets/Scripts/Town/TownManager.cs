@@ -268,10 +268,10 @@ public class TownManager : Singleton<TownManager>
         {
             if (GM.entryHero.Find(x => x.stats.cha_State == CHA_STATE.DEAD) == null)
             {
-                var skipHeroes = GM.entryHero.FindAll(x => !x.stats.passives.Contains(GM.ariaPassives[0]));
-                if (skipHeroes.Count > 0)
+                var mortalHeroes = GM.entryHero.FindAll(x => !x.stats.passives.Contains(GM.ariaPassives[0]));
+                if (mortalHeroes.Count > 0)
                 {
-                    var deadHero = skipHeroes[UnityEngine.Random.Range(0, skipHeroes.Count)];
+                    var deadHero = mortalHeroes[UnityEngine.Random.Range(0, mortalHeroes.Count)];
                     deadHero.stats.cha_State = CHA_STATE.DEAD;
                     GM.RemoveHeroFromEntry(deadHero);
                     GM.SetGameRecord("HeroDead", 1, false);
@@ -919,20 +919,20 @@ public class TownManager : Singleton<TownManager>
         heroShop.hireTable.Reposition();
     }
 
-    public void RegisterTavernHeroes(int time)
+    public void RegisterTavernHeroes(int heroCount)
     {
         GM.tavernHeroes = new List<TavernHeroes>();
 
         List<CharacterData> eligibleHero = GM.MakeHireableHeroList();
 
-        for (int i = 0; i < time; i++)
+        for (int i = 0; i < heroCount; i++)
         {
-            TavernHeroes tavern = new TavernHeroes();
+            TavernHeroes tavernHero = new TavernHeroes();
             if (GM.hasInvokerDLC && !GM.CheckSwitchConditions("Event_InvokerMarket"))
             {
                 GM.AdjustSwitch("Event_InvokerMarket", true);
-                tavern.data = eligibleHero.Find(x => x.name == "Invoker");
-                eligibleHero.Remove(tavern.data);
+                tavernHero.data = eligibleHero.Find(x => x.name == "Invoker");
+                eligibleHero.Remove(tavernHero.data);
 
                 if(GM.ownHeroList[0].stats.job == JOB.INVOKER)
                 {
@@ -943,32 +943,32 @@ public class TownManager : Singleton<TownManager>
             else
             {
                 int rand = UnityEngine.Random.Range(0, eligibleHero.Count);
-                tavern.data = eligibleHero[rand];
+                tavernHero.data = eligibleHero[rand];
                 eligibleHero.Remove(eligibleHero[rand]);
             }
 
-            tavern.heroNameIndex = GM.ReturnHeroNameIndex(tavern.data.job);
+            tavernHero.heroNameIndex = GM.ReturnHeroNameIndex(tavernHero.data.job);
 
             int min = GM.level.tavern - 2;
             if (min < 2) min = 2;
-            tavern.level = UnityEngine.Random.Range(min, GM.level.tavern + 2);
+            tavernHero.level = UnityEngine.Random.Range(min, GM.level.tavern + 2);
 
-            tavern.hireCost = Mathf.RoundToInt(Mathf.Pow(tavern.level - 1, 2) * 100);
+            tavernHero.hireCost = Mathf.RoundToInt(Mathf.Pow(tavernHero.level - 1, 2) * 100);
 
-            if (tavern.level >= 2)
+            if (tavernHero.level >= 2)
             {
                 for (int j = 0; j < 3; j++)
                 {
                     PassiveData pas = GM.GMstats.AddRandomTrait();
-                    tavern.trait.Add(pas);
+                    tavernHero.trait.Add(pas);
 
-                    if (tavern.level - 2 == j) break;
+                    if (tavernHero.level - 2 == j) break;
                 }
             }
 
             GM.GMstats.passives.Clear();
-            tavern.trait.Sort((PassiveData o1, PassiveData o2) => { return o1.traitType.CompareTo(o2.traitType); });
-            GM.tavernHeroes.Add(tavern);
+            tavernHero.trait.Sort((PassiveData o1, PassiveData o2) => { return o1.traitType.CompareTo(o2.traitType); });
+            GM.tavernHeroes.Add(tavernHero);
         }
 
         GM.tavernHeroes.Sort((TavernHeroes o1, TavernHeroes o2) => { return o1.data.job.CompareTo(o2.data.job); });
@@ -1105,7 +1105,7 @@ public class TownManager : Singleton<TownManager>
             npcTalk.slots[i].npcName.text = string.Empty;
         }
 
-        int name = 0;
+        int nextSlot = 0;
         for (int i = 0; i < GM.dialogDB.Count; i++)
         {
             if (GM.dialogDB[i].name.Contains("NPC_Tavern") && GM.dialogDB[i].CheckStartable())
@@ -1132,16 +1132,16 @@ public class TownManager : Singleton<TownManager>
                 }
                 else
                 {
-                    npcTalk.slots[name].log = GM.dialogDB[i];
-                    npcTalk.slots[name].npcName.text = GM.dialogDB[i].talk[0].chaName;
-                    npcTalk.slots[name].gameObject.SetActive(true);
+                    npcTalk.slots[nextSlot].log = GM.dialogDB[i];
+                    npcTalk.slots[nextSlot].npcName.text = GM.dialogDB[i].talk[0].chaName;
+                    npcTalk.slots[nextSlot].gameObject.SetActive(true);
 
                     if (GM.ReturnSwitch(GM.dialogDB[i].name) != null && GM.ReturnSwitch(GM.dialogDB[i].name).isDone == false)
                     {
-                        npcTalk.slots[name].npcIcon.enabled = false;
+                        npcTalk.slots[nextSlot].npcIcon.enabled = false;
                     }
-                    name++;
-                    if (name >= npcTalk.slots.Count)
+                    nextSlot++;
+                    if (nextSlot >= npcTalk.slots.Count)
                         break;
                 }
             }
