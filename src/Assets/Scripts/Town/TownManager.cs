@@ -809,20 +809,15 @@ public class TownManager : Singleton<TownManager>
 
     int ComparerRank(ItemData lhs, ItemData rhs)
     {
-        int result = 0;
-        result = rhs.itemRarity.CompareTo(lhs.itemRarity);
+        int result = rhs.itemRarity.CompareTo(lhs.itemRarity);
 
         if (result == 0)
         {
-            int temp = lhs.itemCost;
-            int rtemp = rhs.itemCost;
-            result = rtemp.CompareTo(temp);
+            result = rhs.itemCost.CompareTo(lhs.itemCost);
         }
         if (result == 0)
         {
-            string temp = lhs.itemName;
-            string rtemp = rhs.itemName;
-            result = rtemp.CompareTo(temp);
+            result = rhs.itemName.CompareTo(lhs.itemName);
         }
 
         return result;
@@ -1568,8 +1563,7 @@ public class TownManager : Singleton<TownManager>
     {
         PopupRandomIdleSpeech(false);
 
-        bool condition = ShowMenuDialogEventIcon();
-        if (condition)
+        if (ShowMenuDialogEventIcon())
         {
             townUI.SetActive(false);
 
