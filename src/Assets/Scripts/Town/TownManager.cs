@@ -781,7 +781,7 @@ public class TownManager : Singleton<TownManager>
 
         for (int i = 0; i < craftList.Count; i++)
         {
-            UIGrid folder = SetFolder(craftList[i]);
+            UIGrid folder = FindFolderGrid(craftList[i]);
             CraftingItem item = null;
 
             if (i + 1 > catalog.Count)
@@ -823,7 +823,7 @@ public class TownManager : Singleton<TownManager>
         return result;
     }
 
-    public UIGrid SetFolder(ItemData data)
+    public UIGrid FindFolderGrid(ItemData data)
     {
         for (int i = 0; i < craft.folder.Count; i++)
         {
