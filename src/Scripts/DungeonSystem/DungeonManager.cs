@@ -562,7 +562,7 @@ public class DungeonManager : MonoBehaviour
             }
         }
 
-        if (entranceRoom.passage.room[0] != null || entranceRoom.passage.room[2] != null)
+        if (entranceRoom.passage.room[(int)DUNGEONDIR.NORTH] != null || entranceRoom.passage.room[(int)DUNGEONDIR.WEST] != null)
         {
             playerDirection = true; // Face Left
         }
@@ -727,20 +727,20 @@ public class DungeonManager : MonoBehaviour
 
             switch (direction)
             {
-                case 0:
-                    opposite = 1;
+                case (int)DUNGEONDIR.NORTH:
+                    opposite = (int)DUNGEONDIR.SOUTH;
                     room.pos = new Vector3(origin.pos.x, origin.pos.y + 100, 0.0f);
                     break;
-                case 1:
-                    opposite = 0;
+                case (int)DUNGEONDIR.SOUTH:
+                    opposite = (int)DUNGEONDIR.NORTH;
                     room.pos = new Vector3(origin.pos.x, origin.pos.y - 100, 0.0f);
                     break;
-                case 2:
-                    opposite = 3;
+                case (int)DUNGEONDIR.WEST:
+                    opposite = (int)DUNGEONDIR.EAST;
                     room.pos = new Vector3(origin.pos.x - 100, origin.pos.y, 0.0f);
                     break;
-                case 3:
-                    opposite = 2;
+                case (int)DUNGEONDIR.EAST:
+                    opposite = (int)DUNGEONDIR.WEST;
                     room.pos = new Vector3(origin.pos.x + 100, origin.pos.y, 0.0f);
                     break;
             }
@@ -812,7 +812,7 @@ public class DungeonManager : MonoBehaviour
                                     newRoom.SetInteractiveStuff(DUNGEONEVENT.EXIT, string.Empty);
 
                                     // Adjust Interactive Stuff Object's Position
-                                    if(newRoom.passage.room[3] != null || (newRoom.passage.room[1] != null && newRoom.southWayPropID >= 2))
+                                    if(newRoom.passage.room[(int)DUNGEONDIR.EAST] != null || (newRoom.passage.room[(int)DUNGEONDIR.SOUTH] != null && newRoom.southWayPropID >= 2))
                                     {
                                         newRoom.IS_position = 0;
                                     }
@@ -870,7 +870,7 @@ public class DungeonManager : MonoBehaviour
                     hiddenEntrance.SetISandISPosition("Portal");
 
                     // Adjust Interactive Stuff Object's Position
-                    if (hiddenEntrance.passage.room[3] != null || (hiddenEntrance.passage.room[1] != null && hiddenEntrance.southWayPropID >= 2))
+                    if (hiddenEntrance.passage.room[(int)DUNGEONDIR.EAST] != null || (hiddenEntrance.passage.room[(int)DUNGEONDIR.SOUTH] != null && hiddenEntrance.southWayPropID >= 2))
                     {
                         hiddenEntrance.IS_position = 0;
                     }
@@ -923,19 +923,19 @@ public class DungeonManager : MonoBehaviour
 
         switch(direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 posYMax += 1;
                 spawnPos = new Vector3(UnityEngine.Random.Range(posXmin, posXMax+1), posYMax, 0.0f);
                 break;
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 posYmin -= 1;
                 spawnPos = new Vector3(UnityEngine.Random.Range(posXmin, posXMax+1), posYmin, 0.0f);
                 break;
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 posXmin -= 1;
                 spawnPos = new Vector3(posXmin, UnityEngine.Random.Range(posYmin, posYMax+1), 0.0f);
                 break;
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 posXMax += 1;
                 spawnPos = new Vector3(posXMax, UnityEngine.Random.Range(posYmin, posYMax+1), 0.0f);
                 break;
@@ -1009,16 +1009,16 @@ public class DungeonManager : MonoBehaviour
 
         switch (direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 checkPos = new Vector3(pos.x, pos.y + 100, 0.0f);
                 break;
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 checkPos = new Vector3(pos.x, pos.y - 100, 0.0f);
                 break;
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 checkPos = new Vector3(pos.x - 100, pos.y, 0.0f);
                 break;
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 checkPos = new Vector3(pos.x + 100, pos.y, 0.0f);
                 break;
         }
@@ -1078,24 +1078,24 @@ public class DungeonManager : MonoBehaviour
 
                             switch (j)
                             {
-                                case 0:
-                                    rooms[i].passage.room[0].passage.room[1] = rooms[i];
-                                    rooms[i].passage.room[0].passage.line[1].enabled = true;
+                                case (int)DUNGEONDIR.NORTH:
+                                    rooms[i].passage.room[(int)DUNGEONDIR.NORTH].passage.room[(int)DUNGEONDIR.SOUTH] = rooms[i];
+                                    rooms[i].passage.room[(int)DUNGEONDIR.NORTH].passage.line[(int)DUNGEONDIR.SOUTH].enabled = true;
                                     break;
 
-                                case 1:
-                                    rooms[i].passage.room[1].passage.room[0] = rooms[i];
-                                    rooms[i].passage.room[1].passage.line[0].enabled = true;
+                                case (int)DUNGEONDIR.SOUTH:
+                                    rooms[i].passage.room[(int)DUNGEONDIR.SOUTH].passage.room[(int)DUNGEONDIR.NORTH] = rooms[i];
+                                    rooms[i].passage.room[(int)DUNGEONDIR.SOUTH].passage.line[(int)DUNGEONDIR.NORTH].enabled = true;
                                     break;
 
-                                case 2:
-                                    rooms[i].passage.room[2].passage.room[3] = rooms[i];
-                                    rooms[i].passage.room[2].passage.line[3].enabled = true;
+                                case (int)DUNGEONDIR.WEST:
+                                    rooms[i].passage.room[(int)DUNGEONDIR.WEST].passage.room[(int)DUNGEONDIR.EAST] = rooms[i];
+                                    rooms[i].passage.room[(int)DUNGEONDIR.WEST].passage.line[(int)DUNGEONDIR.EAST].enabled = true;
                                     break;
 
-                                case 3:
-                                    rooms[i].passage.room[3].passage.room[2] = rooms[i];
-                                    rooms[i].passage.room[3].passage.line[2].enabled = true;
+                                case (int)DUNGEONDIR.EAST:
+                                    rooms[i].passage.room[(int)DUNGEONDIR.EAST].passage.room[(int)DUNGEONDIR.WEST] = rooms[i];
+                                    rooms[i].passage.room[(int)DUNGEONDIR.EAST].passage.line[(int)DUNGEONDIR.WEST].enabled = true;
                                     break;
                             }
 
@@ -1178,7 +1178,7 @@ public class DungeonManager : MonoBehaviour
                 // 현재 방 노드 계산 : 현재 방의 북쪽 블록 상태에 따라 정해짐 (해당 방향에 Props 위치한 노드가 0이면서 3번 노드가 1일 때)
                 // 변경하는 방 노드 계산 : 이동할 방의 남쪽 블록 상태에 따라 정해짐 (2번 노드가 1일 때)
 
-                case 0:
+                case (int)DUNGEONDIR.NORTH:
                     if (targetRoom != null)
                     {
                         if (targetRoom.southWayPropID >= 2)
@@ -1197,7 +1197,7 @@ public class DungeonManager : MonoBehaviour
                 // 현재 방 노드 계산 : 현재 방의 남쪽 블록 상태에 따라 정해짐 (2번 노드가 1일 때)
                 // 변경하는 방 노드 계산 : 이동할 방의 북쪽 블록 상태에 따라 정해짐 (이동할 방의 북쪽 Props 위치한 노드가 0이면서 3번 노드가 1일 때)
 
-                case 1:
+                case (int)DUNGEONDIR.SOUTH:
                     if (targetRoom != null)
                     {
                         if (room == null)
@@ -1229,7 +1229,7 @@ public class DungeonManager : MonoBehaviour
                 // 현재 방 노드 계산 : 현재 방의 서쪽 블록 상태에 따라 정해짐 (3번 노드가 1일 때)
                 // 변경하는 방 노드 계산 : 이동할 방의 동쪽 블록 상태에 따라 정해짐 (3번 노드가 1일 때)
 
-                case 2:
+                case (int)DUNGEONDIR.WEST:
                     playerDirection = true;
                     break;
 
@@ -1237,7 +1237,7 @@ public class DungeonManager : MonoBehaviour
                 // 현재 방 노드 계산 : 현재 방의 동쪽 블록 상태에 따라 정해짐 (2번 노드가 1일 때)
                 // 변경하는 방 노드 계산 : 이동할 방의 서쪽 블록 상태에 따라 정해짐 (2번 노드가 1일 때)
 
-                case 3:
+                case (int)DUNGEONDIR.EAST:
                     playerDirection = false;
                     break;
             }
@@ -1284,11 +1284,11 @@ public class DungeonManager : MonoBehaviour
 
         switch(direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 start = BG.center[playerRoom.southWayPropID].transform.position;
                 break;
 
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 start = BG.back[playerRoom.northWayPropID].transform.position;
 
                 if (isPortal)
@@ -1297,11 +1297,11 @@ public class DungeonManager : MonoBehaviour
                 }
                 break;
 
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 start = BG.road[3].transform.position;
                 break;
 
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 start = BG.road[2].transform.position;
                 break;
         }
@@ -2868,10 +2868,10 @@ public class DungeonManager : MonoBehaviour
     {
         List<int> checkDirection = new List<int>();
 
-        checkDirection.Add(0);
-        checkDirection.Add(1);
-        checkDirection.Add(2);
-        checkDirection.Add(3);
+        checkDirection.Add((int)DUNGEONDIR.NORTH);
+        checkDirection.Add((int)DUNGEONDIR.SOUTH);
+        checkDirection.Add((int)DUNGEONDIR.WEST);
+        checkDirection.Add((int)DUNGEONDIR.EAST);
 
         for (int i = checkDirection.Count - 1; i >= 0; --i)
         {
@@ -2879,35 +2879,35 @@ public class DungeonManager : MonoBehaviour
 
             switch (checkDirection[num])
             {
-                case 0:
-                    if(playerRoom.passage.room[0] != null && playerRoom.passage.room[0].visited == false)
+                case (int)DUNGEONDIR.NORTH:
+                    if(playerRoom.passage.room[(int)DUNGEONDIR.NORTH] != null && playerRoom.passage.room[(int)DUNGEONDIR.NORTH].visited == false)
                     {
                         playerAnchor.transform.localPosition = new Vector3(playerAnchor.transform.localPosition.x, playerAnchor.transform.localPosition.y + 100.0f, 0.0f);                    
-                        ChangePlayerRoom(playerRoom.passage.room[0]);                       
+                        ChangePlayerRoom(playerRoom.passage.room[(int)DUNGEONDIR.NORTH]);                       
                         return true;
                     }
                     break;
-                case 1:
-                    if (playerRoom.passage.room[1] != null && playerRoom.passage.room[1].visited == false)
+                case (int)DUNGEONDIR.SOUTH:
+                    if (playerRoom.passage.room[(int)DUNGEONDIR.SOUTH] != null && playerRoom.passage.room[(int)DUNGEONDIR.SOUTH].visited == false)
                     {
                         playerAnchor.transform.localPosition = new Vector3(playerAnchor.transform.localPosition.x, playerAnchor.transform.localPosition.y - 100.0f, 0.0f);
-                        ChangePlayerRoom(playerRoom.passage.room[1]);                       
+                        ChangePlayerRoom(playerRoom.passage.room[(int)DUNGEONDIR.SOUTH]);                       
                         return true;
                     }
                     break;
-                case 2:
-                    if (playerRoom.passage.room[2] != null && playerRoom.passage.room[2].visited == false)
+                case (int)DUNGEONDIR.WEST:
+                    if (playerRoom.passage.room[(int)DUNGEONDIR.WEST] != null && playerRoom.passage.room[(int)DUNGEONDIR.WEST].visited == false)
                     {
                         playerAnchor.transform.localPosition = new Vector3(playerAnchor.transform.localPosition.x - 100.0f, playerAnchor.transform.localPosition.y, 0.0f);
-                        ChangePlayerRoom(playerRoom.passage.room[2]);                     
+                        ChangePlayerRoom(playerRoom.passage.room[(int)DUNGEONDIR.WEST]);                     
                         return true;
                     }
                     break;
-                case 3:
-                    if (playerRoom.passage.room[3] != null && playerRoom.passage.room[3].visited == false)
+                case (int)DUNGEONDIR.EAST:
+                    if (playerRoom.passage.room[(int)DUNGEONDIR.EAST] != null && playerRoom.passage.room[(int)DUNGEONDIR.EAST].visited == false)
                     {
                         playerAnchor.transform.localPosition = new Vector3(playerAnchor.transform.localPosition.x + 100.0f, playerAnchor.transform.localPosition.y, 0.0f);
-                        ChangePlayerRoom(playerRoom.passage.room[3]);                       
+                        ChangePlayerRoom(playerRoom.passage.room[(int)DUNGEONDIR.EAST]);                       
                         return true;
                     }
                     break;
@@ -2938,19 +2938,19 @@ public class DungeonManager : MonoBehaviour
 
         if (direction == "North")
         {
-            d = 0;
+            d = (int)DUNGEONDIR.NORTH;
         }
         else if (direction == "South")
         {
-            d = 1;
+            d = (int)DUNGEONDIR.SOUTH;
         }
         else if (direction == "West")
         {
-            d = 2;
+            d = (int)DUNGEONDIR.WEST;
         }
         else
         {
-            d = 3;
+            d = (int)DUNGEONDIR.EAST;
         }
 
         if (!CheckRoomExist(playerRoom.pos, d))
@@ -2958,7 +2958,7 @@ public class DungeonManager : MonoBehaviour
             CreateRoom(d, playerRoom);
             playerRoom.passage.room[d].SetPropIndex(BG);
 
-            if (d == 0)
+            if (d == (int)DUNGEONDIR.NORTH)
             {
                 playerRoom.northWayPropID = UnityEngine.Random.Range(1, BG.back.Count - 1);
             }
@@ -2974,19 +2974,19 @@ public class DungeonManager : MonoBehaviour
 
         if (direction == "North")
         {
-            d = 0;
+            d = (int)DUNGEONDIR.NORTH;
         }
         else if (direction == "South")
         {
-            d = 1;
+            d = (int)DUNGEONDIR.SOUTH;
         }
         else if (direction == "West")
         {
-            d = 2;
+            d = (int)DUNGEONDIR.WEST;
         }
         else
         {
-            d = 3;
+            d = (int)DUNGEONDIR.EAST;
         }
 
         DungeonRoom deletedRoom = playerRoom.passage.room[d];
@@ -3015,7 +3015,7 @@ public class DungeonManager : MonoBehaviour
     public void NGUI_MovePlayerToLastRoom()
     {
         DungeonRoom room = rooms.Find(x => x.dungeonEvent == DUNGEONEVENT.BOSS || x.dungeonEvent == DUNGEONEVENT.EXIT);
-        StartCoroutine(IE_MovePlayerRoom(room, 0));
+        StartCoroutine(IE_MovePlayerRoom(room, (int)DUNGEONDIR.NORTH));
     }
 
     public void NGUI_LoadDungeonByQuest()

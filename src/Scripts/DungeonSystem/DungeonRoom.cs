@@ -136,7 +136,7 @@ public class DungeonRoom : MonoBehaviour
     {
         switch(direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 for(int i=0; i<DM.rooms.Count; i++)
                 {
                     if(DM.rooms[i].pos == new Vector3(pos.x, pos.y + 100, 0))
@@ -145,7 +145,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x, pos.y - 100, 0))
@@ -154,7 +154,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x - 100, pos.y, 0))
@@ -163,7 +163,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x + 100, pos.y, 0))
@@ -393,12 +393,12 @@ public class DungeonRoom : MonoBehaviour
             backPropIDs.Add(ran);
         }
 
-        if(passage.room[0] != null)
+        if(passage.room[(int)DUNGEONDIR.NORTH] != null)
         {
             northWayPropID = Random.Range(1, 5);
         }
 
-        if(passage.room[1] != null)
+        if(passage.room[(int)DUNGEONDIR.SOUTH] != null)
         {
             southWayPropID = Random.Range(0, BG.center.Count);
         }

@@ -435,7 +435,7 @@ public class IS_Genie : InteractiveStuff
             hero.stats.ChaAni.animator.SetTrigger("Hit");
         }
 
-        DM.MovePlayer(1, Vector3.zero, Vector3.zero, room);
+        DM.MovePlayer((int)DUNGEONDIR.SOUTH, Vector3.zero, Vector3.zero, room);
         
         button.gameObject.SetActive(false);
         yield return new WaitForSeconds(0.5f);

@@ -25,16 +25,16 @@ public class IS_MoveArrow : InteractiveStuff {
             start = DM.BG.HeroPositionR[7].transform.position;
         switch (direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 goal = DM.BG.back[DM.playerRoom.northWayPropID].transform.position;
                 break;
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 goal = DM.BG.center[DM.playerRoom.southWayPropID].transform.position;
                 break;
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 goal = DM.BG.road[2].transform.position;
                 break;
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 goal = DM.BG.road[3].transform.position;
                 break;
         }
