@@ -49,14 +49,14 @@ public class IS_BendingMachine : InteractiveStuff
 			animator.SetTrigger("Open");
 			yield return new WaitForSeconds(1.5f);
 			animator.Rebind();
-			UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, name + "_Purchased", firePoint, 0f, 0f, 1f, 1.5f);
+			UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, name + "_Purchased", firePoint, 0f, 0f, 1f, 1.5f);
 			yield return new WaitForSeconds(1f);
 		}
 		else
 		{
 			animator.SetTrigger("Miss");
 			yield return new WaitForSeconds(1.5f);
-			UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, name + "_Empty", firePoint, 0f, 0f, 1f, 1.5f);
+			UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, name + "_Empty", firePoint, 0f, 0f, 1f, 1.5f);
 			yield return new WaitForSeconds(1f);
 		}	
 
@@ -74,7 +74,7 @@ public class IS_BendingMachine : InteractiveStuff
 	{
 		if (animator != null)
 			animator.SetTrigger("Locked");
-		UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, base.name + "_InsertCoin", firePoint, 0f, 0f, 1f, 1.5f);
+		UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, base.name + "_InsertCoin", firePoint, 0f, 0f, 1f, 1.5f);
 		UM.PreventInput(false);
 	}
 }

@@ -55,7 +55,7 @@ public class IS_Cage : InteractiveStuff
 		CharacterStats cha = releasedPrisoner.GetComponent<CharacterStats> ();
 		if (cha == null)
 		{
-			UM.PopupSpeechBubble (true, 6, TEXTCOLOR.WHITE, "Merchant_Rescue", prisonerPosition, 0f, 2f, 1f, 1.5f);
+			UM.PopupSpeechBubble (true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Merchant_Rescue", prisonerPosition, 0f, 2f, 1f, 1.5f);
 			yield return new WaitForSeconds (1f);
 			ItemManager.Instance.RenewShopItem (UM.merchantShop.slots, DM.playerRoom.merchantItems);
 			UM.merchantShop.window.SetActive (true);
@@ -171,6 +171,6 @@ public class IS_Cage : InteractiveStuff
 
 	public void PopupByeSpeech()
 	{
-		UM.PopupSpeechBubble (false, 6, TEXTCOLOR.WHITE, "Merchant_Bye", prisonerPosition, 0f, 1.5f, 1f, 1.5f);
+		UM.PopupSpeechBubble (false, EXTEND.POPUP, TEXTCOLOR.WHITE, "Merchant_Bye", prisonerPosition, 0f, 1.5f, 1f, 1.5f);
 	}
 }

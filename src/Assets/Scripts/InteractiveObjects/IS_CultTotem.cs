@@ -30,17 +30,17 @@ public class IS_CultTotem : InteractiveStuff
 		{
 			if (firstSearchRepeated < 2)
 			{
-				UM.PopupSpeechBubble (true, 6, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
+				UM.PopupSpeechBubble (true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
 				SoundManager.Instance.PlayEmotionVoice ("Tila", Emotion.Normal, 1);
 			}
 			else if (firstSearchRepeated < 5)
 			{
-				UM.PopupSpeechBubble (true, 6, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem2", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
+				UM.PopupSpeechBubble (true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem2", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
 				SoundManager.Instance.PlayEmotionVoice ("Tila", Emotion.Normal, 5);
 			}
 			else
 			{
-				UM.PopupSpeechBubble (true, 6, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem3", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
+				UM.PopupSpeechBubble (true, EXTEND.POPUP, TEXTCOLOR.WHITE, "Event_Speech_FirstCultTotem3", GM.ownHeroList[1].stats.ChaBUI.barPosition, 0f, 0.3f, 1f, 1.5f);
 				SoundManager.Instance.PlayEmotionVoice ("Tila", Emotion.Nonsense, 1);
 			}
 			firstSearchRepeated += 1;

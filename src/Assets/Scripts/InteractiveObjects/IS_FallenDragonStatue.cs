@@ -15,7 +15,7 @@ public class IS_FallenDragonStatue : InteractiveStuff
 
 		CastSkill (buffSkill, null);
 		yield return new WaitForSeconds (1.5f);
-		UM.PopupSpeechBubble (true, 6, TEXTCOLOR.YELLOW, localizingKey + "_Skill", buttonPosition, 0f, 2.5f, 1f, 2f);
+		UM.PopupSpeechBubble (true, EXTEND.POPUP, TEXTCOLOR.YELLOW, localizingKey + "_Skill", buttonPosition, 0f, 2.5f, 1f, 2f);
 		yield return new WaitForSeconds (1.5f);
 		GameObject go = ObjectPool.Instance.PopFromPool (mapEffect, null);
 		go.transform.position = DM.UI.allUI [0].transform.position;

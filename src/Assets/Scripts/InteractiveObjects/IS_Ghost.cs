@@ -47,17 +47,17 @@ public class IS_Ghost : InteractiveStuff
 
         if (!hasBringItem)
         {
-            UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, localizingKey + "_Greeting", buttonPosition, 0f, 2.5f);
+            UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, localizingKey + "_Greeting", buttonPosition, 0f, 2.5f);
             yield return new WaitForSeconds(1.5f);
 
             UM.PreventInput(false);
         }
         else
         {
-            UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, localizingKey + "_Grateful", buttonPosition, 0f, 2.5f);
+            UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, localizingKey + "_Grateful", buttonPosition, 0f, 2.5f);
             yield return new WaitForSeconds(2f);
 
-            UM.PopupSpeechBubble(true, 6, TEXTCOLOR.YELLOW, localizingKey + "_Item", buttonPosition, 0f, 2.5f);
+            UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.YELLOW, localizingKey + "_Item", buttonPosition, 0f, 2.5f);
             yield return new WaitForSeconds(2f);
 
             animator.SetTrigger("Open");

@@ -43,7 +43,7 @@ public class IS_Merchant : InteractiveStuff
             GetComponent<BoxCollider2D>().enabled = false;
             yield return null;
             yield return new WaitForSeconds(animator.GetCurrentAnimatorClipInfo(0)[0].clip.length);
-            UM.PopupSpeechBubble(true, 6, TEXTCOLOR.WHITE, name + "_Greeting", buttonPosition, 0, 1.5f, 1f, 1.5f);
+            UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.WHITE, name + "_Greeting", buttonPosition, 0, 1.5f, 1f, 1.5f);
             yield return new WaitForSeconds(1f);
             GetComponent<BoxCollider2D>().enabled = true;
             UM.PreventInput(false);
@@ -65,7 +65,7 @@ public class IS_Merchant : InteractiveStuff
     public void PopupByeSpeech()
     {
         string textKey = name + "_Bye";
-        UM.PopupSpeechBubble(false, 6, TEXTCOLOR.WHITE, textKey, buttonPosition, 0, 1.5f, 1f, 1.5f);
+        UM.PopupSpeechBubble(false, EXTEND.POPUP, TEXTCOLOR.WHITE, textKey, buttonPosition, 0, 1.5f, 1f, 1.5f);
     }
 
     public override void SetRoomLootTable(DungeonRoom room)
