@@ -513,21 +513,21 @@ public class DungeonManager : MonoBehaviour
                 }
 
                 List<DungeonRoom> result = SetRoomEvent(number, GM.questEvent.dungeonEvent, 0, seperate);
-                List<InteractiveStuff> ISlist = new List<InteractiveStuff>();
+                List<InteractiveStuff> candidates = new List<InteractiveStuff>();
 
                 for(int i = 0; i < GM.questEvent.ISlist.Count; ++i)
                 {
                     if(GM.questEvent.ISlist[i].regions.Count == 0 || GM.questEvent.ISlist[i].regions.Contains(GM.playingQuest.region))
                     {
-                        ISlist.Add(GM.questEvent.ISlist[i]);
+                        candidates.Add(GM.questEvent.ISlist[i]);
                     }
                 }
 
-                if (ISlist.Count > 0)
+                if (candidates.Count > 0)
                 {
                     for (int i = 0; i < result.Count; ++i)
                     {
-                        result[i].SetISandISPosition(ISlist[UnityEngine.Random.Range(0, ISlist.Count)].name);
+                        result[i].SetISandISPosition(candidates[UnityEngine.Random.Range(0, candidates.Count)].name);
                         result[i].gainedItems.Clear();
                         result[i].IS.SetRoomLootTable(result[i]);
                     }
@@ -684,19 +684,19 @@ public class DungeonManager : MonoBehaviour
 
     public string ReturnRandomInteractiveKey(DUNGEONEVENT dEvent, string exclusive = "")
     {
-        List<InteractiveStuff> ISlist = new List<InteractiveStuff>();
+        List<InteractiveStuff> candidates = new List<InteractiveStuff>();
 
         for (int j = 0; j < ISList.Count; ++j)
         {
             if (ISList[j].CheckConditions(GM.playingQuest.level, GM.playingQuest.region, dEvent) && ISList[j].name != exclusive)
             {
-                ISlist.Add(ISList[j]);
+                candidates.Add(ISList[j]);
             }
         }
 
-        if (ISlist.Count > 0)
+        if (candidates.Count > 0)
         {
-            return ISlist[UnityEngine.Random.Range(0, ISlist.Count)].name;
+            return candidates[UnityEngine.Random.Range(0, candidates.Count)].name;
         }
         else
         {
@@ -2875,9 +2875,9 @@ public class DungeonManager : MonoBehaviour
 
         for (int i = checkDirection.Count - 1; i >= 0; --i)
         {
-            int num = UnityEngine.Random.Range(0, checkDirection.Count);
+            int pick = UnityEngine.Random.Range(0, checkDirection.Count);
 
-            switch (checkDirection[num])
+            switch (checkDirection[pick])
             {
                 case (int)DUNGEONDIR.NORTH:
                     if(playerRoom.passage.room[(int)DUNGEONDIR.NORTH] != null && playerRoom.passage.room[(int)DUNGEONDIR.NORTH].visited == false)
@@ -2913,7 +2913,7 @@ public class DungeonManager : MonoBehaviour
                     break;
             }
 
-            checkDirection.Remove(checkDirection[num]);
+            checkDirection.Remove(checkDirection[pick]);
         }
 
         return false;

@@ -195,11 +195,11 @@ public class DungeonRoom : MonoBehaviour
         if (dungeonEvent == DUNGEONEVENT.DAMAGE && (eventFinished == false || IS_state == STATE.LOCKED))
         { return; }
 
-        int hero = Random.Range(0, GameManager.Instance.entryHero.Count);
+        int heroIndex = Random.Range(0, GameManager.Instance.entryHero.Count);
         UIManager.Instance.PopupDungeonSpeech
         (
-            GameManager.Instance.entryHero[hero].stats, 
-            GameManager.Instance.entryHero[hero].stats.ChaBUI.barPosition.transform, 
+            GameManager.Instance.entryHero[heroIndex].stats, 
+            GameManager.Instance.entryHero[heroIndex].stats.ChaBUI.barPosition.transform, 
             dungeonEvent, 
             visited || (dungeonEvent == DUNGEONEVENT.BATTLE && eventFinished), 
             IS_key
@@ -302,9 +302,9 @@ public class DungeonRoom : MonoBehaviour
             }
         }
 
-        int ran = Random.Range(0, monsters.Count);
+        int index = Random.Range(0, monsters.Count);
 
-        monsterEntryData = monsters[ran];
+        monsterEntryData = monsters[index];
     }
 
     public void SetEventBool(bool finished)
@@ -362,35 +362,35 @@ public class DungeonRoom : MonoBehaviour
 
     public void SetPropIndex(DungeonBG BG)
     {
-        int ran;
+        int propID;
         for (int i = 0; i < BG.front.Count; i++)
         {
-            ran = Random.Range(0, BG.front[i].props.Count);
-            frontPropIDs.Add(ran);
+            propID = Random.Range(0, BG.front[i].props.Count);
+            frontPropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.center.Count; i++)
         {
-            ran = Random.Range(0, BG.center[i].props.Count);
-            centerPropIDs.Add(ran);
+            propID = Random.Range(0, BG.center[i].props.Count);
+            centerPropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.stage.Count; i++)
         {
-            ran = Random.Range(0, BG.stage[i].props.Count);
-            stagePropIDs.Add(ran);
+            propID = Random.Range(0, BG.stage[i].props.Count);
+            stagePropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.tile.Count; i++)
         {
-            ran = Random.Range(0, BG.tile[i].props.Count);
-            tilePropIDs.Add(ran);
+            propID = Random.Range(0, BG.tile[i].props.Count);
+            tilePropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.back.Count; i++)
         {
-            ran = Random.Range(0, BG.back[i].props.Count);
-            backPropIDs.Add(ran);
+            propID = Random.Range(0, BG.back[i].props.Count);
+            backPropIDs.Add(propID);
         }
 
         if(passage.room[(int)DUNGEONDIR.NORTH] != null)

@@ -559,8 +559,8 @@ public class InteractiveStuff : MonoBehaviour
 
         for(int i=0; i < states.Count; i++)
         {
-            float ran = Random.Range(0.0f, 1.0f);
-            if(states[i].chance >= ran)
+            float roll = Random.Range(0.0f, 1.0f);
+            if(states[i].chance >= roll)
             {
                 result.Add(states[i].state);
             }
@@ -588,11 +588,11 @@ public class InteractiveStuff : MonoBehaviour
         demandItem.item = data;
         demandItem.quantity = 1;
 
-        int ran = Random.Range(0, rooms.Count);
-        GainedItem check = rooms[ran].gainedItems.Find(x => x.item == demandItem.item);
+        int roomIndex = Random.Range(0, rooms.Count);
+        GainedItem check = rooms[roomIndex].gainedItems.Find(x => x.item == demandItem.item);
         if (check == null)
         {
-            rooms[ran].gainedItems.Insert(0, demandItem);
+            rooms[roomIndex].gainedItems.Insert(0, demandItem);
         }
         else
         {
