@@ -111,8 +111,8 @@ public class IS_Cage : InteractiveStuff
 
 	public override void SetRoomLootTable (DungeonRoom room)
 	{
-		int i = GameManager.Instance.playingQuest.level;
-		ItemManager.Instance.SetLootTable (root.minGold * i, root.maxGold * i, i, root.race, root.weaponAmount, root.weaponChance, root.weaponRarity, root.itemAmount, root.itemChance, root.itemRarity, room.gainedItems, true, false, null);
+		int questLevel = GameManager.Instance.playingQuest.level;
+		ItemManager.Instance.SetLootTable (root.minGold * questLevel, root.maxGold * questLevel, questLevel, root.race, root.weaponAmount, root.weaponChance, root.weaponRarity, root.itemAmount, root.itemChance, root.itemRarity, room.gainedItems, true, false, null);
 	}
 
 	public virtual void ReleasePrisoner()

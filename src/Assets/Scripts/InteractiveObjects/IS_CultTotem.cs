@@ -73,15 +73,15 @@ public class IS_CultTotem : InteractiveStuff
 			yield break;
 		}
 
-		float rand2 = Random.Range(0f, 1f);
+		float roll = Random.Range(0f, 1f);
 		if (hero != null)
-			rand2 = Random.Range(0f, successChance);
+			roll = Random.Range(0f, successChance);
 		
-		if (rand2 < 0.25f)
+		if (roll < 0.25f)
 		{
 			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Destroyed"));
 		}
-		else if (rand2 <= successChance) // Item
+		else if (roll <= successChance) // Item
 		{
 			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_ItemGet"));
 			UM.SetOpenLootWindow(DM.playerRoom.gainedItems, transform.position);

@@ -39,10 +39,10 @@ public class IS_Document : InteractiveStuff
 			{
 				 if (charaList.Count > 0)
 				{
-					int rand2 = Random.Range (0, charaList.Count);
+					int charaIndex = Random.Range (0, charaList.Count);
 					UM.ShowInteractionMessage (Localization.Get (localizingKey+"_GotTrait"));
 					yield return new WaitForSeconds (1f);
-					UM.ShowGainedTrait (charaList [rand2].AddRandomTrait (),charaList[rand2]);
+					UM.ShowGainedTrait (charaList [charaIndex].AddRandomTrait (),charaList[charaIndex]);
 					yield return new WaitForSeconds (3f);
 					UM.traitGet.window.SetActive (false);
 				}

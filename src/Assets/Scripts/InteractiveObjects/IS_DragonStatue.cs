@@ -16,31 +16,31 @@ public class IS_DragonStatue : InteractiveStuff
 		List<CharacterStats> charaList = GM.ReturnTraitAvailableList ();
 		if (rand < 0.25f && charaList.Count > 0) // Trait gain
 		{
-			int rand2 = Random.Range (0, charaList.Count);
+			int charaIndex = Random.Range (0, charaList.Count);
 			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Skill"));
-			GM.PopEffect (traitEffect, charaList [rand2].ChaAni.hitPosition, charaList [rand2].ChaAni.transform.localScale, true);
+			GM.PopEffect (traitEffect, charaList [charaIndex].ChaAni.hitPosition, charaList [charaIndex].ChaAni.transform.localScale, true);
 			yield return new WaitForSeconds (1f);
-			UM.ShowGainedTrait (charaList [rand2].AddRandomTrait (), charaList[rand2]);
+			UM.ShowGainedTrait (charaList [charaIndex].AddRandomTrait (), charaList[charaIndex]);
 			yield return new WaitForSeconds (3f);
 			UM.traitGet.window.SetActive (false);
 		}
 
 		else if (rand < 0.75f) // Buff
 		{
-			int rand2 = Random.Range (0, randomSkill.Count);
-			CastSkill (randomSkill [rand2], "_Skill");
-			if (rand2 == 0)
+			int skillIndex = Random.Range (0, randomSkill.Count);
+			CastSkill (randomSkill [skillIndex], "_Skill");
+			if (skillIndex == 0)
 			{
 				GM.SetGameRecord ("Blessed", 1, false);
 			}
 		}
 		else // Factoid
 		{
-			int rand2 = Random.Range (0, GM.entryHero.Count);
+			int heroIndex = Random.Range (0, GM.entryHero.Count);
 			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Skill"));
-			GM.PopEffect (traitEffect, GM.entryHero [rand2].stats.ChaAni.hitPosition, GM.entryHero [rand2].stats.ChaAni.transform.localScale, true);
+			GM.PopEffect (traitEffect, GM.entryHero [heroIndex].stats.ChaAni.hitPosition, GM.entryHero [heroIndex].stats.ChaAni.transform.localScale, true);
 			yield return new WaitForSeconds (1f);
-			GM.entryHero [rand2].stats.condition.AdjustCondition (125, GM.entryHero [rand2].stats, true, true);
+			GM.entryHero [heroIndex].stats.condition.AdjustCondition (125, GM.entryHero [heroIndex].stats, true, true);
 		}
 		FinishEvent(true);
 	}

@@ -226,14 +226,14 @@ public class IS_Forge : InteractiveStuff
                 break;
         }
 
-        int getted = Mathf.RoundToInt((float)sumGold / essence.itemCost);
+        int essenceCount = Mathf.RoundToInt((float)sumGold / essence.itemCost);
 
-        if (getted == 0)
+        if (essenceCount == 0)
         {
-            getted = 1;
+            essenceCount = 1;
         }
 
-        ItemManager.Instance.AddItemToGainedItem(essence, getted, DM.playerRoom.gainedItems);
+        ItemManager.Instance.AddItemToGainedItem(essence, essenceCount, DM.playerRoom.gainedItems);
 
         RecordManager.Instance.UnlockAchievement(RecordManager.AchievementID.DUNGEON_FailtoCraftItem);
     }

@@ -34,9 +34,9 @@ public class IS_Fruit : InteractiveStuff
         }
         else
         {
-            int nextInt = Random.Range(0, 2);
+            int skillIndex = Random.Range(0, 2);
             
-            CastSkill(CheckQuestEvent() ? alternateSkill : freshSkills[nextInt], "_Fresh");
+            CastSkill(CheckQuestEvent() ? alternateSkill : freshSkills[skillIndex], "_Fresh");
         }
 
         FinishEvent();

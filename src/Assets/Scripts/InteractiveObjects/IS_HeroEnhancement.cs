@@ -14,8 +14,8 @@ public class IS_HeroEnhancement : InteractiveStuff
         UM.PreventInput(true);
         if (staminaCost != 0)
         {
-            HeroControl obj = GM.CheckExploreSkill(needSkill);
-            if (obj == null)
+            HeroControl skilledHero = GM.CheckExploreSkill(needSkill);
+            if (skilledHero == null)
                 DM.AdjustStamina(-staminaCost);
         }
         animator.SetTrigger("Open");

@@ -46,10 +46,10 @@ public class IS_Signpost : InteractiveStuff
                         count = randomRooms.Count;
                     for (int i = 0; i < count; i++)
                     {
-                        int rand2 = Random.Range(0, randomRooms.Count);
-                        randomRooms[rand2].SpotRoom(false);
-                        randomRooms[rand2].SetRoomIcon(true);
-                        randomRooms.Remove(randomRooms[rand2]);
+                        int roomIndex = Random.Range(0, randomRooms.Count);
+                        randomRooms[roomIndex].SpotRoom(false);
+                        randomRooms[roomIndex].SetRoomIcon(true);
+                        randomRooms.Remove(randomRooms[roomIndex]);
                     }
                     yield return new WaitForSeconds(1f);
                     UM.ShowInteractionMessage(Localization.Get(localizingKey + "_RevealRandom"));
