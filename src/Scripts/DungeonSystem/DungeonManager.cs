@@ -1591,7 +1591,7 @@ public class DungeonManager : MonoBehaviour
     {
         UI.staminaLeft.text = staminaLeft.ToString();
 
-        float ratio = (float)staminaLeft / (float)staminaDefault;
+        float ratio = (float)staminaLeft / staminaDefault;
 
         UI.staminaSlider.value = ratio;
 
@@ -1683,9 +1683,7 @@ public class DungeonManager : MonoBehaviour
 
     public Vector3 CalculateMoveDirection(Vector3 start, Vector3 goal)
     {
-        Vector3 result = new Vector3();
-
-        result = goal - start;
+        Vector3 result = goal - start;
         result *= 0.2f;
 
         if(result.y < 0.1f && result.y > -0.1f)

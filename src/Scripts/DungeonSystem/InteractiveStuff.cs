@@ -576,8 +576,7 @@ public class InteractiveStuff : MonoBehaviour
 
     public HeroControl CheckFireSkill()
     {
-        HeroControl temp = null;
-        return temp;
+        return null;
     }
 
     public virtual void TurnOnOffImageWhenGamePadIconAttached(bool turnOn) { }

@@ -134,7 +134,7 @@ public class IS_Forge : InteractiveStuff
             }
         }
 
-        float chance = (float)sumGold / (standardGold * 2f);
+        float chance = sumGold / (standardGold * 2f);
 
         DM.playerRoom.gainedItems.Clear();
 

@@ -64,8 +64,7 @@ public class IS_Merchant : InteractiveStuff
 
     public void PopupByeSpeech()
     {
-        string textKey = name + "_Bye";
-        UM.PopupSpeechBubble(false, EXTEND.POPUP, TEXTCOLOR.WHITE, textKey, buttonPosition, 0, 1.5f, 1f, 1.5f);
+        UM.PopupSpeechBubble(false, EXTEND.POPUP, TEXTCOLOR.WHITE, name + "_Bye", buttonPosition, 0, 1.5f, 1f, 1.5f);
     }
 
     public override void SetRoomLootTable(DungeonRoom room)
