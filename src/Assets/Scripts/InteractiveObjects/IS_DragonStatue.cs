@@ -40,7 +40,7 @@ public class IS_DragonStatue : InteractiveStuff
 			UM.ShowInteractionMessage (Localization.Get (localizingKey+"_Skill"));
 			GM.PopEffect (traitEffect, GM.entryHero [heroIndex].stats.ChaAni.hitPosition, GM.entryHero [heroIndex].stats.ChaAni.transform.localScale, true);
 			yield return new WaitForSeconds (1f);
-			GM.entryHero [heroIndex].stats.condition.AdjustCondition (125, GM.entryHero [heroIndex].stats, true, true);
+			GM.entryHero [heroIndex].stats.condition.AdjustCondition (CONDITION.EAGER, GM.entryHero [heroIndex].stats, true, true);
 		}
 		FinishEvent(true);
 	}

@@ -540,7 +540,7 @@ public class IS_Genie : InteractiveStuff
 
         foreach(HeroControl hero in GM.entryHero)
         {
-            hero.stats.condition.AdjustCondition(125, hero.stats, true, true);
+            hero.stats.condition.AdjustCondition(CONDITION.EAGER, hero.stats, true, true);
         }
         yield return new WaitForSeconds(1f);
 
