@@ -446,7 +446,7 @@ public class DungeonManager : MonoBehaviour
 
     QuestEventData GetQuestEvent()
     {
-        List<QuestEventData> questEvent = new List<QuestEventData>();
+        List<QuestEventData> candidates = new List<QuestEventData>();
 
         for (int i = 0; i < GM.questEventDB.Count; ++i)
         {
@@ -454,11 +454,11 @@ public class DungeonManager : MonoBehaviour
 
             for (int j = 0; j < number; ++j)
             {
-                questEvent.Add(GM.questEventDB[i]);
+                candidates.Add(GM.questEventDB[i]);
             }
         }
 
-        return questEvent[UnityEngine.Random.Range(0, questEvent.Count)];
+        return candidates[UnityEngine.Random.Range(0, candidates.Count)];
     }
 
     void SetQuestEvent()
@@ -1371,7 +1371,7 @@ public class DungeonManager : MonoBehaviour
             }
         }
 
-        if (!CheckFailQuestByHeroEntry())
+        if (!CheckHeroEntryFitsQuest())
         {
             StartCoroutine(IE_FailQuest());
             yield break;
@@ -2062,14 +2062,14 @@ public class DungeonManager : MonoBehaviour
         bool result = false;
 
         QUESTBONUS questBonus = QUESTBONUS.None;
-        JOB hero = JOB.NONE;
+        JOB bonusJob = JOB.NONE;
 
         for (int i = 0; i < GM.quests.Count; ++i)
         {
             if (GM.quests[i].data == GM.playingQuest)
             {
                 questBonus = GM.quests[i].bonus;
-                hero = GM.quests[i].job;
+                bonusJob = GM.quests[i].job;
                 break;
             }
         }
@@ -2082,11 +2082,11 @@ public class DungeonManager : MonoBehaviour
 
             case QUESTBONUS.Hero:
                 UI.subGoal.text = Localization.Get("SubGoal") + " : " + Localization.Get("JobIncludeClear");
-                UI.subGoal.text = UI.subGoal.text.Replace("(job)", Localization.Get(hero.ToString()));
+                UI.subGoal.text = UI.subGoal.text.Replace("(job)", Localization.Get(bonusJob.ToString()));
 
                 for (int j = 0; j < GM.entryHero.Count; ++j)
                 {
-                    if (GM.entryHero[j].data.job == hero)
+                    if (GM.entryHero[j].data.job == bonusJob)
                     {
                         UI.subGoal.text += Localization.Get("ObjectAchieved");
                         result = true;
@@ -2162,7 +2162,7 @@ public class DungeonManager : MonoBehaviour
         return result;
     }
 
-    bool CheckFailQuestByHeroEntry()
+    bool CheckHeroEntryFitsQuest()
     {
         if (GM.entryHero.Count == 0)
         {
