@@ -15,31 +15,31 @@ public class IS_Portal : InteractiveStuff
     public override void OnEnable()
     {
         base.OnEnable();
-        int demandRegion = GM.playingQuest.region.GetHashCode();
-        localizingKey = localKeys[demandRegion];
-        buttonPosition.transform.localPosition = buttonPositions[demandRegion];
-        col.offset = colliderOffsets[demandRegion];
-        col.size = colliderSizes[demandRegion];
+        int regionIndex = GM.playingQuest.region.GetHashCode();
+        localizingKey = localKeys[regionIndex];
+        buttonPosition.transform.localPosition = buttonPositions[regionIndex];
+        col.offset = colliderOffsets[regionIndex];
+        col.size = colliderSizes[regionIndex];
         foreach (GameObject g in lockedObj)
         {
             if (g != null)
                 g.SetActive(false);
         }
-        animator = decorations[demandRegion].GetComponent<Animator>();
+        animator = decorations[regionIndex].GetComponent<Animator>();
         if (DM.playerRoom.IS_state == STATE.LOCKED)
         {
-            if (lockedObj[demandRegion] != null)
+            if (lockedObj[regionIndex] != null)
             {
-                lockedObj[demandRegion].SetActive(true);
-                lockedObj[demandRegion].transform.localScale = Vector3.one;
-                SpriteRenderer sprite = lockedObj[demandRegion].GetComponent<SpriteRenderer>();
+                lockedObj[regionIndex].SetActive(true);
+                lockedObj[regionIndex].transform.localScale = Vector3.one;
+                SpriteRenderer sprite = lockedObj[regionIndex].GetComponent<SpriteRenderer>();
                 if (sprite != null)
                     sprite.color = Color.white;
             }
             else if (animator != null)
                 animator.SetTrigger("Finished");
-            needSkill = states[demandRegion + 1].needSkill;
-            needItem = states[demandRegion + 1].needItem;           
+            needSkill = states[regionIndex + 1].needSkill;
+            needItem = states[regionIndex + 1].needItem;           
         }
         else
         {
