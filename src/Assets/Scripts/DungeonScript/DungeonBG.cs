@@ -119,9 +119,9 @@ public class DungeonBG : MonoBehaviour
 
     public void TurnOnInteractiveStuff(DungeonRoom room)
     {
-        foreach (InteractiveStuff ds in DungeonManager.Instance.ISList)
+        foreach (InteractiveStuff stuff in DungeonManager.Instance.ISList)
         {
-            ds.TurnOff();
+            stuff.TurnOff();
         }
         if (room.IS != null)
         {
