@@ -136,7 +136,7 @@ public class DungeonRoom : MonoBehaviour
     {
         switch(direction)
         {
-            case 0:
+            case (int)DUNGEONDIR.NORTH:
                 for(int i=0; i<DM.rooms.Count; i++)
                 {
                     if(DM.rooms[i].pos == new Vector3(pos.x, pos.y + 100, 0))
@@ -145,7 +145,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 1:
+            case (int)DUNGEONDIR.SOUTH:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x, pos.y - 100, 0))
@@ -154,7 +154,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 2:
+            case (int)DUNGEONDIR.WEST:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x - 100, pos.y, 0))
@@ -163,7 +163,7 @@ public class DungeonRoom : MonoBehaviour
                     }
                 }
                 break;
-            case 3:
+            case (int)DUNGEONDIR.EAST:
                 for (int i = 0; i < DM.rooms.Count; i++)
                 {
                     if (DM.rooms[i].pos == new Vector3(pos.x + 100, pos.y, 0))
@@ -195,11 +195,11 @@ public class DungeonRoom : MonoBehaviour
         if (dungeonEvent == DUNGEONEVENT.DAMAGE && (eventFinished == false || IS_state == STATE.LOCKED))
         { return; }
 
-        int hero = Random.Range(0, GameManager.Instance.entryHero.Count);
+        int heroIndex = Random.Range(0, GameManager.Instance.entryHero.Count);
         UIManager.Instance.PopupDungeonSpeech
         (
-            GameManager.Instance.entryHero[hero].stats, 
-            GameManager.Instance.entryHero[hero].stats.ChaBUI.barPosition.transform, 
+            GameManager.Instance.entryHero[heroIndex].stats, 
+            GameManager.Instance.entryHero[heroIndex].stats.ChaBUI.barPosition.transform, 
             dungeonEvent, 
             visited || (dungeonEvent == DUNGEONEVENT.BATTLE && eventFinished), 
             IS_key
@@ -302,9 +302,9 @@ public class DungeonRoom : MonoBehaviour
             }
         }
 
-        int ran = Random.Range(0, monsters.Count);
+        int index = Random.Range(0, monsters.Count);
 
-        monsterEntryData = monsters[ran];
+        monsterEntryData = monsters[index];
     }
 
     public void SetEventBool(bool finished)
@@ -362,43 +362,43 @@ public class DungeonRoom : MonoBehaviour
 
     public void SetPropIndex(DungeonBG BG)
     {
-        int ran;
+        int propID;
         for (int i = 0; i < BG.front.Count; i++)
         {
-            ran = Random.Range(0, BG.front[i].props.Count);
-            frontPropIDs.Add(ran);
+            propID = Random.Range(0, BG.front[i].props.Count);
+            frontPropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.center.Count; i++)
         {
-            ran = Random.Range(0, BG.center[i].props.Count);
-            centerPropIDs.Add(ran);
+            propID = Random.Range(0, BG.center[i].props.Count);
+            centerPropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.stage.Count; i++)
         {
-            ran = Random.Range(0, BG.stage[i].props.Count);
-            stagePropIDs.Add(ran);
+            propID = Random.Range(0, BG.stage[i].props.Count);
+            stagePropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.tile.Count; i++)
         {
-            ran = Random.Range(0, BG.tile[i].props.Count);
-            tilePropIDs.Add(ran);
+            propID = Random.Range(0, BG.tile[i].props.Count);
+            tilePropIDs.Add(propID);
         }
 
         for (int i = 0; i < BG.back.Count; i++)
         {
-            ran = Random.Range(0, BG.back[i].props.Count);
-            backPropIDs.Add(ran);
+            propID = Random.Range(0, BG.back[i].props.Count);
+            backPropIDs.Add(propID);
         }
 
-        if(passage.room[0] != null)
+        if(passage.room[(int)DUNGEONDIR.NORTH] != null)
         {
             northWayPropID = Random.Range(1, 5);
         }
 
-        if(passage.room[1] != null)
+        if(passage.room[(int)DUNGEONDIR.SOUTH] != null)
         {
             southWayPropID = Random.Range(0, BG.center.Count);
         }

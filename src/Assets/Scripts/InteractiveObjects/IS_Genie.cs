@@ -435,7 +435,7 @@ public class IS_Genie : InteractiveStuff
             hero.stats.ChaAni.animator.SetTrigger("Hit");
         }
 
-        DM.MovePlayer(1, Vector3.zero, Vector3.zero, room);
+        DM.MovePlayer((int)DUNGEONDIR.SOUTH, Vector3.zero, Vector3.zero, room);
         
         button.gameObject.SetActive(false);
         yield return new WaitForSeconds(0.5f);
@@ -540,7 +540,7 @@ public class IS_Genie : InteractiveStuff
 
         foreach(HeroControl hero in GM.entryHero)
         {
-            hero.stats.condition.AdjustCondition(125, hero.stats, true, true);
+            hero.stats.condition.AdjustCondition(CONDITION.EAGER, hero.stats, true, true);
         }
         yield return new WaitForSeconds(1f);
 
