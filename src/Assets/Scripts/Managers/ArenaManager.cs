@@ -108,7 +108,7 @@ public class ArenaManager : MonoBehaviour
                     GameObject go = GameManager.Instance.PopEffect(GM.levelUpEffect.effect, UM.party.heroIndicaters[i].transform, new Vector3(2f, 2f, 2f), false);
                     go.transform.SetParent(transform);
                     string speech = UM.ReturnSpeechKey(1, GM.entryHero[i].stats, "_Speech_LevelUp");
-                    UM.PopupSpeechBubble(true, 6, TEXTCOLOR.WHITE, speech, UM.party.heroIndicaters[i].transform);
+                    UM.PopupSpeechBubble(true, EXTEND.POPUP, TEXTCOLOR.WHITE, speech, UM.party.heroIndicaters[i].transform);
                     yield return new WaitForSeconds(1f);
 
                     if (GM.entryHero[i].stats.CheckTraitLearnable())
