@@ -110,10 +110,10 @@ public class DungeonTests
 		Assert.Same(dm.UI.allUI[0].transform, dm.UI.map.transform.parent);
 
 		// the delete-room button takes the room to the east off the map, with every way to it
-		DungeonRoom east = dm.playerRoom.passage.room[3];
+		DungeonRoom east = dm.playerRoom.passage.room[(int)DUNGEONDIR.EAST];
 		dm.DeleteRoomByButton("East");
 		Assert.DoesNotContain(east, dm.rooms);
-		Assert.Null(dm.playerRoom.passage.room[3]);
+		Assert.Null(dm.playerRoom.passage.room[(int)DUNGEONDIR.EAST]);
 		Assert.Empty(Engine.Errors);
 	}
 

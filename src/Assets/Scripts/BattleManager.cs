@@ -2139,7 +2139,6 @@ public partial class BattleManager : MonoBehaviour
                         {
                             CmC.commandExecuter.buffs[b].cha = newForm;
                             CharacterStats maker = CmC.commandExecuter.buffs[b].maker;
-                            CmC.commandExecuter.buffs[b].maker = maker;
                             if (maker == CmC.commandExecuter)
                             {
                                 CmC.commandExecuter.buffs[b].maker = newForm;

@@ -99,7 +99,7 @@ public class DialogData : ScriptableObject
         talk.emotion = (Emotion)System.Enum.Parse(typeof(Emotion), grid[csvIndex][2]);
         talk.chaPosition = (PortraitPosition)System.Enum.Parse(typeof(PortraitPosition), grid[csvIndex][3]);
 
-        int voice = 1;
+        int voice;
         if (!int.TryParse(grid[csvIndex][4], out voice)) voice = 1;
         talk.voice = voice;
 
